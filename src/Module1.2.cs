@@ -1,0 +1,929 @@
+using System;
+using System.Runtime.InteropServices;
+using Microsoft.Win32;
+
+internal partial class Module1
+{
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool crk(ATL.ic* e, uint nNewSize)
+	{
+		// Grows the pointer-sized element buffer to hold at least nNewSize items; returns false
+		// only when allocation fails. The word at +8 is the allocated count, +4 the used count,
+		// +12 the grow-by step.
+		uint allocated = (uint)(*(int*)((nint)e + 8));
+		if (nNewSize > allocated)
+		{
+			// With no buffer yet, the first allocation takes the larger of the grow-by step and
+			// the request, so a grow-by of 16 and a request of 3 allocate 16 slots.
+			if (*(int*)e == 0)
+			{
+				uint growBy = (uint)(*(int*)((nint)e + 12));
+				uint newSize;
+				if (growBy > nNewSize)
+				{
+					newSize = growBy;
+				}
+				else
+				{
+					newSize = nNewSize;
+				}
+				// The buffer pointer is stored before the null check, so on failure the field is
+				// left null and the allocated count stays unchanged.
+				void* buffer = calloc(newSize, 4u);
+				*(int*)e = (int)buffer;
+				if (buffer == null)
+				{
+					return false;
+				}
+				*(int*)((nint)e + 8) = (int)newSize;
+			}
+			else
+			{
+				uint step = (uint)(*(int*)((nint)e + 12));
+				// A zero step means growth follows the used count: one eighth of it, kept between
+				// 4 and 1024. Used 100 gives 100>>3 = 12; used 10 gives 1, raised to 4; used 20000
+				// gives 2500, lowered to 1024.
+				if (step == 0)
+				{
+					uint eighth = (uint)(*(int*)((nint)e + 4)) >> 3;
+					uint bounded;
+					if (eighth < 4)
+					{
+						bounded = 4u;
+					}
+					else
+					{
+						int limited;
+						if (eighth > 1024)
+						{
+							limited = 1024;
+						}
+						else
+						{
+							limited = (int)eighth;
+						}
+						bounded = (uint)limited;
+					}
+					step = bounded;
+				}
+				uint grown = step + allocated;
+				uint newSize;
+				// The new size is the larger of allocated plus step and the request, so repeated
+				// one-item growth still grows by whole steps.
+				if (nNewSize < grown)
+				{
+					newSize = grown;
+				}
+				else
+				{
+					newSize = nNewSize;
+				}
+				// The old contents are copied into the new buffer before the old one is freed; if
+				// allocation fails the old buffer and counts stay as they were.
+				void** buffer = (void**)calloc(newSize, 4u);
+				if (buffer == null)
+				{
+					return false;
+				}
+				// Only the used count is copied; slots past it in the new buffer stay zeroed from
+				// calloc.
+				cro(buffer, (void**)(*(int*)e), (uint)(*(int*)((nint)e + 4)));
+				free((void*)(*(int*)e));
+				*(int*)e = (int)buffer;
+				*(int*)((nint)e + 8) = (int)newSize;
+			}
+		}
+		return true;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool crm(ATL.id* e, uint nNewSize)
+	{
+		// Same growth rule as crk, for 8-byte elements: the first buffer takes max(grow-by,
+		// request), and later growth steps by one eighth of the used count, clamped to 4..1024,
+		// when grow-by is zero.
+		uint allocated = (uint)(*(int*)((nint)e + 8));
+		if (nNewSize > allocated)
+		{
+			if (*(int*)e == 0)
+			{
+				uint growBy = (uint)(*(int*)((nint)e + 12));
+				uint newSize;
+				if (growBy > nNewSize)
+				{
+					newSize = growBy;
+				}
+				else
+				{
+					newSize = nNewSize;
+				}
+				void* buffer = calloc(newSize, 8u);
+				*(int*)e = (int)buffer;
+				if (buffer == null)
+				{
+					return false;
+				}
+				*(int*)((nint)e + 8) = (int)newSize;
+			}
+			else
+			{
+				uint step = (uint)(*(int*)((nint)e + 12));
+				if (step == 0)
+				{
+					uint eighth = (uint)(*(int*)((nint)e + 4)) >> 3;
+					uint bounded;
+					if (eighth < 4)
+					{
+						bounded = 4u;
+					}
+					else
+					{
+						int limited;
+						if (eighth > 1024)
+						{
+							limited = 1024;
+						}
+						else
+						{
+							limited = (int)eighth;
+						}
+						bounded = (uint)limited;
+					}
+					step = bounded;
+				}
+				uint grown = step + allocated;
+				uint newSize;
+				if (nNewSize < grown)
+				{
+					newSize = grown;
+				}
+				else
+				{
+					newSize = nNewSize;
+				}
+				ATL.hf.INSTRUCTION* buffer = (ATL.hf.INSTRUCTION*)calloc(newSize, 8u);
+				if (buffer == null)
+				{
+					return false;
+				}
+				crp(buffer, (ATL.hf.INSTRUCTION*)(*(int*)e), (uint)(*(int*)((nint)e + 4)));
+				free((void*)(*(int*)e));
+				*(int*)e = (int)buffer;
+				*(int*)((nint)e + 8) = (int)newSize;
+			}
+		}
+		return true;
+	}
+
+	internal unsafe static void cro(void** pDest, void** pSrc, uint nElements)
+	{
+		uint size = nElements * 4u;
+		// memmove_s gets the same size for the destination and the count, so the destination must
+		// already hold nElements items. Error 12 becomes an MFC memory exception and any other
+		// nonzero code an invalid-argument exception; 0 and 80 both pass.
+		switch (memmove_s(pDest, size, pSrc, size))
+		{
+		case 0:
+		case 80:
+			break;
+		case 12:
+			AfxThrowMemoryException();
+			break;
+		default:
+			AfxThrowInvalidArgException();
+			break;
+		}
+	}
+
+	internal unsafe static void crp(ATL.hf.INSTRUCTION* pDest, ATL.hf.INSTRUCTION* pSrc, uint nElements)
+	{
+		uint size = nElements * 8u;
+		switch (memmove_s(pDest, size, pSrc, size))
+		{
+		case 0:
+		case 80:
+			break;
+		case 12:
+			AfxThrowMemoryException();
+			break;
+		default:
+			AfxThrowInvalidArgException();
+			break;
+		}
+	}
+
+	internal unsafe static int csa(CWnd* e, uint message, uint wParam, int lParam)
+	{
+		// The word at +32 of the window object is passed as the target window handle. PostMessageA
+		// queues the message and returns at once, giving nonzero on success.
+		return PostMessageA(*(int*)((nint)e + 32), message, wParam, lParam);
+	}
+
+	internal unsafe static CObject* csb()
+	{
+		// Allocates 5772 bytes and builds the view in place. If the build throws, the unwind
+		// helper destroys and frees the half-built object before the exception is rethrown; a
+		// failed allocation returns null.
+		CSeasTransceiverInterfaceView* view = (CSeasTransceiverInterfaceView*)@new(5772u);
+		CSeasTransceiverInterfaceView* result;
+		try
+		{
+			if (view != null)
+			{
+				result = csg(view);
+			}
+			else
+			{
+				result = null;
+			}
+		}
+		catch
+		{
+			___CxxCallUnwindDelDtor((delegate*<void*, void>)(&btm), view);
+			throw;
+		}
+		return (CObject*)result;
+	}
+
+	internal unsafe static CRuntimeClass* csc()
+	{
+		return dwf();
+	}
+
+	internal unsafe static AFX_MSGMAP* cse(CSeasTransceiverInterfaceView* e)
+	{
+		return csf();
+	}
+
+	internal unsafe static int csj(CSeasTransceiverInterfaceView* e, tagCREATESTRUCTA* cs)
+	{
+		return dxb((CView*)e, cs);
+	}
+
+	internal unsafe static void csk(CSeasTransceiverInterfaceView* e, CDC* pDC)
+	{
+	}
+
+	internal unsafe static int csl(CSeasTransceiverInterfaceView* e, CPrintInfo* pInfo)
+	{
+		return dwh((CView*)e, pInfo);
+	}
+
+	internal unsafe static void csm(CSeasTransceiverInterfaceView* e, CDC* pDC, CPrintInfo* pInfo)
+	{
+	}
+
+	internal unsafe static void csn(CSeasTransceiverInterfaceView* e, CDC* pDC, CPrintInfo* pInfo)
+	{
+	}
+
+	internal unsafe static void cst(CSeasTransceiverInterfaceView* e, CView* pSender, int lHint, CObject* pHint)
+	{
+		css(e);
+	}
+
+	internal unsafe static void cts(CAboutDlg* e, CDataExchange* pDX)
+	{
+		// Each control id is bound twice: once as a control object and once as the text field 84
+		// bytes past it, for ids 1042, 1497 and 1498.
+		DDX_Control(pDX, 1042, (CWnd*)((nint)e + 116));
+		DDX_Text(pDX, 1042, (ATL.cb*)((nint)e + 200));
+		DDX_Control(pDX, 1497, (CWnd*)((nint)e + 204));
+		DDX_Text(pDX, 1497, (ATL.cb*)((nint)e + 288));
+		DDX_Control(pDX, 1498, (CWnd*)((nint)e + 292));
+		DDX_Text(pDX, 1498, (ATL.cb*)((nint)e + 376));
+	}
+
+	internal unsafe static CRuntimeClass* ctv()
+	{
+		return dxq();
+	}
+
+	internal unsafe static void ctz(CApplicationException* e)
+	{
+		dlg((ATL.cb*)((nint)e + 8));
+	}
+
+	internal unsafe static void cue(CCurrentUserRegistry* e, string name, object value)
+	{
+		RegistryKey registryKey = null;
+		Exception error = null;
+		RegistryKey currentUser = Registry.CurrentUser;
+		try
+		{
+			// OpenSubKey returns null when the key does not exist, so the next line then throws
+			// NullReferenceException, which is rethrown. The opened key is never disposed here.
+			registryKey = currentUser.OpenSubKey(brp((d*)((nint)e + 12)), true);
+			registryKey.SetValue(name, value);
+		}
+		catch (Exception ex)
+		{
+			error = ex;
+			throw error;
+		}
+	}
+
+	internal unsafe static int cuf(HWND__* hwnd, uint uMsg, int lParam, int lpData)
+	{
+		// Message 1 is the folder dialog's initialization notice. The initial folder is sent only
+		// when the string at lpData+12 is not empty.
+		if (uMsg == 1u)
+		{
+			int initialFolder = lpData + 12;
+			if (!dlz(initialFolder))
+			{
+				int folderText = dlw(initialFolder);
+				SendMessageA(hwnd, 1126u, 1u, folderText);
+			}
+		}
+		return 0;
+	}
+
+	internal unsafe static int cul(sbyte* szLeft, sbyte* szRight, uint nCount)
+	{
+		return strncmp(szLeft, szRight, nCount);
+	}
+
+	internal unsafe static int cum(sbyte* szLeft, sbyte* szRight, uint nCount)
+	{
+		return _strnicmp(szLeft, szRight, nCount);
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool cus(sbyte** szInput, string sPat)
+	{
+		// The input is read as a null-terminated ANSI string. A new Regex is built on every call,
+		// so an invalid pattern throws ArgumentException from here.
+		string input = new string(*szInput);
+		System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(sPat);
+		bool result = regex.IsMatch(input);
+		((IDisposable)regex)?.Dispose();
+		return result;
+	}
+
+	internal unsafe static int cvi(ATL.he* e, uint n)
+	{
+		return cvi(e, n);
+	}
+
+	internal unsafe static ATL.he.MatchGroup* cvk(ATL.hj* e)
+	{
+		return (ATL.he.MatchGroup*)(*(int*)e);
+	}
+
+	internal unsafe static void cvr(CIridiumFtpRegistry* e)
+	{
+		cue((CCurrentUserRegistry*)e, "close", "true");
+	}
+
+	internal unsafe static std.ea* cwa(std.ea* e, std.ea* _Right)
+	{
+		// Assigning to itself is a no-op. Three cases follow: the source fits in the used part, it
+		// fits in the capacity, or the storage must be reallocated.
+		if (e != _Right)
+		{
+			int rightFirst = *(int*)((nint)_Right + 12);
+			int rightLast = *(int*)((nint)_Right + 16);
+			// Elements are 4 bytes, so the byte span shifted right by 2 gives the count; 40 bytes
+			// gives 10 items.
+			int rightCount = rightLast - rightFirst >> 2;
+			if (rightCount == 0)
+			{
+				cwc(e);
+			}
+			else
+			{
+				int last = *(int*)((nint)e + 16);
+				int first = *(int*)((nint)e + 12);
+				int count = last - first >> 2;
+				// When the source is no longer than the current contents, it is assigned over the
+				// front and the leftover tail items are destroyed before the end pointer is moved
+				// back.
+				if ((uint)rightCount <= (uint)count)
+				{
+					ATL.cb* newLast = bxh((ATL.cb*)rightFirst, (ATL.cb*)rightLast, (ATL.cb*)first);
+					ATL.cb* oldLast = *(ATL.cb**)((nint)e + 16);
+					ATL.cb* item = newLast;
+					if (newLast != oldLast)
+					{
+						do
+						{
+							dlg(item);
+							item = (ATL.cb*)((nint)item + 4);
+						}
+						while (item != oldLast);
+					}
+					*(int*)((nint)e + 16) = (*(int*)((nint)_Right + 16) - *(int*)((nint)_Right + 12) >> 2) * 4 + *(int*)((nint)e + 12);
+				}
+				else
+				{
+					int capacity;
+					if (first == 0)
+					{
+						capacity = 0;
+					}
+					else
+					{
+						capacity = *(int*)((nint)e + 20) - first >> 2;
+					}
+					// When the source fits the capacity, the first count items are assigned over
+					// existing ones and the rest are constructed past the old end.
+					if ((uint)rightCount <= (uint)capacity)
+					{
+						int source = *(int*)((nint)_Right + 12);
+						int sourceMiddle = count * 4 + source;
+						bxh((ATL.cb*)source, (ATL.cb*)sourceMiddle, (ATL.cb*)first);
+						*(int*)((nint)e + 16) = cwd(e, sourceMiddle, *(int*)((nint)_Right + 16), *(int*)((nint)e + 16));
+					}
+					else
+					{
+						// Otherwise every current item is destroyed and the block freed before new
+						// storage sized for the source is obtained; if that fails the end pointer
+						// is left as it was.
+						if (first != 0)
+						{
+							ATL.cb* end = (ATL.cb*)last;
+							ATL.cb* current = (ATL.cb*)first;
+							if (current != end)
+							{
+								do
+								{
+									dlg(current);
+									current = (ATL.cb*)((nint)current + 4);
+								}
+								while (current != end);
+							}
+							delete(*(int*)((nint)e + 12));
+						}
+						uint newCount = (uint)(*(int*)((nint)_Right + 16) - *(int*)((nint)_Right + 12) >> 2);
+						if (bww(e, newCount))
+						{
+							*(int*)((nint)e + 16) = cwd(e, *(int*)((nint)_Right + 12), *(int*)((nint)_Right + 16), *(int*)((nint)e + 12));
+						}
+					}
+				}
+			}
+		}
+		return e;
+	}
+
+	internal unsafe static void cwr(CSharedMemory* e, int bReadOnly)
+	{
+		// All changes to the mapping state happen under the object's wait handle, which is
+		// released at the end on every path.
+		dyg(*(void**)((nint)e + 48), uint.MaxValue);
+		*(int*)((nint)e + 40) = 0;
+		*(int*)((nint)e + 24) = bReadOnly;
+		uint protect;
+		// Read-only creation uses page protection 2 (read-only) and otherwise 4 (read-write). A
+		// handle of -1 asks for memory backed by the paging file, with the size taken from +20.
+		if (bReadOnly == 1)
+		{
+			protect = 2u;
+		}
+		else
+		{
+			protect = 4u;
+		}
+		void* mapping = CreateFileMappingA((void*)(-1), null, protect, 0u, (uint)(*(int*)((nint)e + 20)), dlw((ATL.cd*)((nint)e + 28)));
+		*(int*)((nint)e + 12) = (int)mapping;
+		// Error 183 (already exists) means another process created the mapping first; the handle
+		// is still valid and is then flagged at +32.
+		if (GetLastError() == 183u)
+		{
+			*(int*)((nint)e + 32) = 1;
+		}
+		void* handle = *(void**)((nint)e + 12);
+		if (handle != null)
+		{
+			// The view is always mapped with full access, even for a read-only mapping. On failure
+			// the error is kept at +40 and the mapping handle is closed, but the field at +12
+			// keeps the stale value.
+			void* view = MapViewOfFile(handle, 983071u, 0u, 0u, (uint)(*(int*)((nint)e + 20)));
+			*(void**)((nint)e + 16) = view;
+			if (view == null)
+			{
+				*(int*)((nint)e + 40) = (int)GetLastError();
+				CloseHandle(*(void**)((nint)e + 12));
+			}
+			else
+			{
+				*(int*)((nint)e + 36) = 1;
+			}
+		}
+		else
+		{
+			*(int*)((nint)e + 40) = (int)GetLastError();
+		}
+		dyh(*(void**)((nint)e + 48));
+	}
+
+	internal unsafe static void cws(CSharedMemory* e, int bReadOnly)
+	{
+		dyg(*(void**)((nint)e + 48), uint.MaxValue);
+		*(int*)((nint)e + 40) = 0;
+		*(int*)((nint)e + 24) = bReadOnly;
+		int access;
+		// Opening asks for FILE_MAP_READ (4) when read-only and for full access otherwise; the
+		// mapping must already exist, or the error goes to +40.
+		if (bReadOnly == 1)
+		{
+			access = 4;
+		}
+		else
+		{
+			access = 983071;
+		}
+		void* mapping = OpenFileMappingA((uint)access, 0, dlw((ATL.cd*)((nint)e + 28)));
+		*(void**)((nint)e + 12) = mapping;
+		if (mapping == null)
+		{
+			*(int*)((nint)e + 40) = (int)GetLastError();
+		}
+		else
+		{
+			void* view = MapViewOfFile(mapping, 983071u, 0u, 0u, (uint)(*(int*)((nint)e + 20)));
+			*(void**)((nint)e + 16) = view;
+			if (view == null)
+			{
+				*(int*)((nint)e + 40) = (int)GetLastError();
+				CloseHandle(*(void**)((nint)e + 12));
+			}
+			else
+			{
+				*(int*)((nint)e + 36) = 1;
+			}
+		}
+		dyh(*(void**)((nint)e + 48));
+	}
+
+	internal unsafe static void cwt(CSharedMemory* e)
+	{
+		dyg(*(void**)((nint)e + 48), uint.MaxValue);
+		*(int*)((nint)e + 40) = 0;
+		void* view = *(void**)((nint)e + 16);
+		if (view != null)
+		{
+			// The view is flushed before unmapping so that writes reach the mapping. An unmap
+			// failure is recorded at +40 but the view pointer is still cleared.
+			FlushViewOfFile(view, 0u);
+			if (UnmapViewOfFile(*(void**)((nint)e + 16)) == 0)
+			{
+				*(int*)((nint)e + 40) = (int)GetLastError();
+			}
+			*(int*)((nint)e + 16) = 0;
+		}
+		void* handle = *(void**)((nint)e + 12);
+		// -1 marks the handle as closed, so a second call does not close it again.
+		if ((nint)handle != -1)
+		{
+			CloseHandle(handle);
+			*(int*)((nint)e + 12) = -1;
+		}
+		dyh(*(void**)((nint)e + 48));
+	}
+
+	internal unsafe static void cyq(CGpsData* e, hp* pSpeed)
+	{
+		CSpeed* speed = cyz(pSpeed);
+		CSpeed* target = (CSpeed*)((nint)e + 84);
+		if ((nint)target != (nint)speed)
+		{
+			dlh((ATL.cb*)((nint)target + 12), (ATL.cb*)((nint)speed + 12));
+			dlh((ATL.cb*)((nint)target + 16), (ATL.cb*)((nint)speed + 16));
+			*(int*)((nint)target + 20) = *(int*)((nint)speed + 20);
+		}
+	}
+
+	internal unsafe static void cys(CGpsData* e, hq* pCourse)
+	{
+		CCourse* course = czb(pCourse);
+		CCourse* target = (CCourse*)((nint)e + 108);
+		if ((nint)target != (nint)course)
+		{
+			dlh((ATL.cb*)((nint)target + 12), (ATL.cb*)((nint)course + 12));
+			*(int*)((nint)target + 16) = *(int*)((nint)course + 16);
+		}
+	}
+
+	internal unsafe static CGpsData* cyx(CGpsData* e, CGpsData* other)
+	{
+		if ((nint)e != (nint)other)
+		{
+			CGpsPosition* position = (CGpsPosition*)((nint)e + 12);
+			CGpsPosition* otherPosition = (CGpsPosition*)((nint)other + 12);
+			if ((nint)position != (nint)otherPosition)
+			{
+				czy((CGpsLatitude*)((nint)position + 12), (CGpsLatitude*)((nint)otherPosition + 12));
+				dah((CGpsLongitude*)((nint)position + 40), (CGpsLongitude*)((nint)otherPosition + 40));
+				*(int*)((nint)position + 68) = *(int*)((nint)otherPosition + 68);
+			}
+			CSpeed* otherSpeed = (CSpeed*)((nint)other + 84);
+			CSpeed* speed = (CSpeed*)((nint)e + 84);
+			if ((nint)speed != (nint)otherSpeed)
+			{
+				dlh((ATL.cb*)((nint)speed + 12), (ATL.cb*)((nint)otherSpeed + 12));
+				dlh((ATL.cb*)((nint)speed + 16), (ATL.cb*)((nint)otherSpeed + 16));
+				*(int*)((nint)speed + 20) = *(int*)((nint)otherSpeed + 20);
+			}
+			CCourse* otherCourse = (CCourse*)((nint)other + 108);
+			CCourse* course = (CCourse*)((nint)e + 108);
+			if ((nint)course != (nint)otherCourse)
+			{
+				dlh((ATL.cb*)((nint)course + 12), (ATL.cb*)((nint)otherCourse + 12));
+				*(int*)((nint)course + 16) = *(int*)((nint)otherCourse + 16);
+			}
+			czp((CGpsDate*)((nint)e + 128), (CGpsDate*)((nint)other + 128));
+			daz((CGpsTime*)((nint)e + 156), (CGpsTime*)((nint)other + 156));
+			*(int*)((nint)e + 184) = *(int*)((nint)other + 184);
+			dlh((ATL.cb*)((nint)e + 188), (ATL.cb*)((nint)other + 188));
+			*(int*)((nint)e + 192) = *(int*)((nint)other + 192);
+		}
+		return e;
+	}
+
+	internal unsafe static CGpsDate* czp(CGpsDate* e, CGpsDate* other)
+	{
+		if ((nint)e != (nint)other)
+		{
+			dlh((ATL.cb*)((nint)e + 12), (ATL.cb*)((nint)other + 12));
+			dlh((ATL.cb*)((nint)e + 16), (ATL.cb*)((nint)other + 16));
+			dlh((ATL.cb*)((nint)e + 20), (ATL.cb*)((nint)other + 20));
+			*(int*)((nint)e + 24) = *(int*)((nint)other + 24);
+		}
+		return e;
+	}
+
+	internal unsafe static CGpsLatitude* czy(CGpsLatitude* e, CGpsLatitude* other)
+	{
+		if ((nint)e != (nint)other)
+		{
+			dlh((ATL.cb*)((nint)e + 12), (ATL.cb*)((nint)other + 12));
+			dlh((ATL.cb*)((nint)e + 16), (ATL.cb*)((nint)other + 16));
+			dlh((ATL.cb*)((nint)e + 20), (ATL.cb*)((nint)other + 20));
+			*(int*)((nint)e + 24) = *(int*)((nint)other + 24);
+		}
+		return e;
+	}
+
+	internal unsafe static CGpsLongitude* dah(CGpsLongitude* e, CGpsLongitude* other)
+	{
+		if ((nint)e != (nint)other)
+		{
+			dlh((ATL.cb*)((nint)e + 12), (ATL.cb*)((nint)other + 12));
+			dlh((ATL.cb*)((nint)e + 16), (ATL.cb*)((nint)other + 16));
+			dlh((ATL.cb*)((nint)e + 20), (ATL.cb*)((nint)other + 20));
+			*(int*)((nint)e + 24) = *(int*)((nint)other + 24);
+		}
+		return e;
+	}
+
+	internal unsafe static CGpsTime* daz(CGpsTime* e, CGpsTime* other)
+	{
+		if ((nint)e != (nint)other)
+		{
+			dlh((ATL.cb*)((nint)e + 12), (ATL.cb*)((nint)other + 12));
+			dlh((ATL.cb*)((nint)e + 16), (ATL.cb*)((nint)other + 16));
+			dlh((ATL.cb*)((nint)e + 20), (ATL.cb*)((nint)other + 20));
+			*(int*)((nint)e + 24) = *(int*)((nint)other + 24);
+		}
+		return e;
+	}
+
+	internal unsafe static void dbi(CWSocket* e)
+	{
+		// Opens an IPv4 TCP socket (AF_INET, SOCK_STREAM). On INVALID_SOCKET the error handler dbh
+		// is called with 0.
+		uint handle = socket(2, 1, 0);
+		*(int*)((nint)e + 4) = (int)handle;
+		if (handle == uint.MaxValue)
+		{
+			dbh(0);
+		}
+		// A shared count starting at 1 is kept at +8; it stays null if the allocation fails.
+		int* counter = (int*)@new(4u);
+		int* value;
+		if (counter != null)
+		{
+			*counter = 1;
+			value = counter;
+		}
+		else
+		{
+			value = null;
+		}
+		*(int*)((nint)e + 8) = (int)value;
+	}
+
+	internal unsafe static void dbm(CWSocket* e)
+	{
+		uint handle = (uint)(*(int*)((nint)e + 4));
+		if (handle != uint.MaxValue)
+		{
+			closesocket(handle);
+			*(int*)((nint)e + 4) = -1;
+			*(int*)((nint)e + 12) = 0;
+		}
+	}
+
+	internal unsafe static void dbr(CWSocket* e, std.z* i)
+	{
+		// The return value of send is ignored, so a partial or failed send goes unreported.
+		send((uint)(*(int*)((nint)e + 4)), dkv(i), (int)dxz(i), 0);
+	}
+
+	internal unsafe static void dbu(CWSocketClient* e)
+	{
+		dbl((CWSocket*)e);
+	}
+
+	internal unsafe static CRuntimeClass* dbv()
+	{
+		return dxq();
+	}
+
+	internal unsafe static void dbz(CWSocketException* e)
+	{
+	}
+
+	internal unsafe static void dcd(CWSocketServer* e)
+	{
+		dbl((CWSocket*)e);
+	}
+
+	internal unsafe static CSerialPortHandle* dco(CSerialPortHandle* e, CSerialPortHandle* i)
+	{
+		dlh((ATL.cb*)((nint)e + 12), (ATL.cb*)((nint)i + 12));
+		CSerialPortHandle* target = (CSerialPortHandle*)((nint)e + 16);
+		// The 1000-byte block from offset 16 is copied one byte at a time through the distance
+		// between the two objects, keeping the same offset in each.
+		int distance = (int)((nint)i - (nint)e);
+		uint remaining = 1000u;
+		do
+		{
+			*(sbyte*)target = *(sbyte*)(distance + (nint)target);
+			target = (CSerialPortHandle*)((nint)target + 1);
+			remaining -= 1u;
+		}
+		while (remaining > 0u);
+		dlh((ATL.cb*)((nint)e + 1016), (ATL.cb*)((nint)i + 1016));
+		dlh((ATL.cb*)((nint)e + 1020), (ATL.cb*)((nint)i + 1020));
+		dlh((ATL.cb*)((nint)e + 1024), (ATL.cb*)((nint)i + 1024));
+		dlh((ATL.cb*)((nint)e + 1028), (ATL.cb*)((nint)i + 1028));
+		dlh((ATL.cb*)((nint)e + 1032), (ATL.cb*)((nint)i + 1032));
+		dlh((ATL.cb*)((nint)e + 1036), (ATL.cb*)((nint)i + 1036));
+		dlh((ATL.cb*)((nint)e + 1040), (ATL.cb*)((nint)i + 1040));
+		*(int*)((nint)e + 1044) = *(int*)((nint)i + 1044);
+		*(int*)((nint)e + 1048) = *(int*)((nint)i + 1048);
+		return e;
+	}
+
+	internal unsafe static CIniFile.section* ddj(std.cf* e, uint _Pos)
+	{
+		// Sections are 72 bytes each. An index at or past the count goes to the invalid-parameter
+		// handler, which normally ends the process.
+		if (_Pos >= (uint)((*(int*)((nint)e + 16) - *(int*)((nint)e + 12)) / 72))
+		{
+			_invalid_parameter_noinfo();
+		}
+		return (CIniFile.section*)((int)(_Pos * 72u) + *(int*)((nint)e + 12));
+	}
+
+	internal unsafe static std.z* ddr(std.z* _First, std.z* _Last, std.z* _Dest)
+	{
+		// Copies forward over 28-byte elements, so the destination may overlap only if it starts
+		// before the source. It returns the end of the destination: 3 items from Dest give
+		// Dest+84.
+		std.z* result = (std.z*)(((nint)_Last - (nint)_First) / 28 * 28 + (nint)_Dest);
+		std.z* current = _First;
+		if (_First != _Last)
+		{
+			std.z* offset = (std.z*)((nint)_Dest - (nint)_First);
+			do
+			{
+				dps((std.z*)((nint)offset + (nint)current), current);
+				current = (std.z*)((nint)current + 28);
+			}
+			while (current != _Last);
+		}
+		return result;
+	}
+
+	internal unsafe static std.z* ddu(std.z* _First, std.z* _Last, std.z* _Dest)
+	{
+		// Copies backward from the last element, so the destination may overlap the source's tail.
+		// It returns the start of the destination range.
+		std.z* result = (std.z*)((nint)_Dest - ((nint)_Last - (nint)_First) / 28 * 28);
+		std.z* current = _Last;
+		if (_First != _Last)
+		{
+			std.z* offset = (std.z*)((nint)_Dest - (nint)_Last);
+			do
+			{
+				current = (std.z*)((nint)current - 28);
+				dyr((std.z*)((nint)offset + (nint)current), current);
+			}
+			while (current != _First);
+		}
+		return result;
+	}
+
+	internal unsafe static std.ce* dea(std.ce* e, std.ce* _Right)
+	{
+		if (e != _Right)
+		{
+			int rightFirst = *(int*)((nint)_Right + 12);
+			int rightLast = *(int*)((nint)_Right + 16);
+			int rightCount = (rightLast - rightFirst) / 28;
+			if (rightCount == 0)
+			{
+				ddh(e);
+			}
+			else
+			{
+				int last = *(int*)((nint)e + 16);
+				int first = *(int*)((nint)e + 12);
+				int count = (last - first) / 28;
+				if ((uint)rightCount <= (uint)count)
+				{
+					std.z* newLast = ddr((std.z*)rightFirst, (std.z*)rightLast, (std.z*)first);
+					std.z* oldLast = *(std.z**)((nint)e + 16);
+					std.z* item = newLast;
+					if (newLast != oldLast)
+					{
+						do
+						{
+							dku(item);
+							item = (std.z*)((nint)item + 28);
+						}
+						while (item != oldLast);
+					}
+					*(std.z**)((nint)e + 16) = (std.z*)((*(int*)((nint)_Right + 16) - *(int*)((nint)_Right + 12)) / 28 * 28 + *(int*)((nint)e + 12));
+				}
+				else
+				{
+					int capacity;
+					if (first == 0)
+					{
+						capacity = 0;
+					}
+					else
+					{
+						capacity = (*(int*)((nint)e + 20) - first) / 28;
+					}
+					if ((uint)rightCount <= (uint)capacity)
+					{
+						int source = *(int*)((nint)_Right + 12);
+						std.z* sourceMiddle = (std.z*)(count * 28 + source);
+						ddr((std.z*)source, sourceMiddle, (std.z*)first);
+						*(int*)((nint)e + 16) = dee(e, (int)sourceMiddle, *(int*)((nint)_Right + 16), *(int*)((nint)e + 16));
+					}
+					else
+					{
+						if (first != 0)
+						{
+							std.z* end = (std.z*)last;
+							std.z* current = (std.z*)first;
+							if (current != end)
+							{
+								do
+								{
+									dku(current);
+									current = (std.z*)((nint)current + 28);
+								}
+								while (current != end);
+							}
+							delete(*(int*)((nint)e + 12));
+						}
+						uint newCount = (uint)((*(int*)((nint)_Right + 16) - *(int*)((nint)_Right + 12)) / 28);
+						if (bus(e, newCount))
+						{
+							*(int*)((nint)e + 16) = dee(e, *(int*)((nint)_Right + 12), *(int*)((nint)_Right + 16), *(int*)((nint)e + 12));
+						}
+					}
+				}
+			}
+		}
+		return e;
+	}
+
+	internal unsafe static CIniFile.section* deb(CIniFile.section* _First, CIniFile.section* _Last, CIniFile.section* _Dest, std.forward_iterator_tag __unnamed003, std._Nonscalar_ptr_iterator_tag __unnamed004, std._Range_checked_iterator_tag __unnamed005)
+	{
+		if (_First != _Last)
+		{
+			do
+			{
+				// Each 72-byte section holds three 24-byte containers at offsets 0, 24 and 48,
+				// each assigned element by element. The returned value is the end of the
+				// destination range.
+				dea((std.ce*)_Dest, (std.ce*)_First);
+				dea((std.ce*)((nint)_Dest + 24), (std.ce*)((nint)_First + 24));
+				dea((std.ce*)((nint)_Dest + 48), (std.ce*)((nint)_First + 48));
+				_Dest = (CIniFile.section*)((nint)_Dest + 72);
+				_First = (CIniFile.section*)((nint)_First + 72);
+			}
+			while (_First != _Last);
+		}
+		return _Dest;
+	}
+}
