@@ -287,11 +287,11 @@ internal partial class Module1
 		// Each control id is bound twice: once as a control object and once as the text field 84
 		// bytes past it, for ids 1042, 1497 and 1498.
 		DDX_Control(pDX, 1042, (CWnd*)((nint)e + 116));
-		DDX_Text(pDX, 1042, (ATL.cb*)((nint)e + 200));
+		DDX_Text(pDX, 1042, (ATL.TextHandle*)((nint)e + 200));
 		DDX_Control(pDX, 1497, (CWnd*)((nint)e + 204));
-		DDX_Text(pDX, 1497, (ATL.cb*)((nint)e + 288));
+		DDX_Text(pDX, 1497, (ATL.TextHandle*)((nint)e + 288));
 		DDX_Control(pDX, 1498, (CWnd*)((nint)e + 292));
-		DDX_Text(pDX, 1498, (ATL.cb*)((nint)e + 376));
+		DDX_Text(pDX, 1498, (ATL.TextHandle*)((nint)e + 376));
 	}
 
 	internal unsafe static CRuntimeClass* ctv()
@@ -301,7 +301,7 @@ internal partial class Module1
 
 	internal unsafe static void ctz(CApplicationException* e)
 	{
-		dlg((ATL.cb*)((nint)e + 8));
+		dlg((ATL.TextHandle*)((nint)e + 8));
 	}
 
 	internal unsafe static void cue(CCurrentUserRegistry* e, string name, object value)
@@ -401,15 +401,15 @@ internal partial class Module1
 				// back.
 				if ((uint)rightCount <= (uint)count)
 				{
-					ATL.cb* newLast = bxh((ATL.cb*)rightFirst, (ATL.cb*)rightLast, (ATL.cb*)first);
-					ATL.cb* oldLast = *(ATL.cb**)((nint)e + 16);
-					ATL.cb* item = newLast;
+					ATL.TextHandle* newLast = bxh((ATL.TextHandle*)rightFirst, (ATL.TextHandle*)rightLast, (ATL.TextHandle*)first);
+					ATL.TextHandle* oldLast = (ATL.TextHandle*)(*(int*)((nint)e + 16));
+					ATL.TextHandle* item = newLast;
 					if (newLast != oldLast)
 					{
 						do
 						{
 							dlg(item);
-							item = (ATL.cb*)((nint)item + 4);
+							item = (ATL.TextHandle*)((nint)item + 4);
 						}
 						while (item != oldLast);
 					}
@@ -432,7 +432,7 @@ internal partial class Module1
 					{
 						int source = *(int*)((nint)_Right + 12);
 						int sourceMiddle = count * 4 + source;
-						bxh((ATL.cb*)source, (ATL.cb*)sourceMiddle, (ATL.cb*)first);
+						bxh((ATL.TextHandle*)source, (ATL.TextHandle*)sourceMiddle, (ATL.TextHandle*)first);
 						*(int*)((nint)e + 16) = cwd(e, sourceMiddle, *(int*)((nint)_Right + 16), *(int*)((nint)e + 16));
 					}
 					else
@@ -442,14 +442,14 @@ internal partial class Module1
 						// is left as it was.
 						if (first != 0)
 						{
-							ATL.cb* end = (ATL.cb*)last;
-							ATL.cb* current = (ATL.cb*)first;
+							ATL.TextHandle* end = (ATL.TextHandle*)last;
+							ATL.TextHandle* current = (ATL.TextHandle*)first;
 							if (current != end)
 							{
 								do
 								{
 									dlg(current);
-									current = (ATL.cb*)((nint)current + 4);
+									current = (ATL.TextHandle*)((nint)current + 4);
 								}
 								while (current != end);
 							}
@@ -471,7 +471,7 @@ internal partial class Module1
 	{
 		// All changes to the mapping state happen under the object's wait handle, which is
 		// released at the end on every path.
-		dyg(*(void**)((nint)e + 48), uint.MaxValue);
+		dyg((void*)(*(int*)((nint)e + 48)), uint.MaxValue);
 		*(int*)((nint)e + 40) = 0;
 		*(int*)((nint)e + 24) = bReadOnly;
 		uint protect;
@@ -493,18 +493,18 @@ internal partial class Module1
 		{
 			*(int*)((nint)e + 32) = 1;
 		}
-		void* handle = *(void**)((nint)e + 12);
+		void* handle = (void*)(*(int*)((nint)e + 12));
 		if (handle != null)
 		{
 			// The view is always mapped with full access, even for a read-only mapping. On failure
 			// the error is kept at +40 and the mapping handle is closed, but the field at +12
 			// keeps the stale value.
 			void* view = MapViewOfFile(handle, 983071u, 0u, 0u, (uint)(*(int*)((nint)e + 20)));
-			*(void**)((nint)e + 16) = view;
+			*(int*)((nint)e + 16) = (int)view;
 			if (view == null)
 			{
 				*(int*)((nint)e + 40) = (int)GetLastError();
-				CloseHandle(*(void**)((nint)e + 12));
+				CloseHandle(*(int*)((nint)e + 12));
 			}
 			else
 			{
@@ -515,12 +515,12 @@ internal partial class Module1
 		{
 			*(int*)((nint)e + 40) = (int)GetLastError();
 		}
-		dyh(*(void**)((nint)e + 48));
+		dyh((void*)(*(int*)((nint)e + 48)));
 	}
 
 	internal unsafe static void cws(CSharedMemory* e, int bReadOnly)
 	{
-		dyg(*(void**)((nint)e + 48), uint.MaxValue);
+		dyg((void*)(*(int*)((nint)e + 48)), uint.MaxValue);
 		*(int*)((nint)e + 40) = 0;
 		*(int*)((nint)e + 24) = bReadOnly;
 		int access;
@@ -535,7 +535,7 @@ internal partial class Module1
 			access = 983071;
 		}
 		void* mapping = OpenFileMappingA((uint)access, 0, dlw((ATL.cd*)((nint)e + 28)));
-		*(void**)((nint)e + 12) = mapping;
+		*(int*)((nint)e + 12) = (int)mapping;
 		if (mapping == null)
 		{
 			*(int*)((nint)e + 40) = (int)GetLastError();
@@ -543,44 +543,44 @@ internal partial class Module1
 		else
 		{
 			void* view = MapViewOfFile(mapping, 983071u, 0u, 0u, (uint)(*(int*)((nint)e + 20)));
-			*(void**)((nint)e + 16) = view;
+			*(int*)((nint)e + 16) = (int)view;
 			if (view == null)
 			{
 				*(int*)((nint)e + 40) = (int)GetLastError();
-				CloseHandle(*(void**)((nint)e + 12));
+				CloseHandle(*(int*)((nint)e + 12));
 			}
 			else
 			{
 				*(int*)((nint)e + 36) = 1;
 			}
 		}
-		dyh(*(void**)((nint)e + 48));
+		dyh((void*)(*(int*)((nint)e + 48)));
 	}
 
 	internal unsafe static void cwt(CSharedMemory* e)
 	{
-		dyg(*(void**)((nint)e + 48), uint.MaxValue);
+		dyg((void*)(*(int*)((nint)e + 48)), uint.MaxValue);
 		*(int*)((nint)e + 40) = 0;
-		void* view = *(void**)((nint)e + 16);
+		void* view = (void*)(*(int*)((nint)e + 16));
 		if (view != null)
 		{
 			// The view is flushed before unmapping so that writes reach the mapping. An unmap
 			// failure is recorded at +40 but the view pointer is still cleared.
 			FlushViewOfFile(view, 0u);
-			if (UnmapViewOfFile(*(void**)((nint)e + 16)) == 0)
+			if (UnmapViewOfFile((void*)(*(int*)((nint)e + 16))) == 0)
 			{
 				*(int*)((nint)e + 40) = (int)GetLastError();
 			}
 			*(int*)((nint)e + 16) = 0;
 		}
-		void* handle = *(void**)((nint)e + 12);
+		void* handle = (void*)(*(int*)((nint)e + 12));
 		// -1 marks the handle as closed, so a second call does not close it again.
 		if ((nint)handle != -1)
 		{
 			CloseHandle(handle);
 			*(int*)((nint)e + 12) = -1;
 		}
-		dyh(*(void**)((nint)e + 48));
+		dyh((void*)(*(int*)((nint)e + 48)));
 	}
 
 	internal unsafe static void cyq(CGpsData* e, hp* pSpeed)
@@ -589,8 +589,8 @@ internal partial class Module1
 		CSpeed* target = (CSpeed*)((nint)e + 84);
 		if ((nint)target != (nint)speed)
 		{
-			dlh((ATL.cb*)((nint)target + 12), (ATL.cb*)((nint)speed + 12));
-			dlh((ATL.cb*)((nint)target + 16), (ATL.cb*)((nint)speed + 16));
+			dlh((ATL.TextHandle*)((nint)target + 12), (ATL.TextHandle*)((nint)speed + 12));
+			dlh((ATL.TextHandle*)((nint)target + 16), (ATL.TextHandle*)((nint)speed + 16));
 			*(int*)((nint)target + 20) = *(int*)((nint)speed + 20);
 		}
 	}
@@ -601,7 +601,7 @@ internal partial class Module1
 		CCourse* target = (CCourse*)((nint)e + 108);
 		if ((nint)target != (nint)course)
 		{
-			dlh((ATL.cb*)((nint)target + 12), (ATL.cb*)((nint)course + 12));
+			dlh((ATL.TextHandle*)((nint)target + 12), (ATL.TextHandle*)((nint)course + 12));
 			*(int*)((nint)target + 16) = *(int*)((nint)course + 16);
 		}
 	}
@@ -622,21 +622,21 @@ internal partial class Module1
 			CSpeed* speed = (CSpeed*)((nint)e + 84);
 			if ((nint)speed != (nint)otherSpeed)
 			{
-				dlh((ATL.cb*)((nint)speed + 12), (ATL.cb*)((nint)otherSpeed + 12));
-				dlh((ATL.cb*)((nint)speed + 16), (ATL.cb*)((nint)otherSpeed + 16));
+				dlh((ATL.TextHandle*)((nint)speed + 12), (ATL.TextHandle*)((nint)otherSpeed + 12));
+				dlh((ATL.TextHandle*)((nint)speed + 16), (ATL.TextHandle*)((nint)otherSpeed + 16));
 				*(int*)((nint)speed + 20) = *(int*)((nint)otherSpeed + 20);
 			}
 			CCourse* otherCourse = (CCourse*)((nint)other + 108);
 			CCourse* course = (CCourse*)((nint)e + 108);
 			if ((nint)course != (nint)otherCourse)
 			{
-				dlh((ATL.cb*)((nint)course + 12), (ATL.cb*)((nint)otherCourse + 12));
+				dlh((ATL.TextHandle*)((nint)course + 12), (ATL.TextHandle*)((nint)otherCourse + 12));
 				*(int*)((nint)course + 16) = *(int*)((nint)otherCourse + 16);
 			}
 			czp((CGpsDate*)((nint)e + 128), (CGpsDate*)((nint)other + 128));
 			daz((CGpsTime*)((nint)e + 156), (CGpsTime*)((nint)other + 156));
 			*(int*)((nint)e + 184) = *(int*)((nint)other + 184);
-			dlh((ATL.cb*)((nint)e + 188), (ATL.cb*)((nint)other + 188));
+			dlh((ATL.TextHandle*)((nint)e + 188), (ATL.TextHandle*)((nint)other + 188));
 			*(int*)((nint)e + 192) = *(int*)((nint)other + 192);
 		}
 		return e;
@@ -646,9 +646,9 @@ internal partial class Module1
 	{
 		if ((nint)e != (nint)other)
 		{
-			dlh((ATL.cb*)((nint)e + 12), (ATL.cb*)((nint)other + 12));
-			dlh((ATL.cb*)((nint)e + 16), (ATL.cb*)((nint)other + 16));
-			dlh((ATL.cb*)((nint)e + 20), (ATL.cb*)((nint)other + 20));
+			dlh((ATL.TextHandle*)((nint)e + 12), (ATL.TextHandle*)((nint)other + 12));
+			dlh((ATL.TextHandle*)((nint)e + 16), (ATL.TextHandle*)((nint)other + 16));
+			dlh((ATL.TextHandle*)((nint)e + 20), (ATL.TextHandle*)((nint)other + 20));
 			*(int*)((nint)e + 24) = *(int*)((nint)other + 24);
 		}
 		return e;
@@ -658,9 +658,9 @@ internal partial class Module1
 	{
 		if ((nint)e != (nint)other)
 		{
-			dlh((ATL.cb*)((nint)e + 12), (ATL.cb*)((nint)other + 12));
-			dlh((ATL.cb*)((nint)e + 16), (ATL.cb*)((nint)other + 16));
-			dlh((ATL.cb*)((nint)e + 20), (ATL.cb*)((nint)other + 20));
+			dlh((ATL.TextHandle*)((nint)e + 12), (ATL.TextHandle*)((nint)other + 12));
+			dlh((ATL.TextHandle*)((nint)e + 16), (ATL.TextHandle*)((nint)other + 16));
+			dlh((ATL.TextHandle*)((nint)e + 20), (ATL.TextHandle*)((nint)other + 20));
 			*(int*)((nint)e + 24) = *(int*)((nint)other + 24);
 		}
 		return e;
@@ -670,9 +670,9 @@ internal partial class Module1
 	{
 		if ((nint)e != (nint)other)
 		{
-			dlh((ATL.cb*)((nint)e + 12), (ATL.cb*)((nint)other + 12));
-			dlh((ATL.cb*)((nint)e + 16), (ATL.cb*)((nint)other + 16));
-			dlh((ATL.cb*)((nint)e + 20), (ATL.cb*)((nint)other + 20));
+			dlh((ATL.TextHandle*)((nint)e + 12), (ATL.TextHandle*)((nint)other + 12));
+			dlh((ATL.TextHandle*)((nint)e + 16), (ATL.TextHandle*)((nint)other + 16));
+			dlh((ATL.TextHandle*)((nint)e + 20), (ATL.TextHandle*)((nint)other + 20));
 			*(int*)((nint)e + 24) = *(int*)((nint)other + 24);
 		}
 		return e;
@@ -682,9 +682,9 @@ internal partial class Module1
 	{
 		if ((nint)e != (nint)other)
 		{
-			dlh((ATL.cb*)((nint)e + 12), (ATL.cb*)((nint)other + 12));
-			dlh((ATL.cb*)((nint)e + 16), (ATL.cb*)((nint)other + 16));
-			dlh((ATL.cb*)((nint)e + 20), (ATL.cb*)((nint)other + 20));
+			dlh((ATL.TextHandle*)((nint)e + 12), (ATL.TextHandle*)((nint)other + 12));
+			dlh((ATL.TextHandle*)((nint)e + 16), (ATL.TextHandle*)((nint)other + 16));
+			dlh((ATL.TextHandle*)((nint)e + 20), (ATL.TextHandle*)((nint)other + 20));
 			*(int*)((nint)e + 24) = *(int*)((nint)other + 24);
 		}
 		return e;
@@ -726,7 +726,7 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void dbr(CWSocket* e, std.z* i)
+	internal unsafe static void dbr(CWSocket* e, std.CopyableBlock* i)
 	{
 		// The return value of send is ignored, so a partial or failed send goes unreported.
 		send((uint)(*(int*)((nint)e + 4)), dkv(i), (int)dxz(i), 0);
@@ -753,7 +753,7 @@ internal partial class Module1
 
 	internal unsafe static CSerialPortHandle* dco(CSerialPortHandle* e, CSerialPortHandle* i)
 	{
-		dlh((ATL.cb*)((nint)e + 12), (ATL.cb*)((nint)i + 12));
+		dlh((ATL.TextHandle*)((nint)e + 12), (ATL.TextHandle*)((nint)i + 12));
 		CSerialPortHandle* target = (CSerialPortHandle*)((nint)e + 16);
 		// The 1000-byte block from offset 16 is copied one byte at a time through the distance
 		// between the two objects, keeping the same offset in each.
@@ -766,13 +766,13 @@ internal partial class Module1
 			remaining -= 1u;
 		}
 		while (remaining > 0u);
-		dlh((ATL.cb*)((nint)e + 1016), (ATL.cb*)((nint)i + 1016));
-		dlh((ATL.cb*)((nint)e + 1020), (ATL.cb*)((nint)i + 1020));
-		dlh((ATL.cb*)((nint)e + 1024), (ATL.cb*)((nint)i + 1024));
-		dlh((ATL.cb*)((nint)e + 1028), (ATL.cb*)((nint)i + 1028));
-		dlh((ATL.cb*)((nint)e + 1032), (ATL.cb*)((nint)i + 1032));
-		dlh((ATL.cb*)((nint)e + 1036), (ATL.cb*)((nint)i + 1036));
-		dlh((ATL.cb*)((nint)e + 1040), (ATL.cb*)((nint)i + 1040));
+		dlh((ATL.TextHandle*)((nint)e + 1016), (ATL.TextHandle*)((nint)i + 1016));
+		dlh((ATL.TextHandle*)((nint)e + 1020), (ATL.TextHandle*)((nint)i + 1020));
+		dlh((ATL.TextHandle*)((nint)e + 1024), (ATL.TextHandle*)((nint)i + 1024));
+		dlh((ATL.TextHandle*)((nint)e + 1028), (ATL.TextHandle*)((nint)i + 1028));
+		dlh((ATL.TextHandle*)((nint)e + 1032), (ATL.TextHandle*)((nint)i + 1032));
+		dlh((ATL.TextHandle*)((nint)e + 1036), (ATL.TextHandle*)((nint)i + 1036));
+		dlh((ATL.TextHandle*)((nint)e + 1040), (ATL.TextHandle*)((nint)i + 1040));
 		*(int*)((nint)e + 1044) = *(int*)((nint)i + 1044);
 		*(int*)((nint)e + 1048) = *(int*)((nint)i + 1048);
 		return e;
@@ -789,39 +789,39 @@ internal partial class Module1
 		return (CIniFile.section*)((int)(_Pos * 72u) + *(int*)((nint)e + 12));
 	}
 
-	internal unsafe static std.z* ddr(std.z* _First, std.z* _Last, std.z* _Dest)
+	internal unsafe static std.CopyableBlock* ddr(std.CopyableBlock* _First, std.CopyableBlock* _Last, std.CopyableBlock* _Dest)
 	{
 		// Copies forward over 28-byte elements, so the destination may overlap only if it starts
 		// before the source. It returns the end of the destination: 3 items from Dest give
 		// Dest+84.
-		std.z* result = (std.z*)(((nint)_Last - (nint)_First) / 28 * 28 + (nint)_Dest);
-		std.z* current = _First;
+		std.CopyableBlock* result = (std.CopyableBlock*)(((nint)_Last - (nint)_First) / 28 * 28 + (nint)_Dest);
+		std.CopyableBlock* current = _First;
 		if (_First != _Last)
 		{
-			std.z* offset = (std.z*)((nint)_Dest - (nint)_First);
+			std.CopyableBlock* offset = (std.CopyableBlock*)((nint)_Dest - (nint)_First);
 			do
 			{
-				dps((std.z*)((nint)offset + (nint)current), current);
-				current = (std.z*)((nint)current + 28);
+				dps((std.CopyableBlock*)((nint)offset + (nint)current), current);
+				current = (std.CopyableBlock*)((nint)current + 28);
 			}
 			while (current != _Last);
 		}
 		return result;
 	}
 
-	internal unsafe static std.z* ddu(std.z* _First, std.z* _Last, std.z* _Dest)
+	internal unsafe static std.CopyableBlock* ddu(std.CopyableBlock* _First, std.CopyableBlock* _Last, std.CopyableBlock* _Dest)
 	{
 		// Copies backward from the last element, so the destination may overlap the source's tail.
 		// It returns the start of the destination range.
-		std.z* result = (std.z*)((nint)_Dest - ((nint)_Last - (nint)_First) / 28 * 28);
-		std.z* current = _Last;
+		std.CopyableBlock* result = (std.CopyableBlock*)((nint)_Dest - ((nint)_Last - (nint)_First) / 28 * 28);
+		std.CopyableBlock* current = _Last;
 		if (_First != _Last)
 		{
-			std.z* offset = (std.z*)((nint)_Dest - (nint)_Last);
+			std.CopyableBlock* offset = (std.CopyableBlock*)((nint)_Dest - (nint)_Last);
 			do
 			{
-				current = (std.z*)((nint)current - 28);
-				dyr((std.z*)((nint)offset + (nint)current), current);
+				current = (std.CopyableBlock*)((nint)current - 28);
+				dyr((std.CopyableBlock*)((nint)offset + (nint)current), current);
 			}
 			while (current != _First);
 		}
@@ -846,19 +846,19 @@ internal partial class Module1
 				int count = (last - first) / 28;
 				if ((uint)rightCount <= (uint)count)
 				{
-					std.z* newLast = ddr((std.z*)rightFirst, (std.z*)rightLast, (std.z*)first);
-					std.z* oldLast = *(std.z**)((nint)e + 16);
-					std.z* item = newLast;
+					std.CopyableBlock* newLast = ddr((std.CopyableBlock*)rightFirst, (std.CopyableBlock*)rightLast, (std.CopyableBlock*)first);
+					std.CopyableBlock* oldLast = (std.CopyableBlock*)(*(int*)((nint)e + 16));
+					std.CopyableBlock* item = newLast;
 					if (newLast != oldLast)
 					{
 						do
 						{
 							dku(item);
-							item = (std.z*)((nint)item + 28);
+							item = (std.CopyableBlock*)((nint)item + 28);
 						}
 						while (item != oldLast);
 					}
-					*(std.z**)((nint)e + 16) = (std.z*)((*(int*)((nint)_Right + 16) - *(int*)((nint)_Right + 12)) / 28 * 28 + *(int*)((nint)e + 12));
+					*(int*)((nint)e + 16) = (*(int*)((nint)_Right + 16) - *(int*)((nint)_Right + 12)) / 28 * 28 + *(int*)((nint)e + 12);
 				}
 				else
 				{
@@ -874,22 +874,22 @@ internal partial class Module1
 					if ((uint)rightCount <= (uint)capacity)
 					{
 						int source = *(int*)((nint)_Right + 12);
-						std.z* sourceMiddle = (std.z*)(count * 28 + source);
-						ddr((std.z*)source, sourceMiddle, (std.z*)first);
+						std.CopyableBlock* sourceMiddle = (std.CopyableBlock*)(count * 28 + source);
+						ddr((std.CopyableBlock*)source, sourceMiddle, (std.CopyableBlock*)first);
 						*(int*)((nint)e + 16) = dee(e, (int)sourceMiddle, *(int*)((nint)_Right + 16), *(int*)((nint)e + 16));
 					}
 					else
 					{
 						if (first != 0)
 						{
-							std.z* end = (std.z*)last;
-							std.z* current = (std.z*)first;
+							std.CopyableBlock* end = (std.CopyableBlock*)last;
+							std.CopyableBlock* current = (std.CopyableBlock*)first;
 							if (current != end)
 							{
 								do
 								{
 									dku(current);
-									current = (std.z*)((nint)current + 28);
+									current = (std.CopyableBlock*)((nint)current + 28);
 								}
 								while (current != end);
 							}

@@ -9,106 +9,6 @@ using Microsoft.VisualC;
 
 internal partial class Module1
 {
-	[DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
-	[SuppressUnmanagedCodeSecurity]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
-	public static extern unsafe int CloseHandle(void* p0);
-
-	[DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
-	[SuppressUnmanagedCodeSecurity]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
-	public static extern unsafe sbyte* GetStringBuffer(cd* p0);
-
-	[DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
-	[SuppressUnmanagedCodeSecurity]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
-	public static extern unsafe void DestroyWindowHandle(CWnd* p0);
-
-	[DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
-	[SuppressUnmanagedCodeSecurity]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
-	public static extern unsafe int InitializeWindow(CWnd* p0);
-
-	[DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
-	[SuppressUnmanagedCodeSecurity]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
-	public static extern unsafe int atoi(sbyte* p0);
-
-	[DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
-	[SuppressUnmanagedCodeSecurity]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
-	public static extern uint GetLastError();
-
-	[DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
-	[SuppressUnmanagedCodeSecurity]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
-	public static extern void AfxThrowInvalidArgException();
-
-	[DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
-	[SuppressUnmanagedCodeSecurity]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
-	public static extern unsafe int PostMessageA(HWND__* p0, uint p1, uint p2, int p3);
-
-	[DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
-	[SuppressUnmanagedCodeSecurity]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
-	public static extern unsafe CRuntimeClass* GetSeasBaseRuntimeClass();
-
-	[DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
-	[SuppressUnmanagedCodeSecurity]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
-	public static extern unsafe sbyte* GetStringChars(cd* p0);
-
-	[DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
-	[SuppressUnmanagedCodeSecurity]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
-	public static extern unsafe uint ReadArchiveBytes(CArchive* p0, void* p1, uint p2);
-
-	[DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
-	[SuppressUnmanagedCodeSecurity]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
-	public static extern unsafe void WriteArchiveBytes(CArchive* p0, void* p1, uint p2);
-
-	[DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
-	[SuppressUnmanagedCodeSecurity]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
-	public static extern unsafe uint ReadArchiveCount(CArchive* p0);
-
-	[DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
-	[SuppressUnmanagedCodeSecurity]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
-	public static extern unsafe void WriteArchiveCount(CArchive* p0, uint p1);
-
-	[DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
-	[SuppressUnmanagedCodeSecurity]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
-	public static extern unsafe int SendWindowMessage(CWnd* p0, uint p1, uint p2, uint p3);
-
-	[DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
-	[SuppressUnmanagedCodeSecurity]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
-	public static extern unsafe HINSTANCE__* GetModuleHandleA(sbyte* p0);
-
-	[DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
-	[SuppressUnmanagedCodeSecurity]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
-	public static extern unsafe HINSTANCE__* LoadLibraryA(sbyte* p0);
-
-	[DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
-	[SuppressUnmanagedCodeSecurity]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
-	public static extern unsafe void AfxThrowArchiveException(int p0, sbyte* p1);
-
-	[DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
-	[SuppressUnmanagedCodeSecurity]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
-	public static extern unsafe CRuntimeClass* GetSerialClassInfo();
-
-	[DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
-	[SuppressUnmanagedCodeSecurity]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
-	public static extern unsafe void* CreateFileA(sbyte* p0, uint p1, uint p2, _SECURITY_ATTRIBUTES* p3, uint p4, uint p5, void* p6);
-
 	/// <summary>
 	/// Copies 72-byte sections from the end toward the start, so a destination that overlaps the
 	/// source further right is not overwritten before it is read. Each section is copied as three
@@ -180,11 +80,11 @@ internal partial class Module1
 		if (*(int*)((byte*)wrapper + 4) == 0)
 		{
 			cd* ptr = (cd*)((byte*)wrapper + 12);
-			HINSTANCE__* ptr2 = GetModuleHandleA(Module1.GetStringChars(ptr));
+			HINSTANCE__* ptr2 = GetModuleHandleA(Module1.dlw(ptr));
 			*(int*)((byte*)wrapper + 4) = (int)ptr2;
 			if (ptr2 == null)
 			{
-				HINSTANCE__* ptr3 = LoadLibraryA(Module1.GetStringChars(ptr));
+				HINSTANCE__* ptr3 = LoadLibraryA(Module1.dlw(ptr));
 				*(int*)((byte*)wrapper + 4) = (int)ptr3;
 				int num;
 				if (ptr3 == null)
@@ -229,7 +129,7 @@ internal partial class Module1
 
 	internal static unsafe void OnDestroyTab(CSeasTabCtrl* tabCtrl)
 	{
-		Module1.DestroyWindowHandle((CWnd*)tabCtrl);
+		Module1.dpx((CWnd*)tabCtrl);
 		Module1.SendWindowMessage((CWnd*)tabCtrl, 0u, 8192u, 0u);
 	}
 

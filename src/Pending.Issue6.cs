@@ -1,0 +1,8 @@
+// Members not written yet, each throwing until its issue is resolved.
+using System;
+
+internal partial class Module1
+{
+    internal static unsafe void cfi(CSendCommandThraneAndThraneThread* e) => throw new NotImplementedException("issue 6");
+    internal static unsafe uint cfc(CSendCommandIridiumThread* e) => throw new NotImplementedException("issue 6");
+}

@@ -1,0 +1,46 @@
+// The program's own native classes, declared as opaque blocks of the original 32-bit layout.
+using System.Runtime.InteropServices;
+
+[StructLayout(LayoutKind.Sequential, Size = 256)] internal struct CSeasTransceiverInterfaceApp { }
+[StructLayout(LayoutKind.Sequential, Size = 256)] internal struct CAmverSeasApp { }
+[StructLayout(LayoutKind.Sequential, Size = 11900)] internal struct CSeasTransceiverInterfaceDoc { }
+[StructLayout(LayoutKind.Sequential, Size = 5772)] internal struct CSeasTransceiverInterfaceView { }
+[StructLayout(LayoutKind.Sequential, Size = 256)] internal struct CMainFrame { }
+[StructLayout(LayoutKind.Sequential, Size = 168)] internal struct CSeasStatusBar { }
+[StructLayout(LayoutKind.Sequential, Size = 96)] internal struct CSeasTabCtrl { }
+[StructLayout(LayoutKind.Sequential, Size = 3208)] internal struct CReceiverDlg { }
+[StructLayout(LayoutKind.Sequential, Size = 2008)] internal struct CTransmitterDlg { }
+[StructLayout(LayoutKind.Sequential, Size = 380)] internal struct CAboutDlg { }
+[StructLayout(LayoutKind.Sequential, Size = 12)] internal struct CApplicationException { }
+[StructLayout(LayoutKind.Sequential, Size = 28)] internal struct CArchiveGpsDataThread { }
+[StructLayout(LayoutKind.Sequential, Size = 28)] internal struct COpenNmeaSerialPortThread { }
+[StructLayout(LayoutKind.Sequential, Size = 24)] internal struct CReadNmeaSerialPortThread { }
+[StructLayout(LayoutKind.Sequential, Size = 32)] internal struct COpenIridiumSerialPortThread { }
+[StructLayout(LayoutKind.Sequential, Size = 24)] internal struct CReadIridiumSerialPortThread { }
+[StructLayout(LayoutKind.Sequential, Size = 32)] internal struct COpenThraneAndThraneSerialPortThread { }
+[StructLayout(LayoutKind.Sequential, Size = 24)] internal struct CReadThraneAndThraneSerialPortThread { }
+[StructLayout(LayoutKind.Sequential, Size = 56)] internal struct COpenOutSerialPortThread { }
+[StructLayout(LayoutKind.Sequential, Size = 20)] internal struct CSendCommandIridiumThread { }
+[StructLayout(LayoutKind.Sequential, Size = 20)] internal struct CSendCommandThraneAndThraneThread { }
+[StructLayout(LayoutKind.Sequential, Size = 32)] internal struct CSendToSocketThread { }
+[StructLayout(LayoutKind.Sequential, Size = 196)] internal struct CGpsData { }
+[StructLayout(LayoutKind.Sequential, Size = 72)] internal struct CGpsPosition { }
+[StructLayout(LayoutKind.Sequential, Size = 28)] internal struct CGpsLatitude { }
+[StructLayout(LayoutKind.Sequential, Size = 28)] internal struct CGpsLongitude { }
+[StructLayout(LayoutKind.Sequential, Size = 28)] internal struct CGpsDate { }
+[StructLayout(LayoutKind.Sequential, Size = 28)] internal struct CGpsTime { }
+[StructLayout(LayoutKind.Sequential, Size = 24)] internal struct CSpeed { }
+[StructLayout(LayoutKind.Sequential, Size = 20)] internal struct CCourse { }
+[StructLayout(LayoutKind.Sequential, Size = 4)] internal struct hp { }
+[StructLayout(LayoutKind.Sequential, Size = 4)] internal struct hq { }
+[StructLayout(LayoutKind.Sequential, Size = 52)] internal struct CSharedMemory { }
+[StructLayout(LayoutKind.Sequential, Size = 16)] internal struct CWSocket { }
+[StructLayout(LayoutKind.Sequential, Size = 16)] internal struct CWSocketClient { }
+[StructLayout(LayoutKind.Sequential, Size = 16)] internal struct CWSocketServer { }
+[StructLayout(LayoutKind.Sequential, Size = 12)] internal struct CWSocketException { }
+[StructLayout(LayoutKind.Sequential, Size = 1052)] internal struct CSerialPortHandle { }
+[StructLayout(LayoutKind.Sequential, Size = 12)] internal struct CSQLiteDataProvider { }
+[StructLayout(LayoutKind.Sequential, Size = 12)] internal struct CIridiumSmsServiceDataProvider { }
+[StructLayout(LayoutKind.Sequential, Size = 16)] internal struct CCurrentUserRegistry { }
+[StructLayout(LayoutKind.Sequential, Size = 16)] internal struct CIridiumFtpRegistry { }
+[StructLayout(LayoutKind.Sequential, Size = 16)] internal struct CDllIsolationWrapperBase { }

@@ -1,0 +1,119 @@
+// Stand-in for the C++ standard library containers of the original: std::string (28 bytes, the
+// characters at +4, size +20, capacity +24) and vectors (first +12, last +16, end +20).
+using System;
+
+internal partial class Module1
+{
+    internal static unsafe string StdStr(std.CopyableBlock* s) => Str(dkv(s));
+
+    internal static unsafe void SetStdStr(std.CopyableBlock* s, string value)
+    {
+        sbyte* chars = Sz(value);
+        free(*(int*)((nint)s + 4));
+        *(int*)((nint)s + 4) = (int)chars;
+        *(int*)((nint)s + 20) = (int)strlen(chars);
+        *(int*)((nint)s + 24) = *(int*)((nint)s + 20);
+    }
+
+    internal static unsafe void dkt(std.CopyableBlock* target, std.CopyableBlock* source)
+    {
+        *(int*)((nint)target + 4) = 0;
+        SetStdStr(target, StdStr(source));
+    }
+
+    internal static unsafe void dku(std.CopyableBlock* s)
+    {
+        free(*(int*)((nint)s + 4));
+        *(int*)((nint)s + 4) = 0;
+        *(int*)((nint)s + 20) = 0;
+    }
+
+    internal static unsafe sbyte* dkv(std.CopyableBlock* s) => *(int*)((nint)s + 4) == 0 ? emptyChars : (sbyte*)(nint)(*(int*)((nint)s + 4));
+
+    internal static unsafe uint dxz(std.CopyableBlock* s) => (uint)(*(int*)((nint)s + 20));
+
+    internal static unsafe void dps(std.CopyableBlock* target, std.CopyableBlock* source)
+    {
+        if (target != source)
+        {
+            SetStdStr(target, StdStr(source));
+        }
+    }
+
+    internal static unsafe void dyr(std.CopyableBlock* target, std.CopyableBlock* source) => dps(target, source);
+
+    /// <summary>Allocates room for count elements of size bytes; false for none.</summary>
+    private static unsafe bool Buy(void* v, uint count, int size)
+    {
+        if (count == 0)
+        {
+            return false;
+        }
+        int first = (int)@new(count * (uint)size);
+        *(int*)((nint)v + 12) = first;
+        *(int*)((nint)v + 16) = first;
+        *(int*)((nint)v + 20) = first + (int)count * size;
+        return true;
+    }
+
+    internal static unsafe bool bus(std.ce* v, uint count) => Buy(v, count, 28);
+
+    internal static unsafe bool bww(std.ea* v, uint count) => Buy(v, count, 4);
+
+    internal static unsafe void ddh(std.ce* v)
+    {
+        for (int i = *(int*)((nint)v + 12); i != *(int*)((nint)v + 16); i += 28)
+        {
+            dku((std.CopyableBlock*)(nint)i);
+        }
+        *(int*)((nint)v + 16) = *(int*)((nint)v + 12);
+    }
+
+    internal static unsafe void cwc(std.ea* v)
+    {
+        for (int i = *(int*)((nint)v + 12); i != *(int*)((nint)v + 16); i += 4)
+        {
+            dlg((ATL.TextHandle*)(nint)i);
+        }
+        *(int*)((nint)v + 16) = *(int*)((nint)v + 12);
+    }
+
+    internal static unsafe int dee(std.ce* v, int first, int last, int dest)
+    {
+        for (; first != last; first += 28, dest += 28)
+        {
+            dkt((std.CopyableBlock*)(nint)dest, (std.CopyableBlock*)(nint)first);
+        }
+        return dest;
+    }
+
+    internal static unsafe int cwd(std.ea* v, int first, int last, int dest)
+    {
+        for (; first != last; first += 4, dest += 4)
+        {
+            dlf((ATL.TextHandle*)(nint)dest, (ATL.TextHandle*)(nint)first);
+        }
+        return dest;
+    }
+
+    internal static unsafe ATL.TextHandle* bxh(ATL.TextHandle* first, ATL.TextHandle* last, ATL.TextHandle* dest)
+    {
+        for (; first != last; first++, dest++)
+        {
+            dlh(dest, first);
+        }
+        return dest;
+    }
+
+    /// <summary>The INI section's destructor: its three vectors of strings, last first.</summary>
+    internal static unsafe void bvk(CIniFile.section* section)
+    {
+        for (int part = 48; part >= 0; part -= 24)
+        {
+            std.ce* v = (std.ce*)((nint)section + part);
+            ddh(v);
+            delete(*(int*)((nint)v + 12));
+            *(int*)((nint)v + 12) = *(int*)((nint)v + 16) = *(int*)((nint)v + 20) = 0;
+        }
+    }
+}

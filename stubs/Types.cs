@@ -1,0 +1,62 @@
+// Stand-in declarations of the outside native types (MFC, Win32, ATL, the C++ standard library,
+// the serial-port library): opaque blocks of the original 32-bit layout.
+using System.Runtime.InteropServices;
+
+[StructLayout(LayoutKind.Sequential, Size = 84)] internal struct CWnd { }
+[StructLayout(LayoutKind.Sequential, Size = 84)] internal struct CFrameWnd { }
+[StructLayout(LayoutKind.Sequential, Size = 84)] internal struct CView { }
+[StructLayout(LayoutKind.Sequential, Size = 80)] internal struct CDocument { }
+[StructLayout(LayoutKind.Sequential, Size = 64)] internal struct CWinApp { }
+[StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CObject { }
+[StructLayout(LayoutKind.Sequential, Size = 8)] internal struct CDC { }
+[StructLayout(LayoutKind.Sequential, Size = 8)] internal struct CPrintInfo { }
+[StructLayout(LayoutKind.Sequential, Size = 32)] internal struct CArchive { }
+[StructLayout(LayoutKind.Sequential, Size = 8)] internal struct CDataExchange { }
+[StructLayout(LayoutKind.Sequential, Size = 24)] internal struct CRuntimeClass { }
+[StructLayout(LayoutKind.Sequential, Size = 8)] internal struct AFX_MSGMAP { }
+[StructLayout(LayoutKind.Sequential, Size = 20)] internal struct eo { }
+[StructLayout(LayoutKind.Sequential, Size = 48)] internal struct tagCREATESTRUCTA { }
+[StructLayout(LayoutKind.Sequential, Size = 4)] internal struct HWND__ { }
+[StructLayout(LayoutKind.Sequential, Size = 4)] internal struct HINSTANCE__ { }
+[StructLayout(LayoutKind.Sequential, Size = 12)] internal struct _SECURITY_ATTRIBUTES { }
+[StructLayout(LayoutKind.Sequential, Size = 4)] internal struct d { }
+namespace a
+{
+    [StructLayout(LayoutKind.Sequential, Size = 1024)] internal struct gh { }
+    [StructLayout(LayoutKind.Sequential, Size = 256)] internal struct gl { }
+}
+namespace ATL
+{
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct cd { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct he { [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct MatchGroup { } }
+    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct hf { [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct INSTRUCTION { } }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct hi { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct hj { }
+    [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct ic { }
+    [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct id { }
+}
+namespace std
+{
+    [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct ce { }
+    [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct cf { }
+    [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct ea { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct hs { }
+    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct forward_iterator_tag { }
+    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct _Nonscalar_ptr_iterator_tag { }
+    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct _Range_checked_iterator_tag { }
+}
+[StructLayout(LayoutKind.Sequential, Size = 32)]
+internal struct CSerial
+{
+    internal enum EBaudrate { EBaudUnknown = -1 }
+    internal enum EDataBits { EDataUnknown = -1 }
+    internal enum EParity { EParUnknown = -1, EParNone = 0, EParOdd = 1, EParEven = 2, EParMark = 3, EParSpace = 4 }
+    internal enum EStopBits { EStopUnknown = -1, EStop1 = 0, EStop1_5 = 1, EStop2 = 2 }
+    internal enum EHandshake { EHandshakeUnknown = -1, EHandshakeOff = 0, EHandshakeHardware = 1, EHandshakeSoftware = 2 }
+    internal enum EPort { EPortUnknownError = -1, EPortAvailable = 0, EPortNotAvailable = 1, EPortInUse = 2 }
+    internal enum EEvent { EEventNone = 0, EEventRecv = 1, EEventSend = 4 }
+    internal enum EError { EErrorUnknown = 0 }
+}
+[StructLayout(LayoutKind.Sequential, Size = 44)] internal struct CSerialEx { }
+[StructLayout(LayoutKind.Sequential, Size = 56)] internal struct CSerialWnd { }
+[StructLayout(LayoutKind.Sequential, Size = 56)] internal struct CSerialMFC { }
