@@ -7,4 +7,7 @@ internal partial class Module1
     internal static unsafe void djw(CSerialWnd* e) => throw new NotImplementedException("issue 4");
     internal static unsafe uint djs(CSerialEx* e) => throw new NotImplementedException("issue 4");
     internal static unsafe int djp(CSerialEx* e) => throw new NotImplementedException("issue 4");
+    internal static unsafe void GpsPortOpen(CSeasTransceiverInterfaceDoc* doc) => throw new NotImplementedException("issue 4");
+    internal static unsafe void GpsPortClose(CSeasTransceiverInterfaceDoc* doc) => throw new NotImplementedException("issue 4");
+    internal static unsafe void OnGpsSerialEvent(CSeasTransceiverInterfaceDoc* doc, uint wParam) => throw new NotImplementedException("issue 4");
 }

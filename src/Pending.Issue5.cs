@@ -23,4 +23,7 @@ internal partial class Module1
     internal static unsafe void bxv(COpenIridiumSerialPortThread* e, uint timeout) => throw new NotImplementedException("issue 5");
     internal static unsafe void bzp(CReadIridiumSerialPortThread* e, uint timeout) => throw new NotImplementedException("issue 5");
     internal static unsafe void byr(COpenOutSerialPortThread* e, uint timeout) => throw new NotImplementedException("issue 5");
+    internal static unsafe void HandOverRawData(CSeasTransceiverInterfaceDoc* doc, string text) => throw new NotImplementedException("issue 5");
+    internal static unsafe void StartForwarding(CSeasTransceiverInterfaceDoc* doc) => throw new NotImplementedException("issue 5");
+    internal static unsafe void StopForwarding(CSeasTransceiverInterfaceDoc* doc) => throw new NotImplementedException("issue 5");
 }
