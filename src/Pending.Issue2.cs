@@ -49,5 +49,6 @@ internal partial class Module1
     internal static unsafe void css(CSeasTransceiverInterfaceView* e) => throw new NotImplementedException("issue 2");
     internal const uint WM_SERIAL = 0x8001;
     internal static unsafe CSeasTransceiverInterfaceDoc* theDocument;
-    internal static void SetMessageText(string text) => throw new NotImplementedException("issue 2");
+    internal static string messageText;
+    internal static void SetMessageText(string text) => messageText = text;
 }
