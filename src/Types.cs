@@ -9,7 +9,7 @@ using System.Runtime.InteropServices;
 [StructLayout(LayoutKind.Sequential, Size = 168)] internal struct CSeasStatusBar { }
 [StructLayout(LayoutKind.Sequential, Size = 96)] internal struct CSeasTabCtrl { }
 [StructLayout(LayoutKind.Sequential, Size = 3208)] internal struct CReceiverDlg { }
-[StructLayout(LayoutKind.Sequential, Size = 2008)] internal struct CTransmitterDlg { }
+[StructLayout(LayoutKind.Sequential, Size = 2012)] internal struct CTransmitterDlg { }
 [StructLayout(LayoutKind.Sequential, Size = 380)] internal struct CAboutDlg { }
 [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct CApplicationException { }
 [StructLayout(LayoutKind.Sequential, Size = 28)] internal struct CArchiveGpsDataThread { }

@@ -1,0 +1,90 @@
+// The Transmitter page (CTransmitterDlg): the out port's six settings, the remote computer's
+// host and port, and forwarding. The document is at +2008.
+internal partial class Module1
+{
+    private static int transmitterVtable, transmitterMap;
+
+    internal static unsafe CTransmitterDlg* CTransmitterDlg(CTransmitterDlg* e)
+    {
+        if (transmitterVtable == 0)
+        {
+            transmitterVtable = MakeVtable((VtMessageMap, (nint)(delegate*<CTransmitterDlg*, AFX_MSGMAP*>)&cfx),
+                (VtDataExchange, (nint)(delegate*<CTransmitterDlg*, CDataExchange*, void>)&cfw),
+                (VtInitDialog, (nint)(delegate*<CTransmitterDlg*, int>)&TransmitterInitDialog),
+                (VtRuntimeClass, (nint)(delegate*<CRuntimeClass*>)&cfr));
+        }
+        *(int*)e = transmitterVtable;
+        return e;
+    }
+
+    internal static unsafe AFX_MSGMAP* cfy()
+    {
+        if (transmitterMap == 0)
+        {
+            transmitterMap = (int)MessageMap((WM_COMMAND, BN_CLICKED, 1053, SigVoid, (nint)(delegate*<CTransmitterDlg*, void>)&cgs),
+                (WM_COMMAND, BN_CLICKED, 1062, SigVoid, (nint)(delegate*<CTransmitterDlg*, void>)&OnOutPortUse),
+                (WM_COMMAND, BN_CLICKED, 1061, SigVoid, (nint)(delegate*<CTransmitterDlg*, void>)&OnForwarding),
+                (WM_COMMAND, CBN_SELCHANGE, 1063, SigVoid, (nint)(delegate*<CTransmitterDlg*, void>)&cgt),
+                (WM_COMMAND, CBN_SELCHANGE, 1064, SigVoid, (nint)(delegate*<CTransmitterDlg*, void>)&cgu),
+                (WM_COMMAND, CBN_SELCHANGE, 1065, SigVoid, (nint)(delegate*<CTransmitterDlg*, void>)&cgv),
+                (WM_COMMAND, CBN_SELCHANGE, 1066, SigVoid, (nint)(delegate*<CTransmitterDlg*, void>)&cgw),
+                (WM_COMMAND, CBN_SELCHANGE, 1067, SigVoid, (nint)(delegate*<CTransmitterDlg*, void>)&cgx),
+                (WM_COMMAND, CBN_SELCHANGE, 1068, SigVoid, (nint)(delegate*<CTransmitterDlg*, void>)&cgy));
+        }
+        return (AFX_MSGMAP*)(nint)transmitterMap;
+    }
+
+    private static unsafe CSeasTransceiverInterfaceDoc* TransmitterDocument(CTransmitterDlg* e) => (CSeasTransceiverInterfaceDoc*)(nint)(*(int*)((nint)e + 2008));
+
+    internal static unsafe int TransmitterInitDialog(CTransmitterDlg* e)
+    {
+        dpw((CWnd*)e, 0);
+        FillSettingColumn(e, 540, 84, 3);
+        cgd(e, (int*)((nint)e + 116));
+        cgb(e);
+        return 1;
+    }
+
+    /// <summary>1062 turns the out port's column on and off.</summary>
+    internal static unsafe void OnOutPortUse(CTransmitterDlg* e)
+    {
+        dpw((CWnd*)e, 1);
+        cgd(e, (int*)((nint)e + 116));
+        *(int*)((nint)TransmitterDocument(e) + 10828) = *(int*)((nint)e + 116);
+    }
+
+    /// <summary>The forwarding check: refused, with the value as it was, while the port is not a number.</summary>
+    internal static unsafe void OnForwarding(CTransmitterDlg* e)
+    {
+        if (dpw((CWnd*)e, 1) != 0)
+        {
+            cgn(e);
+            cgo(e);
+        }
+    }
+
+    /// <summary>The out port's six settings go to the document.</summary>
+    internal static unsafe void cgb(CTransmitterDlg* e) => SettingColumnToDocument(e, 540, 84, TransmitterDocument(e), 172);
+
+    /// <summary>The remote computer's host and port go to the document.</summary>
+    internal static unsafe void cgn(CTransmitterDlg* e)
+    {
+        var doc = TransmitterDocument(e);
+        dlh((ATL.TextHandle*)((nint)doc + 196), (ATL.TextHandle*)((nint)e + 888));
+        *(int*)((nint)doc + 200) = *(int*)((nint)e + 976);
+    }
+
+    /// <summary>Forwarding follows the check box 1061.</summary>
+    internal static unsafe void cgo(CTransmitterDlg* e)
+    {
+        var doc = TransmitterDocument(e);
+        if (*(int*)((nint)e + 800) != 0 && *(int*)((nint)doc + 92) == 0)
+        {
+            StartForwarding(doc);
+        }
+        else if (*(int*)((nint)e + 800) == 0 && *(int*)((nint)doc + 92) != 0)
+        {
+            StopForwarding(doc);
+        }
+    }
+}
