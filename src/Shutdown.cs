@@ -1,0 +1,80 @@
+// The document's close steps that clg calls, the workers' stop functions and the release of a
+// command thread's link to its channel block.
+internal partial class Module1
+{
+    /// <summary>Every worker: sets the stop flag at +0, waits for the thread at +4, closes and
+    /// zeroes its handle; nothing to do when no thread runs.</summary>
+    private static unsafe void StopWorker(void* t, uint timeout)
+    {
+        int handle = *(int*)((nint)t + 4);
+        if (handle == 0)
+        {
+            return;
+        }
+        *(int*)t = 1;
+        WaitForSingleObject((uint)handle, timeout);
+        CloseHandle(handle);
+        *(int*)((nint)t + 4) = 0;
+    }
+
+    internal static unsafe void bug(CArchiveGpsDataThread* e, uint timeout) => StopWorker(e, timeout);
+
+    internal static unsafe void byk(COpenNmeaSerialPortThread* e, uint timeout) => StopWorker(e, timeout);
+
+    internal static unsafe void bzw(CReadNmeaSerialPortThread* e, uint timeout) => StopWorker(e, timeout);
+
+    internal static unsafe void byy(COpenThraneAndThraneSerialPortThread* e, uint timeout) => StopWorker(e, timeout);
+
+    internal static unsafe void cad(CReadThraneAndThraneSerialPortThread* e, uint timeout) => StopWorker(e, timeout);
+
+    internal static unsafe void bxv(COpenIridiumSerialPortThread* e, uint timeout) => StopWorker(e, timeout);
+
+    internal static unsafe void bzp(CReadIridiumSerialPortThread* e, uint timeout) => StopWorker(e, timeout);
+
+    internal static unsafe void byr(COpenOutSerialPortThread* e, uint timeout) => StopWorker(e, timeout);
+
+    internal static unsafe void clf(CSeasTransceiverInterfaceDoc* e)
+    {
+        if (*(int*)((nint)e + 96) != 0)
+        {
+            GpsPortClose(e);
+        }
+    }
+
+    internal static unsafe void clz(CSeasTransceiverInterfaceDoc* e) => StopForwarding(e);
+
+    /// <summary>After clg stopped the Iridium command thread: its link, then the port.</summary>
+    internal static unsafe void cma(CSeasTransceiverInterfaceDoc* e)
+    {
+        cez((CSendCommandIridiumThread*)((nint)e + 10424));
+        StopIridium(e);
+    }
+
+    internal static unsafe void cly(CSeasTransceiverInterfaceDoc* e)
+    {
+        cfe((CSendCommandThraneAndThraneThread*)((nint)e + 10444));
+        StopThraneAndThrane(e);
+    }
+
+    /// <summary>The out port holds no open port: it is only marked not in use.</summary>
+    internal static unsafe void cmb(CSeasTransceiverInterfaceDoc* e) => *(int*)((nint)e + 10828) = 0;
+
+    /// <summary>Releases a link {+0 block, +4 count}: at the last release the channel block
+    /// (its pending text CString at +0) and the count are freed; the link is zeroed.</summary>
+    internal static unsafe void bxy(RefCountedLink* e)
+    {
+        int* count = (int*)(nint)(*(int*)((nint)e + 4));
+        if (count != null && --*count == 0)
+        {
+            int block = *(int*)e;
+            if (block != 0)
+            {
+                dlg((ATL.TextHandle*)(nint)block);
+                free(block);
+            }
+            free(count);
+        }
+        *(int*)e = 0;
+        *(int*)((nint)e + 4) = 0;
+    }
+}

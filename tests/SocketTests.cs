@@ -1,0 +1,112 @@
+using System;
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+public unsafe class SocketTests
+{
+    // Until the document's constructor cjj is in the tree, a zeroed block of its size.
+    private static CSeasTransceiverInterfaceDoc* NewDoc(int port)
+    {
+        var doc = (CSeasTransceiverInterfaceDoc*)Module1.@new(11900);
+        Module1.SetCStr((ATL.TextHandle*)((nint)doc + 196), "127.0.0.1");
+        *(int*)((nint)doc + 200) = port;
+        return doc;
+    }
+
+    private static string Read(NetworkStream stream, int count)
+    {
+        var buffer = new byte[64];
+        var text = new StringBuilder();
+        int n;
+        while (text.Length < count && (n = stream.Read(buffer, 0, buffer.Length)) > 0)
+        {
+            text.Append(Encoding.ASCII.GetString(buffer, 0, n));
+        }
+        return text.ToString();
+    }
+
+    [Fact]
+    public void ForwardingSendsEachPieceOnceUntilStopped()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var doc = NewDoc(((IPEndPoint)listener.LocalEndpoint).Port);
+        Module1.StartForwarding(doc);
+        Assert.Equal(1, *(int*)((nint)doc + 92));
+        using (TcpClient remote = listener.AcceptTcpClient())
+        {
+            NetworkStream stream = remote.GetStream();
+            stream.ReadTimeout = 5000;
+            Module1.HandOverRawData(doc, "$GPGGA,1\r\n");
+            Assert.Equal("$GPGGA,1\r\n", Read(stream, 10));
+            Module1.HandOverRawData(doc, "$GPGGA,2\r\n");
+            Assert.Equal("$GPGGA,2\r\n", Read(stream, 10));
+            Module1.StopForwarding(doc);
+            Module1.HandOverRawData(doc, "$GPGGA,3\r\n");
+            Assert.Equal("", Read(stream, int.MaxValue));
+        }
+        listener.Stop();
+        Assert.Equal(0, *(int*)((nint)doc + 92));
+        Assert.Equal(0, *(int*)((nint)doc + 10688 + 4));
+        Assert.Equal("$GPGGA,3\r\n", Module1.CStr((ATL.TextHandle*)((nint)doc + 10684)));
+    }
+
+    [Fact]
+    public void RefusedPortIsToldAndForwardingStaysOff()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        var doc = NewDoc(port);
+        Module1.messageText = null;
+        Module1.StartForwarding(doc);
+        Assert.Contains("10061", Module1.messageText);
+        Assert.Equal(0, *(int*)((nint)doc + 92));
+        Module1.HandOverRawData(doc, "x");
+    }
+
+    private static uint Spin(void* worker)
+    {
+        while (*(int*)worker == 0)
+        {
+            Thread.Sleep(10);
+        }
+        return 0;
+    }
+
+    [Fact]
+    public void CloseStopsEveryWorkerPromptly()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var doc = NewDoc(((IPEndPoint)listener.LocalEndpoint).Port);
+        Module1.StartForwarding(doc);
+        int[] workers = { 10396, 10464, 10492, 10516, 10548, 10572, 10604, 10628 };
+        foreach (int at in workers)
+        {
+            *(int*)((nint)doc + at + 4) = Module1.CreateThread(&Spin, (void*)((nint)doc + at));
+        }
+        var clock = Stopwatch.StartNew();
+        try
+        {
+            Module1.clg(doc);
+        }
+        catch (NotImplementedException ex) when (ex.Message == "issue 2")
+        {
+            // CDocument::OnCloseDocument (dvg), the last step, is the MFC stand-in's.
+        }
+        Assert.InRange(clock.ElapsedMilliseconds, 0, 3000);
+        Assert.Equal(0, *(int*)((nint)doc + 92));
+        Assert.Equal(0, *(int*)((nint)doc + 10688 + 4));
+        foreach (int at in workers)
+        {
+            Assert.Equal(0, *(int*)((nint)doc + at + 4));
+        }
+        listener.Stop();
+    }
+}
