@@ -459,7 +459,7 @@ internal partial class Module1
             {
                 continue;
             }
-            string text = m.Groups[1].Value.Replace("&&", "&"), kind = m.Groups[3].Value, style = m.Groups[4].Value;
+            string text = m.Groups[1].Value, kind = m.Groups[3].Value, style = m.Groups[4].Value;
             int id = int.Parse(m.Groups[2].Value);
             int[] r = Enumerable.Range(5, 4).Select(i => int.Parse(m.Groups[i].Value)).ToArray();
             Control control;
@@ -476,7 +476,7 @@ internal partial class Module1
             }
             else if (kind == "Static")
             {
-                control = new Label();
+                control = new Label { AutoSize = true };
             }
             else if (style.Contains("BS_GROUPBOX"))
             {
@@ -499,17 +499,18 @@ internal partial class Module1
             control.Enabled = !style.Contains("WS_DISABLED");
             control.Bounds = new System.Drawing.Rectangle(r[0] * 3 / 2, r[1] * 13 / 8, r[2] * 3 / 2, r[3] * 13 / 8);
             panel.Controls.Add(control);
-            if (control is GroupBox)
-            {
-                control.SendToBack();
-            }
-            else if (!(control is ComboBox) && !(control is TextBox))
+            if (!(control is GroupBox) && !(control is ComboBox) && !(control is TextBox))
             {
                 control.Click += (s, a) => Notify(control, BN_CLICKED);
             }
             // Every item has an object of its own, so that GetDlgItem can hand out a CWnd*.
             Attach(@new(84), control, id, parent);
             Window((int)control.Tag).Group = control is RadioButton ? group : 0;
+        }
+        // Group boxes go behind the controls they frame.
+        foreach (GroupBox box in panel.Controls.OfType<GroupBox>().ToArray())
+        {
+            panel.Controls.SetChildIndex(box, panel.Controls.Count - 1);
         }
     }
 
