@@ -47,6 +47,7 @@ internal partial class Module1
     internal static unsafe void btm(void* p) => throw new NotImplementedException("issue 2");
     internal static unsafe void btm(CSeasTransceiverInterfaceDoc* p) => throw new NotImplementedException("issue 2");
     internal static unsafe void css(CSeasTransceiverInterfaceView* e) => throw new NotImplementedException("issue 2");
+    internal static unsafe CWnd* MainFrameWnd() => null;
     internal const uint WM_SERIAL = 0x8001;
     internal static unsafe CSeasTransceiverInterfaceDoc* theDocument;
     internal static string messageText;
