@@ -621,9 +621,16 @@ internal partial class Module1
     /// <summary>CDocument::OnCloseDocument: destroys the frame's windows, then the contents.</summary>
     internal static unsafe void dvg(CDocument* doc)
     {
-        DestroyWindow(*(int*)((nint)theMainFrame + 32));
+        bool viewed = mainForm != null && !mainForm.IsDisposed && *(int*)(*(int*)((nint)theMainFrame + 88) + 84) == (int)doc;
+        if (viewed)
+        {
+            DestroyWindow(*(int*)((nint)theMainFrame + 32));
+        }
         ((delegate*<void*, void>)Virtual(doc, VtDeleteContents))(doc);
-        mainForm.Close();
+        if (viewed)
+        {
+            mainForm.Close();
+        }
     }
 
     /// <summary>WM_DESTROY to the window, then to its children; their timers stop.</summary>

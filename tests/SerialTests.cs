@@ -38,7 +38,7 @@ public unsafe class SerialTests : IDisposable
 
     private static CSeasTransceiverInterfaceDoc* Doc(int column, string port, string baud = "9600")
     {
-        var doc = (CSeasTransceiverInterfaceDoc*)Module1.@new(11900);
+        var doc = (CSeasTransceiverInterfaceDoc*)Module1.cjb();
         Module1.SetCStr((ATL.TextHandle*)((nint)doc + column), port);
         Module1.SetCStr((ATL.TextHandle*)((nint)doc + column + 4), baud);
         Module1.SetCStr((ATL.TextHandle*)((nint)doc + column + 8), "8");
@@ -64,12 +64,6 @@ public unsafe class SerialTests : IDisposable
         {
             Thread.Sleep(50);
         }
-    }
-
-    // Until the merge, releasing a command thread's link (bxy) is issue 5's and throws.
-    private static void Stop(Action stop)
-    {
-        try { stop(); } catch (NotImplementedException) { }
     }
 
     [Fact]
@@ -120,7 +114,7 @@ public unsafe class SerialTests : IDisposable
         Send(peer, "+CSQ: 5\r\nOK\r\n");
         Until(() => Text(doc, 204) != "");
         Assert.Equal("+CSQ: 5\r\nOK", Text(doc, 204));
-        Stop(() => Module1.StopThraneAndThrane(doc));
+        Module1.StopThraneAndThrane(doc);
         Assert.Equal(0, At(doc, 10444 + 4));
     }
 
@@ -135,7 +129,7 @@ public unsafe class SerialTests : IDisposable
         Send(peer, "+CMS ERROR: 302\r\n");
         Until(() => Text(doc, 208) != "");
         Assert.Equal("+CMS ERROR: 302: Operation not allowed", Text(doc, 208));
-        Stop(() => Module1.StopIridium(doc));
+        Module1.StopIridium(doc);
         Assert.Equal("+CMS ERROR: 999", Module1.ExplainCmsError("+CMS ERROR: 999"));
     }
 
@@ -170,6 +164,6 @@ public unsafe class SerialTests : IDisposable
         Module1.StartIridium(doc);
         Assert.Equal(1, At(doc, 88));
         Assert.Equal("true", Registry.CurrentUser.OpenSubKey(Module1.IridiumFtpKey).GetValue("close"));
-        Stop(() => Module1.StopIridium(doc));
+        Module1.StopIridium(doc);
     }
 }

@@ -8,10 +8,9 @@ using Xunit;
 
 public unsafe class SocketTests
 {
-    // Until the document's constructor cjj is in the tree, a zeroed block of its size.
     private static CSeasTransceiverInterfaceDoc* NewDoc(int port)
     {
-        var doc = (CSeasTransceiverInterfaceDoc*)Module1.@new(11900);
+        var doc = (CSeasTransceiverInterfaceDoc*)Module1.cjb();
         Module1.SetCStr((ATL.TextHandle*)((nint)doc + 196), "127.0.0.1");
         *(int*)((nint)doc + 200) = port;
         return doc;
@@ -92,14 +91,7 @@ public unsafe class SocketTests
             *(int*)((nint)doc + at + 4) = Module1.CreateThread(&Spin, (void*)((nint)doc + at));
         }
         var clock = Stopwatch.StartNew();
-        try
-        {
-            Module1.clg(doc);
-        }
-        catch (NotImplementedException ex) when (ex.Message == "issue 2")
-        {
-            // CDocument::OnCloseDocument (dvg), the last step, is the MFC stand-in's.
-        }
+        Module1.clg(doc);
         Assert.InRange(clock.ElapsedMilliseconds, 0, 3000);
         Assert.Equal(0, *(int*)((nint)doc + 92));
         Assert.Equal(0, *(int*)((nint)doc + 10688 + 4));
