@@ -397,7 +397,11 @@ internal partial class Module1
         {
             control.Text = (*value).ToString();
         }
-        else if (!int.TryParse(control.Text.Trim(), out *value))
+        else if (int.TryParse(control.Text.Trim(), out int number))
+        {
+            *value = number;
+        }
+        else
         {
             showMessage("Please enter an integer.");
             control.Focus();

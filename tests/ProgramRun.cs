@@ -38,14 +38,16 @@ internal sealed unsafe class ProgramRun : IDisposable
 
     public Control Item(CWnd* dialog, int id) => Ui(() => Module1.Item(dialog, id));
 
-    /// <summary>A user's click on a check box or button of a page.</summary>
+    /// <summary>A user's click on a check box or radio button of a page.</summary>
     public void Click(CWnd* dialog, int id) => Ui(() =>
     {
         Control control = Module1.Item(dialog, id);
-        if (control is CheckBox box)
+        if (control is RadioButton radio)
         {
-            box.Checked = !box.Checked;
+            radio.PerformClick();
+            return;
         }
+        ((CheckBox)control).Checked ^= true;
         Module1.WindowProc(*(int*)((nint)dialog + 32), Module1.WM_COMMAND, Module1.BN_CLICKED << 16 | (uint)id, (int)control.Tag);
     });
 

@@ -1,25 +1,156 @@
+using System;
+using System.Diagnostics;
 using System.Drawing;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Windows.Forms;
 using Xunit;
 
 public unsafe class ProgramTests
 {
+    private static int At(void* p, int offset) => *(int*)((nint)p + offset);
+
+    private static string Text(void* p, int offset) => Module1.CStr((ATL.TextHandle*)((nint)p + offset));
+
     [Fact]
     public void StartShowsTheCentredFrameAndExitEndsWithZeroAfterClosingTheDocument()
     {
         var run = new ProgramRun();
         Rectangle area = Screen.PrimaryScreen.WorkingArea;
-        Rectangle bounds = run.Ui(() => run.Frame.Bounds);
-        Assert.Equal(new Rectangle((area.Width - 850) / 2, (area.Height - 715) / 2, 850, 715), bounds);
+        Assert.Equal(new Rectangle((area.Width - 850) / 2, (area.Height - 715) / 2, 850, 715), run.Ui(() => run.Frame.Bounds));
         Assert.Equal(new[] { "&File", "&Help" }, run.Ui(() => run.Frame.MainMenuStrip.Items.Cast<ToolStripItem>().Select(i => i.Text).ToArray()));
         var tabs = (TabControl)run.Ui(() => Module1.Window((CWnd*)((nint)run.View + 88)).Control);
         Assert.Equal(new[] { "Receiver", "Transmitter" }, run.Ui(() => tabs.TabPages.Cast<TabPage>().Select(p => p.Text).ToArray()));
-        Assert.True(run.Ui(() => run.Item(run.Receiver, 1003).Visible));
-        int doc = (int)run.Document;
+        Assert.Equal("Ready", run.Ui(() => run.Frame.Controls.OfType<StatusStrip>().Single().Items[0].Text));
+
+        run.Ui(() => run.Frame.BeginInvoke(new Action(() => run.Menu("&Help", "&About..."))));
+        SerialTests.Until(() => run.Ui(() => Application.OpenForms.Count) == 2);
+        Form about = run.Ui(() => Application.OpenForms[1]);
+        Assert.Equal(new[] { "SeasTransceiverInterface", "Version 1.0.0.0" }, run.Ui(() => about.Controls[0].Controls.OfType<Label>().Take(2).Select(l => l.Text).ToArray()));
+        run.Ui(() => about.Controls[0].Controls.OfType<Button>().Single().PerformClick());
+        SerialTests.Until(() => run.Ui(() => Application.OpenForms.Count) == 1);
+
         run.Menu("&File", "E&xit");
         Assert.True(run.Exited(5000));
         Assert.Equal(0, run.ExitCode);
         Assert.Empty(Module1.Window(run.Receiver).Timers);
+    }
+
+    [Fact]
+    public void ReceiverColumnsEnableApplyAndExchangeTheirValues()
+    {
+        Environment.SetEnvironmentVariable("SEAS_COM_DIR", Path.GetTempPath());
+        using (var run = new ProgramRun())
+        {
+            CWnd* page = run.Receiver;
+            foreach (var (use, first) in new[] { (1000, 1003), (1001, 1004), (1002, 1005) })
+            {
+                Assert.False(run.Item(page, first + 15).Enabled);
+                run.Click(page, use);
+                Assert.True(run.Ui(() => Enumerable.Range(0, 6).All(row => run.Item(page, first + 3 * row).Enabled)));
+                run.Click(page, use);
+                Assert.False(run.Item(page, first).Enabled);
+            }
+            Assert.Contains("COM3 doesn't exist", Module1.messageText);
+
+            run.Choose(page, 1006, "4800");
+            Assert.Equal("4800", Text(run.Document, 104));
+            run.Choose(page, 1020, "Hardware");
+            Assert.Equal("Hardware", Text(run.Document, 168));
+
+            run.Ui(() => ((CheckBox)run.Item(page, 1047)).Checked = true);
+            run.Click(page, 1030);
+            run.Choose(page, 1009, "7");
+            Assert.Equal(1, At(page, 2008));
+            Assert.Equal(2, At(page, 1824));
+            *(int*)((nint)page + 1796) = 1;
+            *(int*)((nint)page + 1820) = 1;
+            run.Ui(() => Module1.dpw(page, 0));
+            Assert.True(run.Ui(() => ((CheckBox)run.Item(page, 1035)).Checked && ((RadioButton)run.Item(page, 1027)).Checked));
+
+            run.Ui(() => Module1.ckq(run.Document, (ATL.TextHandle*)((nint)run.Document + 204)));
+            Module1.SetCStr((ATL.TextHandle*)((nint)run.Document + 204), "+CSQ: 5");
+            SerialTests.Until(() => run.Item(page, 1044).Text.Contains("+CSQ: 5"));
+            Assert.Contains("Thrane & Thrane: +CSQ: 5", run.Item(page, 1044).Text);
+        }
+    }
+
+    [Fact]
+    public void TransmitterEnablesAppliesAndRefusesAPortThatIsNoNumber()
+    {
+        using (var run = new ProgramRun())
+        {
+            CWnd* page = run.Transmitter;
+            run.Click(page, 1062);
+            Assert.True(run.Ui(() => Enumerable.Range(1063, 6).All(id => run.Item(page, id).Enabled)));
+            Assert.Equal(1, At(run.Document, 10828));
+            run.Choose(page, 1064, "4800");
+            Assert.Equal("4800", Text(run.Document, 176));
+            run.Click(page, 1062);
+            Assert.False(run.Item(page, 1068).Enabled);
+
+            int[] group = { 1056, 1050, 1051, 1052, 1054, 1049, 1060, 1057 };
+            run.Click(page, 1053);
+            Assert.True(run.Ui(() => group.All(id => !run.Item(page, id).Enabled)));
+            run.Click(page, 1053);
+            Assert.True(run.Ui(() => group.All(id => run.Item(page, id).Enabled)));
+
+            string told = null;
+            Module1.showMessage = text => { told = text; return 1; };
+            run.Ui(() => { run.Item(page, 1070).Text = "localhost"; run.Item(page, 1071).Text = "4001"; });
+            run.Click(page, 1053);
+            Assert.Null(told);
+            Assert.Equal("localhost", Text(run.Document, 196));
+            Assert.Equal(4001, At(run.Document, 200));
+            run.Ui(() => run.Item(page, 1071).Text = "port");
+            run.Click(page, 1061);
+            Assert.Equal("Please enter an integer.", told);
+            Assert.Equal(4001, At(page, 976));
+            Assert.Equal(0, At(run.Document, 92));
+        }
+    }
+
+    [Fact]
+    public void GpsDataIsShownAndForwardedAndClosingStopsEveryWorker()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "seas-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        Environment.SetEnvironmentVariable("SEAS_COM_DIR", dir);
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        using (var socat = new Process())
+        {
+            CSerial* gps = SerialTests.Device(socat, dir, "COM1");
+            var run = new ProgramRun();
+            run.Click(run.Receiver, 1000);
+            Assert.NotEqual(0, At(run.Document, 8224));
+            SerialTests.Send(gps, "$GPGGA,1\r\n$GPRMC,2\r\n");
+            var clock = Stopwatch.StartNew();
+            SerialTests.Until(() => run.Item(run.Receiver, 1043).Text.Contains("$GPRMC,2"));
+            Assert.InRange(clock.ElapsedMilliseconds, 0, 2000);
+
+            run.Ui(() => { run.Item(run.Transmitter, 1070).Text = "127.0.0.1"; run.Item(run.Transmitter, 1071).Text = ((IPEndPoint)listener.LocalEndpoint).Port.ToString(); });
+            run.Click(run.Transmitter, 1061);
+            using (TcpClient remote = listener.AcceptTcpClient())
+            {
+                var stream = remote.GetStream();
+                stream.ReadTimeout = 5000;
+                SerialTests.Send(gps, "$GPGLL,3\r\n");
+                var buffer = new byte[64];
+                Assert.Equal("$GPGLL,3\r\n", System.Text.Encoding.ASCII.GetString(buffer, 0, stream.Read(buffer, 0, 64)));
+
+                clock.Restart();
+                run.Ui(() => run.Frame.Close());
+                Assert.True(run.Exited(3000));
+                Assert.Equal(0, run.ExitCode);
+                Assert.Equal(0, stream.Read(buffer, 0, 64));
+            }
+            Assert.Equal(0, At(run.Document, 92) | At(run.Document, 96) | At(run.Document, 8224) | At(run.Document, 10688 + 4));
+            socat.Kill();
+        }
+        listener.Stop();
+        Directory.Delete(dir, true);
     }
 }

@@ -25,8 +25,10 @@ public unsafe class SerialTests : IDisposable
         Directory.Delete(dir, true);
     }
 
-    /// <summary>Starts the device COMn and returns its side, opened.</summary>
-    private CSerial* Device(string port)
+    private CSerial* Device(string port) => Device(socat, dir, port);
+
+    /// <summary>Starts the device COMn in dir and returns its side, opened.</summary>
+    internal static CSerial* Device(Process socat, string dir, string port)
     {
         socat.StartInfo = new ProcessStartInfo("socat", $"pty,raw,echo=0,link={dir}/{port} pty,raw,echo=0,link={dir}/{port}.peer") { UseShellExecute = false };
         socat.Start();
@@ -49,7 +51,7 @@ public unsafe class SerialTests : IDisposable
 
     private static string Text(void* doc, int offset) => Module1.CStr((ATL.TextHandle*)((nint)doc + offset));
 
-    private static void Send(CSerial* peer, string text)
+    internal static void Send(CSerial* peer, string text)
     {
         uint n;
         fixed (byte* p = System.Text.Encoding.ASCII.GetBytes(text))
@@ -58,7 +60,7 @@ public unsafe class SerialTests : IDisposable
         }
     }
 
-    private static void Until(Func<bool> done)
+    internal static void Until(Func<bool> done)
     {
         for (int i = 0; i < 100 && !done(); i++)
         {
