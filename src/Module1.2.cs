@@ -357,7 +357,7 @@ internal partial class Module1
 		string input = new string(*szInput);
 		System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(sPat);
 		bool result = regex.IsMatch(input);
-		((IDisposable)regex)?.Dispose();
+		(regex as IDisposable)?.Dispose();
 		return result;
 	}
 

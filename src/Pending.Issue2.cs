@@ -34,8 +34,6 @@ internal partial class Module1
     internal static int PostMessageA(int hWnd, uint msg, uint wParam, int lParam) => throw new NotImplementedException("issue 2");
     internal static unsafe int PostMessageA(HWND__* hWnd, uint msg, uint wParam, int lParam) => throw new NotImplementedException("issue 2");
     internal static unsafe int SendMessageA(HWND__* hWnd, uint msg, uint wParam, int lParam) => throw new NotImplementedException("issue 2");
-    internal static void AfxThrowMemoryException() => throw new NotImplementedException("issue 2");
-    internal static void AfxThrowInvalidArgException() => throw new NotImplementedException("issue 2");
     internal static unsafe AFX_MSGMAP* cho() => throw new NotImplementedException("issue 2");
     internal static unsafe AFX_MSGMAP* csf() => throw new NotImplementedException("issue 2");
     internal static unsafe AFX_MSGMAP* dgd() => throw new NotImplementedException("issue 2");
