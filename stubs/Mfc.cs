@@ -61,16 +61,16 @@ internal partial class Module1
         return (int)table;
     }
 
-    /// <summary>The function in the object's vtable slot, 0 when it has none.</summary>
-    internal static unsafe nint Virtual(void* obj, int slot)
+    private static nint FnAt(int index)
     {
-        int table = obj == null ? 0 : *(int*)obj;
-        int index = table == 0 ? 0 : ((int*)(nint)table)[slot];
         lock (functions)
         {
             return functions[index];
         }
     }
+
+    /// <summary>The function in the object's vtable slot, 0 when it has none.</summary>
+    internal static unsafe nint Virtual(void* obj, int slot) => obj == null || *(int*)obj == 0 ? 0 : FnAt(((int*)(nint)(*(int*)obj))[slot]);
 
     internal static unsafe AFX_MSGMAP* MessageMap(params (uint message, uint code, int id, int sig, nint handler)[] entries)
     {
@@ -129,13 +129,7 @@ internal partial class Module1
     internal static unsafe CRuntimeClass* GetSerialClassInfo() => BaseClass("CObject");
 
     /// <summary>CRuntimeClass::CreateObject.</summary>
-    internal static unsafe void* CreateObject(CRuntimeClass* rc)
-    {
-        lock (functions)
-        {
-            return ((delegate*<CObject*>)functions[((int*)rc)[3]])();
-        }
-    }
+    internal static unsafe void* CreateObject(CRuntimeClass* rc) => ((delegate*<CObject*>)FnAt(((int*)rc)[3]))();
 
     internal static Wnd Window(int hWnd) => HandleObject<Wnd>(hWnd);
 
@@ -178,11 +172,7 @@ internal partial class Module1
             {
                 continue;
             }
-            nint f;
-            lock (functions)
-            {
-                f = functions[e[4]];
-            }
+            nint f = FnAt(e[4]);
             void* o = (void*)(nint)obj;
             switch (e[3])
             {
@@ -223,18 +213,6 @@ internal partial class Module1
         return 0;
     }
 
-    private static void OnUiThread(Control control, Action action)
-    {
-        if (control.InvokeRequired)
-        {
-            control.Invoke(action);
-        }
-        else
-        {
-            action();
-        }
-    }
-
     internal static int PostMessageA(int hWnd, uint message, uint wParam, int lParam)
     {
         Control control = Window(hWnd)?.Control;
@@ -251,12 +229,7 @@ internal partial class Module1
     internal static unsafe int SendMessageA(HWND__* hWnd, uint message, uint wParam, int lParam)
     {
         Control control = Window((int)hWnd)?.Control;
-        int result = 0;
-        if (control != null)
-        {
-            OnUiThread(control, () => result = WindowProc((int)hWnd, message, wParam, lParam));
-        }
-        return result;
+        return control == null ? 0 : (int)control.Invoke(new Func<int>(() => WindowProc((int)hWnd, message, wParam, lParam)));
     }
 
     internal static unsafe string GetWindowText(CWnd* wnd) => Window(wnd)?.Control.Text ?? "";
@@ -271,9 +244,9 @@ internal partial class Module1
     internal static unsafe int dpv(CWnd* wnd, int enable)
     {
         Control control = Window(wnd).Control;
-        bool wasDisabled = !control.Enabled;
+        int wasDisabled = control.Enabled ? 0 : 1;
         control.Enabled = enable != 0;
-        return wasDisabled ? 1 : 0;
+        return wasDisabled;
     }
 
     /// <summary>CWnd::OnDestroy, the default handling: nothing to do.</summary>
@@ -289,8 +262,7 @@ internal partial class Module1
     {
         Wnd w = Window(wnd);
         int old = w.Style;
-        w.Style = (int)((uint)old & ~remove | add);
-        return old != w.Style ? 1 : 0;
+        return old != (w.Style = (int)((uint)old & ~remove | add)) ? 1 : 0;
     }
 
     /// <summary>The object of the dialog item id, or of a descendant window with that id.</summary>
