@@ -17,19 +17,21 @@ internal partial class Module1
         return e;
     }
 
+    private static unsafe nint Handler(delegate*<CTransmitterDlg*, void> handler) => (nint)handler;
+
     internal static unsafe AFX_MSGMAP* cfy()
     {
         if (transmitterMap == 0)
         {
-            transmitterMap = (int)MessageMap((WM_COMMAND, BN_CLICKED, 1053, SigVoid, (nint)(delegate*<CTransmitterDlg*, void>)&cgs),
-                (WM_COMMAND, BN_CLICKED, 1062, SigVoid, (nint)(delegate*<CTransmitterDlg*, void>)&OnOutPortUse),
-                (WM_COMMAND, BN_CLICKED, 1061, SigVoid, (nint)(delegate*<CTransmitterDlg*, void>)&OnForwarding),
-                (WM_COMMAND, CBN_SELCHANGE, 1063, SigVoid, (nint)(delegate*<CTransmitterDlg*, void>)&cgt),
-                (WM_COMMAND, CBN_SELCHANGE, 1064, SigVoid, (nint)(delegate*<CTransmitterDlg*, void>)&cgu),
-                (WM_COMMAND, CBN_SELCHANGE, 1065, SigVoid, (nint)(delegate*<CTransmitterDlg*, void>)&cgv),
-                (WM_COMMAND, CBN_SELCHANGE, 1066, SigVoid, (nint)(delegate*<CTransmitterDlg*, void>)&cgw),
-                (WM_COMMAND, CBN_SELCHANGE, 1067, SigVoid, (nint)(delegate*<CTransmitterDlg*, void>)&cgx),
-                (WM_COMMAND, CBN_SELCHANGE, 1068, SigVoid, (nint)(delegate*<CTransmitterDlg*, void>)&cgy));
+            transmitterMap = (int)MessageMap((WM_COMMAND, BN_CLICKED, 1053, SigVoid, Handler(&cgs)),
+                (WM_COMMAND, BN_CLICKED, 1062, SigVoid, Handler(&OnOutPortUse)),
+                (WM_COMMAND, BN_CLICKED, 1061, SigVoid, Handler(&OnForwarding)),
+                (WM_COMMAND, CBN_SELCHANGE, 1063, SigVoid, Handler(&cgt)),
+                (WM_COMMAND, CBN_SELCHANGE, 1064, SigVoid, Handler(&cgu)),
+                (WM_COMMAND, CBN_SELCHANGE, 1065, SigVoid, Handler(&cgv)),
+                (WM_COMMAND, CBN_SELCHANGE, 1066, SigVoid, Handler(&cgw)),
+                (WM_COMMAND, CBN_SELCHANGE, 1067, SigVoid, Handler(&cgx)),
+                (WM_COMMAND, CBN_SELCHANGE, 1068, SigVoid, Handler(&cgy)));
         }
         return (AFX_MSGMAP*)(nint)transmitterMap;
     }
