@@ -259,7 +259,7 @@ internal partial class Module1
         return 0;
     }
 
-    /// <summary>vsprintf_s over a 32-bit argument list: 4-byte slots, %s a pointer slot.</summary>
+    /// <summary>vsprintf_s over a 32-bit argument list (4-byte slots) for %d, %x and %s.</summary>
     internal static unsafe int vsprintf_s(sbyte* dest, uint size, sbyte* format, sbyte* args)
     {
         if (dest == null || format == null || size == 0)
@@ -275,28 +275,13 @@ internal partial class Module1
                 text.Append((char)(byte)*f);
                 continue;
             }
-            f++;
-            bool left = *f == '-';
-            f += left ? 1 : 0;
-            char pad = *f == '0' ? '0' : ' ';
-            int width = 0;
-            while (*f >= '0' && *f <= '9')
+            switch ((char)*++f)
             {
-                width = width * 10 + (*f++ - '0');
+                case 'd': text.Append(*slot++); break;
+                case 'x': text.Append((*slot++).ToString("x")); break;
+                case 's': text.Append(Str((sbyte*)(nint)(*slot++))); break;
+                default: text.Append((char)(byte)*f); break;
             }
-            string item;
-            switch ((char)*f)
-            {
-                case 'd':
-                case 'i': item = (*slot++).ToString(); break;
-                case 'u': item = ((uint)*slot++).ToString(); break;
-                case 'x': item = (*slot++).ToString("x"); break;
-                case 'X': item = (*slot++).ToString("X"); break;
-                case 'c': item = ((char)(byte)*slot++).ToString(); break;
-                case 's': item = Str((sbyte*)(nint)(*slot++)) ?? "(null)"; break;
-                default: item = ((char)(byte)*f).ToString(); break;
-            }
-            text.Append(left ? item.PadRight(width) : item.PadLeft(width, pad));
         }
         byte[] bytes = System.Text.Encoding.Default.GetBytes(text.ToString());
         if (bytes.Length >= size)
