@@ -1,61 +1,55 @@
-// Forwarding to the remote computer: the socket sender (CSendToSocketThread at doc+10688, 32
-// bytes: +0 stop flag, +4 thread handle, +8 buffer CString, +12 CWSocketClient*, +16 host
-// CString, +20 port), its start and stop, one send (cfn), and the hand-over of raw data.
+// Forwarding to the remote computer: the socket sender (CSendToSocketThread at doc+10688: +0 stop
+// flag, +4 thread handle, +8 buffer CString, +12 CWSocketClient*), its start and stop, one send
+// (cfn), the hand-over of raw data, and CWSocket's members that the first commit calls and does
+// not hold (CWSocket, 16 bytes: +4 socket handle, -1 for none; +8 the shared count that dbi makes).
+using System.Net.Sockets;
+
 internal partial class Module1
 {
-    /// <summary>Guards the sender's buffer between the hand-over and the sender thread.</summary>
-    private static readonly object senderLock = new object();
-
-    private static unsafe CSendToSocketThread* Sender(CSeasTransceiverInterfaceDoc* doc) => (CSendToSocketThread*)((nint)doc + 10688);
+    /// <summary>Guards the sender's buffer, the command threads' pending text and their replies.</summary>
+    private static readonly object dataLock = new object();
 
     /// <summary>Connects to the host and port of the Transmitter page (+196, +200) and starts
     /// the sender; a failure is told on the status bar and forwarding stays off.</summary>
     internal static unsafe void StartForwarding(CSeasTransceiverInterfaceDoc* doc)
     {
-        CSendToSocketThread* s = Sender(doc);
-        if (*(int*)((nint)doc + 92) != 0)
-        {
-            return;
-        }
-        dlh((ATL.TextHandle*)((nint)s + 16), (ATL.TextHandle*)((nint)doc + 196));
-        *(int*)((nint)s + 20) = *(int*)((nint)doc + 200);
-        string host = CStr((ATL.TextHandle*)((nint)s + 16));
-        int port = *(int*)((nint)s + 20);
-        CWSocketClient* client = (CWSocketClient*)@new(16);
-        CWSocketClientInit(client);
+        int* s = (int*)((nint)doc + 10688);
+        string host = CStr((ATL.TextHandle*)((nint)doc + 196));
+        int port = *(int*)((nint)doc + 200);
+        var client = (CWSocket*)@new(16);
+        *(int*)((nint)client + 4) = -1;
         try
         {
-            dbi((CWSocket*)client);
-            CWSocketClientConnect(client, host, port);
+            dbi(client);
+            if (connect((uint)(*(int*)((nint)client + 4)), host, port) != 0)
+            {
+                dbh(0);
+            }
         }
-        catch (Seas.CWSocketException ex)
+        catch (SocketException ex)
         {
-            dbu(client);
+            dbl(client);
             free(client);
-            SetMessageText($"Cannot connect to the remote computer {host}:{port} (error {ex.Error})");
+            SetMessageText($"Cannot connect to the remote computer {host}:{port} (error {ex.ErrorCode})");
             return;
         }
-        *(int*)((nint)s + 12) = (int)client;
-        *(int*)s = 0;
+        s[3] = (int)client;
+        s[0] = 0;
         *(int*)((nint)doc + 92) = 1;
-        *(int*)((nint)s + 4) = CreateThread(&cfm, s);
+        s[1] = CreateThread(&cfm, s);
     }
 
     /// <summary>Stops the sender, closes its socket and drops what it had not sent.</summary>
     internal static unsafe void StopForwarding(CSeasTransceiverInterfaceDoc* doc)
     {
-        CSendToSocketThread* s = Sender(doc);
+        int* s = (int*)((nint)doc + 10688);
         StopWorker(s, uint.MaxValue);
-        CWSocketClient* client = (CWSocketClient*)(nint)(*(int*)((nint)s + 12));
-        if (client != null)
+        dbu((CWSocketClient*)s[3]);
+        free(s[3]);
+        s[3] = 0;
+        lock (dataLock)
         {
-            dbu(client);
-            free(client);
-            *(int*)((nint)s + 12) = 0;
-        }
-        lock (senderLock)
-        {
-            cfj(s);
+            cfj((CSendToSocketThread*)s);
             *(int*)((nint)doc + 92) = 0;
         }
     }
@@ -63,19 +57,13 @@ internal partial class Module1
     /// <summary>One send: takes and empties the buffer, then sends its text.</summary>
     internal static unsafe void cfn(CSendToSocketThread* e)
     {
-        string text;
-        lock (senderLock)
+        std.CopyableBlock block = default;
+        lock (dataLock)
         {
-            text = CStr((ATL.TextHandle*)((nint)e + 8));
+            SetStdStr(&block, CStr((ATL.TextHandle*)((nint)e + 8)));
             dlg((ATL.TextHandle*)((nint)e + 8));
         }
-        if (text.Length == 0)
-        {
-            return;
-        }
-        std.CopyableBlock block = default;
-        SetStdStr(&block, text);
-        dbr((CWSocket*)(nint)(*(int*)((nint)e + 12)), &block);
+        dbr((CWSocket*)(*(int*)((nint)e + 12)), &block);
         dku(&block);
     }
 
@@ -87,17 +75,29 @@ internal partial class Module1
         SetCStr(&raw, text);
         ckq(doc, &raw);
         dlg(&raw);
-        lock (senderLock)
+        lock (dataLock)
         {
             if (*(int*)((nint)doc + 92) != 0)
             {
-                ATL.TextHandle* buffer = (ATL.TextHandle*)((nint)Sender(doc) + 8);
+                ATL.TextHandle* buffer = (ATL.TextHandle*)((nint)doc + 10688 + 8);
                 SetCStr(buffer, CStr(buffer) + text);
             }
-        }
-        if (*(int*)((nint)doc + 84) != 0 || *(int*)((nint)doc + 88) != 0)
-        {
             QueueTransceiverCommands(doc, text);
         }
+    }
+
+    /// <summary>CWSocket's error handler: throws the error nError, or the last error when nError is 0.</summary>
+    internal static void dbh(int nError) => throw new SocketException(nError != 0 ? nError : (int)GetLastError());
+
+    /// <summary>CWSocket's destructor: closes the socket, then releases the shared count.</summary>
+    internal static unsafe void dbl(CWSocket* e)
+    {
+        dbm(e);
+        int* count = (int*)(*(int*)((nint)e + 8));
+        if (count != null && --*count == 0)
+        {
+            free(count);
+        }
+        *(int*)((nint)e + 8) = 0;
     }
 }

@@ -1,35 +1,31 @@
 // The document's GPS port (issue 4): opened with the Receiver page's GPS column, its input handed
-// over as the document's raw data. The checks before an open are shared with the transceivers.
+// over as the document's raw data. The opening of a port is shared with the transceivers.
+using System;
 using System.Text;
 
 internal partial class Module1
 {
-    /// <summary>
-    /// Checks a column's six settings (port, baud rate, data bits, ...) at settings and probes its
-    /// port; the port's name when it can be opened, else null after telling why on the status bar.
-    /// An Iridium port held by another program first asks the Iridium FTP program to let it go.
-    /// </summary>
-    internal static unsafe string UsablePort(ATL.TextHandle* settings, bool iridium)
+    /// <summary>Checks a column's settings (port, baud rate, data bits, ...), probes its port and opens
+    /// a new serial object of size bytes on it with open; null after telling why on the status bar.
+    /// An Iridium port held by another program first asks the Iridium FTP program to let it go.</summary>
+    internal static unsafe void* OpenPort(ATL.TextHandle* settings, bool iridium, uint size, Func<IntPtr, IntPtr, int> open)
     {
-        string port = CStr(settings);
+        string port = CStr(settings), why;
         if (port.Length == 0)
         {
-            SetMessageText("No serial port is chosen.");
-            return null;
+            why = "No serial port is chosen.";
         }
-        if ((int)ParseBaudRate(settings + 1) == -1)
+        else if ((int)ParseBaudRate(settings + 1) == -1)
         {
-            SetMessageText($"{port}: the baud rate '{CStr(settings + 1)}' isn't supported.");
-            return null;
+            why = $"{port}: the baud rate '{CStr(settings + 1)}' isn't supported.";
         }
-        if ((int)ParseDataBits(settings + 2) == -1)
+        else if ((int)ParseDataBits(settings + 2) == -1)
         {
-            SetMessageText($"{port}: {CStr(settings + 2)} data bits aren't supported.");
-            return null;
+            why = $"{port}: {CStr(settings + 2)} data bits aren't supported.";
         }
-        sbyte* name = Sz(port);
-        try
+        else
         {
+            sbyte* name = Sz(port);
             CSerial.EPort state = ProbePort(name);
             if (state == CSerial.EPort.EPortInUse && iridium)
             {
@@ -40,25 +36,19 @@ internal partial class Module1
                     state = ProbePort(name);
                 }
             }
-            switch (state)
-            {
-                case CSerial.EPort.EPortAvailable:
-                    return port;
-                case CSerial.EPort.EPortNotAvailable:
-                    SetMessageText($"{port} doesn't exist.");
-                    return null;
-                case CSerial.EPort.EPortInUse:
-                    SetMessageText($"{port} is busy.");
-                    return null;
-                default:
-                    SetMessageText($"{port} can't be opened.");
-                    return null;
-            }
-        }
-        finally
-        {
+            void* serial = state == CSerial.EPort.EPortAvailable ? @new(size) : null;
+            int error = serial == null ? 0 : open((IntPtr)serial, (IntPtr)name);
             free(name);
+            if (serial != null && error == 0)
+            {
+                return serial;
+            }
+            free(serial);
+            why = port + (state == CSerial.EPort.EPortNotAvailable ? " doesn't exist." : state == CSerial.EPort.EPortInUse ? " is busy."
+                : error != 0 ? $" can't be opened (error {error})." : " can't be opened.");
         }
+        SetMessageText(why);
+        return null;
     }
 
     /// <summary>What waits on the port, after waiting up to firstWait ms for the first byte.</summary>
@@ -76,27 +66,12 @@ internal partial class Module1
 
     internal static unsafe void GpsPortOpen(CSeasTransceiverInterfaceDoc* doc)
     {
-        if (*(int*)((nint)doc + 96) != 0)
+        void* serial = OpenPort((ATL.TextHandle*)((nint)doc + 100), false, 56, (s, name) => ciw((CSerialMFC*)s, (sbyte*)name, MainFrameWnd(), WM_SERIAL, 0, 0, 0));
+        if (serial != null)
         {
-            return;
+            *(int*)((nint)doc + 8224) = (int)serial;
+            *(int*)((nint)doc + 96) = 1;
         }
-        string port = UsablePort((ATL.TextHandle*)((nint)doc + 100), false);
-        if (port == null)
-        {
-            return;
-        }
-        CSerialMFC* serial = (CSerialMFC*)@new(56);
-        sbyte* name = Sz(port);
-        int error = ciw(serial, name, MainFrameWnd(), WM_SERIAL, 0, 0, 0);
-        free(name);
-        if (error != 0)
-        {
-            free(serial);
-            SetMessageText($"{port} can't be opened (error {error}).");
-            return;
-        }
-        *(int*)((nint)doc + 8224) = (int)serial;
-        *(int*)((nint)doc + 96) = 1;
     }
 
     internal static unsafe void GpsPortClose(CSeasTransceiverInterfaceDoc* doc)
@@ -114,12 +89,7 @@ internal partial class Module1
     /// <summary>The frame's handler of WM_SERIAL: hands over what the GPS sent.</summary>
     internal static unsafe void OnGpsSerialEvent(CSeasTransceiverInterfaceDoc* doc, uint wParam)
     {
-        CSerialMFC* serial = ckc(doc);
-        if (serial == null || (wParam & 0xFFFF & (uint)CSerial.EEvent.EEventRecv) == 0)
-        {
-            return;
-        }
-        string text = ReadPort((CSerial*)serial, 0);
+        string text = ckc(doc) == null ? "" : ReadPort((CSerial*)ckc(doc), 0);
         if (text.Length != 0)
         {
             HandOverRawData(doc, text);

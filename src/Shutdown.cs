@@ -7,14 +7,13 @@ internal partial class Module1
     private static unsafe void StopWorker(void* t, uint timeout)
     {
         int handle = *(int*)((nint)t + 4);
-        if (handle == 0)
+        if (handle != 0)
         {
-            return;
+            *(int*)t = 1;
+            WaitForSingleObject((uint)handle, timeout);
+            CloseHandle(handle);
+            *(int*)((nint)t + 4) = 0;
         }
-        *(int*)t = 1;
-        WaitForSingleObject((uint)handle, timeout);
-        CloseHandle(handle);
-        *(int*)((nint)t + 4) = 0;
     }
 
     internal static unsafe void bug(CArchiveGpsDataThread* e, uint timeout) => StopWorker(e, timeout);
@@ -33,28 +32,14 @@ internal partial class Module1
 
     internal static unsafe void byr(COpenOutSerialPortThread* e, uint timeout) => StopWorker(e, timeout);
 
-    internal static unsafe void clf(CSeasTransceiverInterfaceDoc* e)
-    {
-        if (*(int*)((nint)e + 96) != 0)
-        {
-            GpsPortClose(e);
-        }
-    }
+    internal static unsafe void clf(CSeasTransceiverInterfaceDoc* e) => GpsPortClose(e);
 
     internal static unsafe void clz(CSeasTransceiverInterfaceDoc* e) => StopForwarding(e);
 
-    /// <summary>After clg stopped the Iridium command thread: its link, then the port.</summary>
-    internal static unsafe void cma(CSeasTransceiverInterfaceDoc* e)
-    {
-        cez((CSendCommandIridiumThread*)((nint)e + 10424));
-        StopIridium(e);
-    }
+    /// <summary>After clg stopped the command thread: its link, then the port.</summary>
+    internal static unsafe void cma(CSeasTransceiverInterfaceDoc* e) => StopIridium(e);
 
-    internal static unsafe void cly(CSeasTransceiverInterfaceDoc* e)
-    {
-        cfe((CSendCommandThraneAndThraneThread*)((nint)e + 10444));
-        StopThraneAndThrane(e);
-    }
+    internal static unsafe void cly(CSeasTransceiverInterfaceDoc* e) => StopThraneAndThrane(e);
 
     /// <summary>The out port holds no open port: it is only marked not in use.</summary>
     internal static unsafe void cmb(CSeasTransceiverInterfaceDoc* e) => *(int*)((nint)e + 10828) = 0;
@@ -63,15 +48,11 @@ internal partial class Module1
     /// (its pending text CString at +0) and the count are freed; the link is zeroed.</summary>
     internal static unsafe void bxy(RefCountedLink* e)
     {
-        int* count = (int*)(nint)(*(int*)((nint)e + 4));
+        int* count = (int*)(*(int*)((nint)e + 4));
         if (count != null && --*count == 0)
         {
-            int block = *(int*)e;
-            if (block != 0)
-            {
-                dlg((ATL.TextHandle*)(nint)block);
-                free(block);
-            }
+            dlg((ATL.TextHandle*)(*(int*)e));
+            free(*(int*)e);
             free(count);
         }
         *(int*)e = 0;

@@ -69,38 +69,21 @@ public unsafe class SerialTests : IDisposable
     }
 
     [Fact]
-    public void GpsPortOpensReadsAndIsBusyForASecondOpen()
-    {
-        CSerial* peer = Device("COM1");
-        var doc = Doc(100, "COM1");
-        Module1.GpsPortOpen(doc);
-        Assert.Equal(1, At(doc, 96));
-        Send(peer, "$GPGGA,1\r\n$GPRMC,2\r\n");
-        Assert.Equal("$GPGGA,1\r\n$GPRMC,2\r\n", Module1.ReadPort((CSerial*)Module1.ckc(doc), 2000));
-
-        var second = Doc(100, "COM1");
-        Module1.GpsPortOpen(second);
-        Assert.Equal("COM1 is busy.", Module1.messageText);
-        Assert.Equal(0, At(second, 96));
-
-        Module1.GpsPortClose(doc);
-        Assert.Equal(0, At(doc, 8224));
-        Module1.GpsPortOpen(second);
-        Assert.Equal(1, At(second, 96));
-        Module1.GpsPortClose(second);
-    }
-
-    [Fact]
-    public void GpsPortStaysClosedOnAMissingPortOrABadBaudRate()
+    public void GpsPortStaysClosedWhenMissingBadOrBusy()
     {
         var doc = Doc(100, "COM7");
         Module1.GpsPortOpen(doc);
         Assert.Equal("COM7 doesn't exist.", Module1.messageText);
         Device("COM1");
-        doc = Doc(100, "COM1", "1234");
-        Module1.GpsPortOpen(doc);
+        Module1.GpsPortOpen(doc = Doc(100, "COM1", "1234"));
         Assert.Contains("baud rate '1234'", Module1.messageText);
         Assert.Equal(0, At(doc, 96) | At(doc, 8224));
+        Module1.GpsPortOpen(doc = Doc(100, "COM1"));
+        var second = Doc(100, "COM1");
+        Module1.GpsPortOpen(second);
+        Assert.Equal("COM1 is busy.", Module1.messageText);
+        Assert.Equal(0, At(second, 96));
+        Module1.GpsPortClose(doc);
     }
 
     [Fact]

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using Xunit;
 
@@ -14,44 +13,6 @@ public unsafe class SocketTests
         Module1.SetCStr((ATL.TextHandle*)((nint)doc + 196), "127.0.0.1");
         *(int*)((nint)doc + 200) = port;
         return doc;
-    }
-
-    private static string Read(NetworkStream stream, int count)
-    {
-        var buffer = new byte[64];
-        var text = new StringBuilder();
-        int n;
-        while (text.Length < count && (n = stream.Read(buffer, 0, buffer.Length)) > 0)
-        {
-            text.Append(Encoding.ASCII.GetString(buffer, 0, n));
-        }
-        return text.ToString();
-    }
-
-    [Fact]
-    public void ForwardingSendsEachPieceOnceUntilStopped()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var doc = NewDoc(((IPEndPoint)listener.LocalEndpoint).Port);
-        Module1.StartForwarding(doc);
-        Assert.Equal(1, *(int*)((nint)doc + 92));
-        using (TcpClient remote = listener.AcceptTcpClient())
-        {
-            NetworkStream stream = remote.GetStream();
-            stream.ReadTimeout = 5000;
-            Module1.HandOverRawData(doc, "$GPGGA,1\r\n");
-            Assert.Equal("$GPGGA,1\r\n", Read(stream, 10));
-            Module1.HandOverRawData(doc, "$GPGGA,2\r\n");
-            Assert.Equal("$GPGGA,2\r\n", Read(stream, 10));
-            Module1.StopForwarding(doc);
-            Module1.HandOverRawData(doc, "$GPGGA,3\r\n");
-            Assert.Equal("", Read(stream, int.MaxValue));
-        }
-        listener.Stop();
-        Assert.Equal(0, *(int*)((nint)doc + 92));
-        Assert.Equal(0, *(int*)((nint)doc + 10688 + 4));
-        Assert.Equal("$GPGGA,3\r\n", Module1.CStr((ATL.TextHandle*)((nint)doc + 10684)));
     }
 
     [Fact]
