@@ -7,7 +7,7 @@ using System.Net.Sockets;
 internal partial class Module1
 {
     /// <summary>Guards the sender's buffer, the command threads' pending text and their replies.</summary>
-    private static readonly object dataLock = new object();
+    internal static readonly object dataLock = new object();
 
     /// <summary>Connects to the host and port of the Transmitter page (+196, +200) and starts
     /// the sender; a failure is told on the status bar and forwarding stays off.</summary>
