@@ -15,7 +15,7 @@ internal sealed unsafe class ProgramRun : IDisposable
     public ProgramRun()
     {
         Module1.theMainFrame = null;
-        thread = new Thread(() => ExitCode = Module1.Main());
+        thread = new Thread(() => ExitCode = Module1.Main()) { IsBackground = true };
         thread.SetApartmentState(ApartmentState.STA);
         thread.Start();
         Assert.True(SpinWait.SpinUntil(() => Frame?.IsHandleCreated == true && Frame.Visible, 20000));

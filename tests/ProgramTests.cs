@@ -17,7 +17,7 @@ public unsafe class ProgramTests
     [Fact]
     public void StartShowsTheCentredFrameAndExitEndsWithZeroAfterClosingTheDocument()
     {
-        var run = new ProgramRun();
+        using var run = new ProgramRun();
         Rectangle area = Screen.PrimaryScreen.WorkingArea;
         Assert.Equal(new Rectangle((area.Width - 850) / 2, (area.Height - 715) / 2, 850, 715), run.Ui(() => run.Frame.Bounds));
         Assert.Equal(new[] { "&File", "&Help" }, run.Ui(() => run.Frame.MainMenuStrip.Items.Cast<ToolStripItem>().Select(i => i.Text).ToArray()));
@@ -26,11 +26,11 @@ public unsafe class ProgramTests
         Assert.Equal("Ready", run.Ui(() => run.Frame.Controls.OfType<StatusStrip>().Single().Items[0].Text));
 
         run.Ui(() => run.Frame.BeginInvoke(new Action(() => run.Menu("&Help", "&About..."))));
-        SerialTests.Until(() => run.Ui(() => Application.OpenForms.Count) == 2);
-        Form about = run.Ui(() => Application.OpenForms[1]);
+        Form about = null;
+        SerialTests.Until(() => (about = run.Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text.StartsWith("About")))) != null);
         Assert.Equal(new[] { "SeasTransceiverInterface", "Version 1.0.0.0" }, run.Ui(() => about.Controls[0].Controls.OfType<Label>().Take(2).Select(l => l.Text).ToArray()));
         run.Ui(() => about.Controls[0].Controls.OfType<Button>().Single().PerformClick());
-        SerialTests.Until(() => run.Ui(() => Application.OpenForms.Count) == 1);
+        SerialTests.Until(() => about.IsDisposed);
 
         run.Menu("&File", "E&xit");
         Assert.True(run.Exited(5000));
@@ -112,43 +112,64 @@ public unsafe class ProgramTests
         }
     }
 
+    private static string Read(NetworkStream stream)
+    {
+        var buffer = new byte[64];
+        return System.Text.Encoding.ASCII.GetString(buffer, 0, stream.Read(buffer, 0, 64));
+    }
+
     [Fact]
-    public void GpsDataIsShownAndForwardedAndClosingStopsEveryWorker()
+    public void GpsDataIsShownSentToTheTransceiverAndForwardedAndClosingStopsEveryWorker()
     {
         string dir = Path.Combine(Path.GetTempPath(), "seas-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         Environment.SetEnvironmentVariable("SEAS_COM_DIR", dir);
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
-        using (var socat = new Process())
+        using (Process gpsDevice = new Process(), thraneDevice = new Process())
         {
-            CSerial* gps = SerialTests.Device(socat, dir, "COM1");
-            var run = new ProgramRun();
-            run.Click(run.Receiver, 1000);
-            Assert.NotEqual(0, At(run.Document, 8224));
+            CSerial* gps = SerialTests.Device(gpsDevice, dir, "COM1"), thrane = SerialTests.Device(thraneDevice, dir, "COM3");
+            using var run = new ProgramRun();
+            CWnd* receiver = run.Receiver, transmitter = run.Transmitter;
+            run.Click(receiver, 1000);
+            run.Click(receiver, 1002);
+            Assert.True(At(run.Document, 8224) != 0 && At(run.Document, 84) == 1);
             SerialTests.Send(gps, "$GPGGA,1\r\n$GPRMC,2\r\n");
             var clock = Stopwatch.StartNew();
-            SerialTests.Until(() => run.Item(run.Receiver, 1043).Text.Contains("$GPRMC,2"));
+            SerialTests.Until(() => run.Item(receiver, 1043).Text.Contains("$GPRMC,2"));
             Assert.InRange(clock.ElapsedMilliseconds, 0, 2000);
-
-            run.Ui(() => { run.Item(run.Transmitter, 1070).Text = "127.0.0.1"; run.Item(run.Transmitter, 1071).Text = ((IPEndPoint)listener.LocalEndpoint).Port.ToString(); });
-            run.Click(run.Transmitter, 1061);
-            using (TcpClient remote = listener.AcceptTcpClient())
+            foreach (string line in new[] { "$GPGGA,1", "$GPRMC,2" })
             {
-                var stream = remote.GetStream();
-                stream.ReadTimeout = 5000;
-                SerialTests.Send(gps, "$GPGLL,3\r\n");
-                var buffer = new byte[64];
-                Assert.Equal("$GPGLL,3\r\n", System.Text.Encoding.ASCII.GetString(buffer, 0, stream.Read(buffer, 0, 64)));
+                Assert.Equal(line + "\r\n", Module1.ReadPort(thrane, 3000));
+                SerialTests.Send(thrane, "OK " + line + "\r\n");
+            }
+            SerialTests.Until(() => run.Item(receiver, 1044).Text.StartsWith("Thrane & Thrane: OK $GPRMC,2"));
+            Assert.StartsWith("Thrane & Thrane: OK $GPRMC,2", run.Item(receiver, 1044).Text);
 
+            run.Click(receiver, 1000);
+            Assert.Equal(0, At(run.Document, 8224));
+            run.Click(receiver, 1000);
+            run.Ui(() => { run.Item(transmitter, 1070).Text = "127.0.0.1"; run.Item(transmitter, 1071).Text = ((IPEndPoint)listener.LocalEndpoint).Port.ToString(); });
+            run.Click(transmitter, 1061);
+            using (NetworkStream first = listener.AcceptTcpClient().GetStream())
+            {
+                SerialTests.Send(gps, "$GPGLL,3\r\n");
+                Assert.Equal("$GPGLL,3\r\n", Read(first));
+                run.Click(transmitter, 1061);
+                Assert.Equal("", Read(first));
+            }
+            run.Click(transmitter, 1061);
+            using (NetworkStream second = listener.AcceptTcpClient().GetStream())
+            {
                 clock.Restart();
                 run.Ui(() => run.Frame.Close());
                 Assert.True(run.Exited(3000));
                 Assert.Equal(0, run.ExitCode);
-                Assert.Equal(0, stream.Read(buffer, 0, 64));
+                Assert.Equal("", Read(second));
             }
-            Assert.Equal(0, At(run.Document, 92) | At(run.Document, 96) | At(run.Document, 8224) | At(run.Document, 10688 + 4));
-            socat.Kill();
+            Assert.Equal(0, At(run.Document, 84) | At(run.Document, 92) | At(run.Document, 96) | At(run.Document, 8224) | At(run.Document, 10688 + 4));
+            gpsDevice.Kill();
+            thraneDevice.Kill();
         }
         listener.Stop();
         Directory.Delete(dir, true);

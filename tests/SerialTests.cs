@@ -87,23 +87,6 @@ public unsafe class SerialTests : IDisposable
     }
 
     [Fact]
-    public void ThraneAndThraneSendsEachLineAndKeepsTheReply()
-    {
-        CSerial* peer = Device("COM3");
-        var doc = Doc(148, "COM3");
-        Module1.StartThraneAndThrane(doc);
-        Assert.Equal(1, At(doc, 84));
-        Module1.QueueTransceiverCommands(doc, "AT+C");
-        Module1.QueueTransceiverCommands(doc, "SQ\r\n");
-        Assert.Equal("AT+CSQ\r\n", Module1.ReadPort(peer, 3000));
-        Send(peer, "+CSQ: 5\r\nOK\r\n");
-        Until(() => Text(doc, 204) != "");
-        Assert.Equal("+CSQ: 5\r\nOK", Text(doc, 204));
-        Module1.StopThraneAndThrane(doc);
-        Assert.Equal(0, At(doc, 10444 + 4));
-    }
-
-    [Fact]
     public void IridiumExplainsCmsErrorFromTheDatabase()
     {
         CSerial* peer = Device("COM2");
