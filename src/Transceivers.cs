@@ -24,9 +24,19 @@ internal partial class Module1
     internal static unsafe void StartThraneAndThrane(CSeasTransceiverInterfaceDoc* doc) =>
         StartTransceiver(doc, 148, 8228, 84, 10444, &cfh, false);
 
-    internal static unsafe void StopIridium(CSeasTransceiverInterfaceDoc* doc) => StopTransceiver(doc, 10424, 8232, 88);
+    internal static unsafe void StopIridium(CSeasTransceiverInterfaceDoc* doc)
+    {
+        StopWorker((void*)((nint)doc + 10424), uint.MaxValue);
+        cez((CSendCommandIridiumThread*)((nint)doc + 10424));
+        CloseTransceiverPort(doc, 8232, 88);
+    }
 
-    internal static unsafe void StopThraneAndThrane(CSeasTransceiverInterfaceDoc* doc) => StopTransceiver(doc, 10444, 8228, 84);
+    internal static unsafe void StopThraneAndThrane(CSeasTransceiverInterfaceDoc* doc)
+    {
+        StopWorker((void*)((nint)doc + 10444), uint.MaxValue);
+        cfe((CSendCommandThraneAndThraneThread*)((nint)doc + 10444));
+        CloseTransceiverPort(doc, 8228, 84);
+    }
 
     /// <summary>Opens the port of the column at settings, keeps it at port, gives the command thread
     /// at thread a channel {pending text, doc} and starts body on it; sets the flag.</summary>
@@ -49,11 +59,9 @@ internal partial class Module1
         *(int*)((nint)doc + flag) = 1;
     }
 
-    /// <summary>Stops the command thread, releases its channel, closes the port and clears the flag.</summary>
-    private static unsafe void StopTransceiver(CSeasTransceiverInterfaceDoc* doc, int thread, int port, int flag)
+    /// <summary>Closes a transceiver's port, once its command thread has stopped and let go of its channel, and clears the flag.</summary>
+    private static unsafe void CloseTransceiverPort(CSeasTransceiverInterfaceDoc* doc, int port, int flag)
     {
-        StopWorker((void*)((nint)doc + thread), uint.MaxValue);
-        bxy((RefCountedLink*)((nint)doc + thread + 8));
         CSerial* serial = (CSerial*)(*(int*)((nint)doc + port));
         if (serial != null)
         {
