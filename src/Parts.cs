@@ -1,14 +1,14 @@
 // The program's own constructors and small members for the parts that have no caller in the
-// first commit: CSharedMemory, CGpsData (with CSpeed, CCourse and their holders hp and hq),
-// CSerialPortHandle, CDllIsolationWrapperBase, the 8-byte handle holders, and the global that
-// cir registers for exit. An empty CString is 0, so a zeroed field is an empty one.
+// first commit: CSharedMemory, CGpsData, CSpeed, CCourse, CSerialPortHandle (each starts zeroed:
+// an empty CString is 0), the holders hp and hq, CDllIsolationWrapperBase, the 8-byte handle
+// holders, and the global that cir registers for exit.
 internal partial class Module1
 {
     /// <summary>CSharedMemory: +12 mapping handle (-1 when closed), +16 view, +20 size, +24
     /// read-only, +28 name, +32 existed, +36 mapped, +40 last error, +48 the mutex of the name.</summary>
     internal static unsafe CSharedMemory* ConstructSharedMemory(CSharedMemory* e, string name, int size)
     {
-        MemZero(e, 52);
+        Construct(e);
         *(int*)((nint)e + 12) = -1;
         *(int*)((nint)e + 20) = size;
         SetCStr((ATL.TextHandle*)((nint)e + 28), name);
@@ -23,36 +23,16 @@ internal partial class Module1
         dlg((ATL.TextHandle*)((nint)e + 28));
     }
 
-    /// <summary>CGpsData: position +12 (latitude +12, longitude +40), speed +84, course +108,
-    /// date +128, time +156, +184, +188 CString, +192; every part starts empty.</summary>
-    internal static unsafe CGpsData* ConstructGpsData(CGpsData* e)
+    internal static unsafe T* Construct<T>(T* e) where T : unmanaged
     {
-        MemZero(e, 196);
-        return e;
-    }
-
-    internal static unsafe CSpeed* ConstructSpeed(CSpeed* e)
-    {
-        MemZero(e, 24);
-        return e;
-    }
-
-    internal static unsafe CCourse* ConstructCourse(CCourse* e)
-    {
-        MemZero(e, 20);
+        MemZero(e, (uint)sizeof(T));
         return e;
     }
 
     /// <summary>hp and hq hold a CSpeed* and a CCourse*.</summary>
-    internal static unsafe hp* HoldSpeed(hp* e, CSpeed* speed)
+    internal static unsafe T* HoldPointer<T>(T* e, void* p) where T : unmanaged
     {
-        *(int*)e = (int)speed;
-        return e;
-    }
-
-    internal static unsafe hq* HoldCourse(hq* e, CCourse* course)
-    {
-        *(int*)e = (int)course;
+        *(int*)e = (int)p;
         return e;
     }
 
@@ -60,32 +40,24 @@ internal partial class Module1
 
     internal static unsafe CCourse* czb(hq* p) => (CCourse*)(nint)(*(int*)p);
 
-    /// <summary>CSerialPortHandle: +12, +1016..+1040 CStrings, +16 a 1000-byte block, +1044 the
-    /// CSerial*, +1048 the error code; it starts with no port and no error.</summary>
-    internal static unsafe CSerialPortHandle* ConstructSerialPortHandle(CSerialPortHandle* e)
-    {
-        MemZero(e, 1052);
-        return e;
-    }
-
-    /// <summary>CDllIsolationWrapperBase: +4 the module handle (0 until looked up), +8 loaded by
-    /// the wrapper, +12 the module's name.</summary>
+    /// <summary>CDllIsolationWrapperBase: +4 module handle (0 until looked up), +8 loaded by the
+    /// wrapper, +12 the module's name.</summary>
     internal static unsafe CDllIsolationWrapperBase* ConstructDllWrapper(CDllIsolationWrapperBase* e, string moduleName)
     {
-        MemZero(e, 16);
-        SetCStr((ATL.TextHandle*)((nint)e + 12), moduleName);
+        SetCStr((ATL.TextHandle*)((nint)Construct(e) + 12), moduleName);
         return e;
     }
 
     /// <summary>An 8-byte holder {+0 handle, +4 held}: it now holds handle.</summary>
-    internal static unsafe void Hold(void* holder, int handle)
+    internal static unsafe void* Hold(void* holder, int handle)
     {
         *(int*)holder = handle;
         *(int*)((nint)holder + 4) = 1;
+        return holder;
     }
 
-    // Each holder releases what it holds once (kind 1 unlocks a mutex, 2 frees a block, 0 closes
-    // a handle) and zeroes itself, so a second call does nothing.
+    // Releases what the holder holds once (kind 1 unlocks a mutex, 2 frees a block, 0 closes a
+    // handle) and zeroes it, so a second call does nothing.
     private static unsafe void Release(void* holder, int kind)
     {
         int* h = (int*)holder;
@@ -121,8 +93,7 @@ internal partial class Module1
 
     internal static unsafe void coi(SignalHandle* e) => Release(e, 0);
 
-    /// <summary>The global object that cir initialises: a CString, empty (zero) at start, so cir
-    /// only registers cis, which releases it at exit.</summary>
+    // The CString that cir initialises: empty (zero) at start, so cir only registers cis.
     internal static int globalText;
 
     internal static unsafe void cis()

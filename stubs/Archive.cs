@@ -1,6 +1,6 @@
 // Stand-in for MFC's CArchive on a file (mode at +24, bit 1 set = loading; the file's handle at
-// +28), its count encoding, CArray<CWnd*>::SetSize, and the MFC exceptions that the program
-// throws (CArchiveException, CMemoryException, CInvalidArgException).
+// +28), its counts (here a DWORD), CArray<CWnd*>::SetSize, and the MFC exceptions that the
+// program throws (CArchiveException, CMemoryException, CInvalidArgException).
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -9,7 +9,7 @@ internal sealed class CArchiveException : Exception
 {
     internal readonly int Cause;
 
-    internal CArchiveException(int cause, string file) : base("archive exception " + cause + " " + file) => Cause = cause;
+    internal CArchiveException(int cause) => Cause = cause;
 }
 
 internal sealed class CMemoryException : Exception
@@ -26,7 +26,7 @@ internal partial class Module1
 
     internal static void AfxThrowInvalidArgException() => throw new CInvalidArgException();
 
-    internal static unsafe void AfxThrowArchiveException(int cause, sbyte* name) => throw new CArchiveException(cause, Str(name));
+    internal static unsafe void AfxThrowArchiveException(int cause, sbyte* name) => throw new CArchiveException(cause);
 
     /// <summary>A CArchive on the file at path: loading reads it, storing creates it.</summary>
     internal static unsafe CArchive* OpenArchive(string path, bool load)
@@ -37,7 +37,6 @@ internal partial class Module1
         return ar;
     }
 
-    /// <summary>Closes the archive's file and frees the archive.</summary>
     internal static unsafe void CloseArchive(CArchive* ar)
     {
         CloseHandle(*(int*)((nint)ar + 28));
@@ -49,16 +48,9 @@ internal partial class Module1
     /// <summary>Reads up to n bytes; fewer only where the file ends.</summary>
     internal static unsafe uint ReadArchiveBytes(CArchive* ar, void* p, uint n)
     {
-        var buffer = new byte[4096];
-        uint done = 0;
-        int got = 1;
-        while (done < n && got > 0)
-        {
-            got = ArchiveFile(ar).Read(buffer, 0, (int)Math.Min(4096u, n - done));
-            Marshal.Copy(buffer, 0, (nint)p + (nint)done, got);
-            done += (uint)got;
-        }
-        return done;
+        byte[] bytes = new BinaryReader(ArchiveFile(ar)).ReadBytes((int)n);
+        Marshal.Copy(bytes, 0, (nint)p, bytes.Length);
+        return (uint)bytes.Length;
     }
 
     internal static unsafe void WriteArchiveBytes(CArchive* ar, void* p, uint n)
@@ -69,29 +61,21 @@ internal partial class Module1
         }
     }
 
-    /// <summary>A WORD, or 0xFFFF then a DWORD; a file ending first is endOfFile (3).</summary>
+    /// <summary>A file ending first is endOfFile (3).</summary>
     internal static unsafe uint ReadArchiveCount(CArchive* ar)
     {
-        uint count = 0;
-        if (ReadArchiveBytes(ar, &count, 2) != 2 || count == 0xFFFF && ReadArchiveBytes(ar, &count, 4) != 4)
+        uint count;
+        if (ReadArchiveBytes(ar, &count, 4) != 4)
         {
             AfxThrowArchiveException(3, null);
         }
         return count;
     }
 
-    internal static unsafe void WriteArchiveCount(CArchive* ar, uint n)
-    {
-        uint word = n < 0xFFFF ? n : 0xFFFF;
-        WriteArchiveBytes(ar, &word, 2);
-        if (word == 0xFFFF)
-        {
-            WriteArchiveBytes(ar, &n, 4);
-        }
-    }
+    internal static unsafe void WriteArchiveCount(CArchive* ar, uint n) => WriteArchiveBytes(ar, &n, 4);
 
-    /// <summary>CArray&lt;CWnd*&gt;::SetSize: +4 data, +8 size, +12 allocated, +16 grow-by (kept
-    /// when nGrowBy is -1). Growth takes grow-by, or with 0 one eighth of the size within 4..1024.</summary>
+    /// <summary>CArray&lt;CWnd*&gt;::SetSize: +4 data, +8 size, +12 allocated (the only caller
+    /// keeps the grow-by, so growth takes exactly the new size).</summary>
     internal static unsafe void dhl(eo* e, int nNewSize, int nGrowBy)
     {
         int* a = (int*)e;
@@ -99,28 +83,17 @@ internal partial class Module1
         {
             AfxThrowInvalidArgException();
         }
-        if (nGrowBy >= 0)
+        if (nNewSize > a[3])
         {
-            a[4] = nGrowBy;
-        }
-        if (nNewSize == 0)
-        {
-            free(a[1]);
-            a[1] = a[3] = 0;
-        }
-        else if (nNewSize > a[3])
-        {
-            int step = a[4] != 0 ? a[4] : Math.Min(1024, Math.Max(4, a[2] / 8));
-            int max = a[1] == 0 ? Math.Max(nNewSize, a[4]) : Math.Max(nNewSize, a[3] + step);
-            int* data = max < 0x10000000 ? (int*)calloc((uint)max, 4) : null;
+            int* data = nNewSize < 0x10000000 ? (int*)calloc((uint)nNewSize, 4) : null;
             if (data == null)
             {
                 AfxThrowMemoryException();
             }
-            Buffer.MemoryCopy((void*)(nint)a[1], data, max * 4L, a[2] * 4L);
+            Buffer.MemoryCopy((void*)(nint)a[1], data, nNewSize * 4L, a[2] * 4L);
             free(a[1]);
             a[1] = (int)data;
-            a[3] = max;
+            a[3] = nNewSize;
         }
         else if (nNewSize > a[2])
         {

@@ -153,4 +153,23 @@ public unsafe class ProgramTests
         listener.Stop();
         Directory.Delete(dir, true);
     }
+
+    [Fact]
+    public void FolderCallbackAndPostedMessageSetTheFrameTitle()
+    {
+        using (var run = new ProgramRun())
+        {
+            int data = (int)Module1.@new(16);
+            var frame = (HWND__*)At(Module1.theMainFrame, 32);
+            string title = run.Ui(() => run.Frame.Text);
+            run.Ui(() => Module1.cuf(frame, 1, 0, data));
+            Assert.Equal(title, run.Ui(() => run.Frame.Text));
+            *(int*)(data + 12) = (int)Module1.Sz("C:\\Data");
+            run.Ui(() => Module1.cuf(frame, 1, 0, data));
+            Assert.Equal("C:\\Data", run.Ui(() => run.Frame.Text));
+            Assert.Equal(1, Module1.csa(Module1.theMainFrame, Module1.WM_SETTEXT, 0, (int)Module1.Sz("posted")));
+            SerialTests.Until(() => run.Ui(() => run.Frame.Text) == "posted");
+            Assert.Equal("posted", run.Ui(() => run.Frame.Text));
+        }
+    }
 }
