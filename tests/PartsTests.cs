@@ -47,7 +47,7 @@ public unsafe class PartsTests
         cwt(b);
         Assert.Equal(new[] { 0, 1, 1, 2, -1, 0, 0 }, new[] { I(a, 32), I(a, 36), I(c, 32), I(missing, 40), I(b, 12), I(b, 16), I(b, 40) });
         string args = $"-r:{typeof(Module1).Assembly.Location} -r:{typeof(PartsTests).Assembly.Location} -e PartsTests.AnswerInChild();";
-        Assert.True(Process.Start(new ProcessStartInfo("csharp", args) { UseShellExecute = false }).WaitForExit(60000) && view[1] == 42);
+        Assert.True(Process.Start(new ProcessStartInfo("csharp", args) { UseShellExecute = false, EnvironmentVariables = { ["MONO_PATH"] = Path.GetDirectoryName(typeof(PartsTests).Assembly.Location) } }).WaitForExit(60000) && view[1] == 42);
         DestroySharedMemory(a);
         DestroySharedMemory(c);
     }
