@@ -7,9 +7,19 @@ using System.Runtime.InteropServices;
 
 internal partial class Module1
 {
-    /// <summary>An IPv4 TCP socket, the only kind the program asks for.</summary>
-    internal static uint socket(int af, int type, int protocol) =>
-        (uint)NewHandle(new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp));
+    /// <summary>An IPv4 TCP socket, the only kind the program asks for; INVALID_SOCKET when none can be made.</summary>
+    internal static uint socket(int af, int type, int protocol)
+    {
+        try
+        {
+            return (uint)NewHandle(new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp));
+        }
+        catch (SocketException ex)
+        {
+            SetLastError((uint)ex.ErrorCode);
+            return uint.MaxValue;
+        }
+    }
 
     /// <summary>Connects to host (a name or dotted address) and port: 0, or -1 with the last error.</summary>
     internal static int connect(uint s, string host, int port) => Call(s, socket => { socket.Connect(host, port); return 0; });

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using System.Threading;
 using Xunit;
 
@@ -28,7 +29,32 @@ public unsafe class SocketTests
         Assert.Contains("10061", Module1.messageText);
         Assert.Equal(0, *(int*)((nint)doc + 92));
         Module1.HandOverRawData(doc, "x");
+
+        // With no file descriptor left, dbi gets INVALID_SOCKET and dbh throws: told as well.
+        long* limit = stackalloc long[2];
+        getrlimit(7, limit);
+        long soft = limit[0];
+        int free = open("/dev/null", 0);
+        close(free);
+        limit[0] = free;
+        setrlimit(7, limit);
+        Module1.StartForwarding(doc);
+        limit[0] = soft;
+        setrlimit(7, limit);
+        Assert.Contains("(error 10024)", Module1.messageText);
     }
+
+    [DllImport("libc")]
+    private static extern int getrlimit(int resource, long* limit);
+
+    [DllImport("libc")]
+    private static extern int setrlimit(int resource, long* limit);
+
+    [DllImport("libc")]
+    private static extern int open(string path, int flags);
+
+    [DllImport("libc")]
+    private static extern int close(int fd);
 
     private static uint Spin(void* worker)
     {
