@@ -6,6 +6,7 @@ using System.Data;
 using System.Data.SQLite;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -190,8 +191,10 @@ internal partial class Module1
                 SetMessageText(why.Length != 0 ? why : $"The SMS service database {path} doesn't exist.");
                 return answer;
             }
-            DataTable rows = ExecuteQuery((CSQLiteDataProvider*)provider, "SELECT Message FROM CmsCommandErrorMessages WHERE Code = " + match.Groups[1].Value);
-            return rows.Rows.Count == 0 ? answer : answer.Insert(match.Index + match.Length, ": " + rows.Rows[0][0]);
+            // The query holds no value; the code is looked up among the rows.
+            long.TryParse(match.Groups[1].Value, out long code);
+            DataRow row = ExecuteQuery((CSQLiteDataProvider*)provider, "SELECT Code, Message FROM CmsCommandErrorMessages").Select().FirstOrDefault(r => Convert.ToInt64(r[0]) == code);
+            return row == null ? answer : answer.Insert(match.Index + match.Length, ": " + row[1]);
         }
         catch (Exception ex)
         {
