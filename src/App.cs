@@ -41,9 +41,9 @@ internal partial class Module1
     {
         if (docClassInfo == 0)
         {
-            docClassInfo = (int)RuntimeClass("CSeasTransceiverInterfaceDoc", 11900, (nint)(delegate*<CObject*>)&cjb, (nint)(delegate*<CRuntimeClass*>)&cjc);
-            frameClassInfo = (int)RuntimeClass("CMainFrame", 256, (nint)(delegate*<CObject*>)&CreateMainFrame, (nint)(delegate*<CRuntimeClass*>)&chl);
-            viewClassInfo = (int)RuntimeClass("CSeasTransceiverInterfaceView", 5772, (nint)(delegate*<CObject*>)&csb, (nint)(delegate*<CRuntimeClass*>)&csc);
+            docClassInfo = (int)RuntimeClass((nint)(delegate*<CObject*>)&cjb);
+            frameClassInfo = (int)RuntimeClass((nint)(delegate*<CObject*>)&CreateMainFrame);
+            viewClassInfo = (int)RuntimeClass((nint)(delegate*<CObject*>)&csb);
         }
         AddDocTemplate(IDR_MAINFRAME, (CRuntimeClass*)(nint)docClassInfo, (CRuntimeClass*)(nint)frameClassInfo, (CRuntimeClass*)(nint)viewClassInfo);
         if (OnFileNew() == 0)
@@ -132,8 +132,7 @@ internal partial class Module1
     {
         if (statusBarVtable == 0)
         {
-            statusBarVtable = MakeVtable((VtMessageMap, (nint)(delegate*<CSeasStatusBar*, AFX_MSGMAP*>)&GetStatusBarMessageMap),
-                (VtRuntimeClass, (nint)(delegate*<CRuntimeClass*>)&GetStatusBarRuntimeClass));
+            statusBarVtable = MakeVtable((VtMessageMap, (nint)(delegate*<CSeasStatusBar*, AFX_MSGMAP*>)&GetStatusBarMessageMap));
         }
         *(int*)e = statusBarVtable;
         return e;
@@ -152,8 +151,7 @@ internal partial class Module1
         {
             docVtable = MakeVtable((VtNewDocument, (nint)(delegate*<CSeasTransceiverInterfaceDoc*, int>)&cjq),
                 (VtCloseDocument, (nint)(delegate*<CSeasTransceiverInterfaceDoc*, void>)&clg),
-                (VtDeleteContents, (nint)(delegate*<CSeasTransceiverInterfaceDoc*, void>)&cle),
-                (VtSerialize, (nint)(delegate*<CSeasTransceiverInterfaceDoc*, CArchive*, void>)&cjr));
+                (VtDeleteContents, (nint)(delegate*<CSeasTransceiverInterfaceDoc*, void>)&cle));
         }
         *(int*)e = docVtable;
         theDocument = e;
@@ -167,8 +165,7 @@ internal partial class Module1
         {
             viewVtable = MakeVtable((VtMessageMap, (nint)(delegate*<CSeasTransceiverInterfaceView*, AFX_MSGMAP*>)&cse),
                 (VtPreCreateWindow, (nint)(delegate*<CSeasTransceiverInterfaceView*, tagCREATESTRUCTA*, int>)&csj),
-                (VtUpdate, (nint)(delegate*<CSeasTransceiverInterfaceView*, CView*, int, CObject*, void>)&cst),
-                (VtDraw, (nint)(delegate*<CSeasTransceiverInterfaceView*, CDC*, void>)&csk));
+                (VtUpdate, (nint)(delegate*<CSeasTransceiverInterfaceView*, CView*, int, CObject*, void>)&cst));
         }
         *(int*)e = viewVtable;
         if (tabVtable == 0)

@@ -10,8 +10,7 @@ internal partial class Module1
         {
             transmitterVtable = MakeVtable((VtMessageMap, (nint)(delegate*<CTransmitterDlg*, AFX_MSGMAP*>)&cfx),
                 (VtDataExchange, (nint)(delegate*<CTransmitterDlg*, CDataExchange*, void>)&cfw),
-                (VtInitDialog, (nint)(delegate*<CTransmitterDlg*, int>)&TransmitterInitDialog),
-                (VtRuntimeClass, (nint)(delegate*<CRuntimeClass*>)&cfr));
+                (VtInitDialog, (nint)(delegate*<CTransmitterDlg*, int>)&TransmitterInitDialog));
         }
         *(int*)e = transmitterVtable;
         return e;

@@ -60,7 +60,7 @@ internal partial class Module1
 
     internal static unsafe int CloseHandle(void* handle) => CloseHandle((int)(nint)handle);
 
-    internal static void Sleep(uint milliseconds) => Thread.Sleep(milliseconds == uint.MaxValue ? Timeout.Infinite : (int)milliseconds);
+    internal static void Sleep(uint milliseconds) => Thread.Sleep((int)milliseconds);
 
     /// <summary>Starts a thread running start(arg); returns its handle.</summary>
     internal static unsafe int CreateThread(delegate*<void*, uint> start, void* arg)
@@ -72,14 +72,9 @@ internal partial class Module1
         return handle;
     }
 
-    /// <summary>0 when the thread ended or the mutex was taken, 258 on time-out.</summary>
-    internal static uint WaitForSingleObject(uint handle, uint milliseconds)
-    {
-        int timeout = milliseconds == uint.MaxValue ? Timeout.Infinite : (int)milliseconds;
-        object value = HandleObject<object>((int)handle);
-        bool done = value is Thread thread ? thread.Join(timeout) : value is WaitHandle wait ? wait.WaitOne(timeout) : true;
-        return done ? 0u : 258u;
-    }
+    /// <summary>0 when the thread ended, 258 on time-out; uint.MaxValue is -1, no time-out.</summary>
+    internal static uint WaitForSingleObject(uint handle, uint milliseconds) =>
+        HandleObject<object>((int)handle) is Thread thread && !thread.Join((int)milliseconds) ? 258u : 0u;
 
     [DllImport("libc", SetLastError = true)]
     private static extern int open([MarshalAs(UnmanagedType.LPStr)] string path, int flags);

@@ -12,9 +12,8 @@ using System.Windows.Forms;
 
 internal partial class Module1
 {
-    internal const int VtRuntimeClass = 0, VtMessageMap = 1, VtDataExchange = 2, VtInitDialog = 3, VtPreCreateWindow = 4,
-        VtUpdate = 5, VtNewDocument = 6, VtCloseDocument = 7, VtInitInstance = 8, VtIdle = 9, VtDeleteContents = 10,
-        VtDraw = 11, VtSerialize = 12, VtSlots = 13;
+    internal const int VtMessageMap = 0, VtDataExchange = 1, VtInitDialog = 2, VtPreCreateWindow = 3,
+        VtUpdate = 4, VtNewDocument = 5, VtCloseDocument = 6, VtInitInstance = 7, VtIdle = 8, VtDeleteContents = 9, VtSlots = 10;
 
     internal const int SigVoid = 0, SigCreate = 1, SigShow = 2, SigTimer = 3, SigMessage = 4;
 
@@ -89,14 +88,11 @@ internal partial class Module1
         return (AFX_MSGMAP*)map;
     }
 
-    internal static unsafe CRuntimeClass* RuntimeClass(string name, int size, nint create, nint getBase)
+    /// <summary>A runtime class holds only what CreateObject reads: its factory at +12.</summary>
+    internal static unsafe CRuntimeClass* RuntimeClass(nint create)
     {
         int* rc = (int*)@new(24);
-        rc[0] = (int)Sz(name);
-        rc[1] = size;
-        rc[2] = 0xFFFF;
         rc[3] = create == 0 ? 0 : Fn((void*)create);
-        rc[4] = getBase == 0 ? 0 : Fn((void*)getBase);
         return (CRuntimeClass*)rc;
     }
 
@@ -108,7 +104,7 @@ internal partial class Module1
         {
             if (!baseClasses.TryGetValue(name, out int rc))
             {
-                baseClasses[name] = rc = (int)RuntimeClass(name, 0, 0, 0);
+                baseClasses[name] = rc = (int)RuntimeClass(0);
             }
             return (CRuntimeClass*)(nint)rc;
         }

@@ -50,9 +50,6 @@ internal struct CSerial
 {
     internal enum EBaudrate { EBaudUnknown = -1 }
     internal enum EDataBits { EDataUnknown = -1 }
-    internal enum EParity { EParUnknown = -1, EParNone = 0, EParOdd = 1, EParEven = 2, EParMark = 3, EParSpace = 4 }
-    internal enum EStopBits { EStopUnknown = -1, EStop1 = 0, EStop1_5 = 1, EStop2 = 2 }
-    internal enum EHandshake { EHandshakeUnknown = -1, EHandshakeOff = 0, EHandshakeHardware = 1, EHandshakeSoftware = 2 }
     internal enum EPort { EPortUnknownError = -1, EPortAvailable = 0, EPortNotAvailable = 1, EPortInUse = 2 }
     internal enum EEvent { EEventNone = 0, EEventRecv = 1, EEventSend = 4 }
     internal enum EError { EErrorUnknown = 0 }

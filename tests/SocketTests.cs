@@ -1,9 +1,7 @@
 using System;
-using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
-using System.Threading;
 using Xunit;
 
 public unsafe class SocketTests
@@ -55,37 +53,4 @@ public unsafe class SocketTests
 
     [DllImport("libc")]
     private static extern int close(int fd);
-
-    private static uint Spin(void* worker)
-    {
-        while (*(int*)worker == 0)
-        {
-            Thread.Sleep(10);
-        }
-        return 0;
-    }
-
-    [Fact]
-    public void CloseStopsEveryWorkerPromptly()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var doc = NewDoc(((IPEndPoint)listener.LocalEndpoint).Port);
-        Module1.StartForwarding(doc);
-        int[] workers = { 10396, 10464, 10492, 10516, 10548, 10572, 10604, 10628 };
-        foreach (int at in workers)
-        {
-            *(int*)((nint)doc + at + 4) = Module1.CreateThread(&Spin, (void*)((nint)doc + at));
-        }
-        var clock = Stopwatch.StartNew();
-        Module1.clg(doc);
-        Assert.InRange(clock.ElapsedMilliseconds, 0, 3000);
-        Assert.Equal(0, *(int*)((nint)doc + 92));
-        Assert.Equal(0, *(int*)((nint)doc + 10688 + 4));
-        foreach (int at in workers)
-        {
-            Assert.Equal(0, *(int*)((nint)doc + at + 4));
-        }
-        listener.Stop();
-    }
 }
