@@ -1,5 +1,5 @@
 // The document's GPS port (issue 4): opened with the Receiver page's GPS column, its input handed
-// over as the document's raw data. The opening of a port is shared with the transceivers.
+// over as the document's raw data. The opening of a port is shared with the transceivers and the out port.
 using System;
 using System.Text;
 
@@ -84,6 +84,14 @@ internal partial class Module1
             *(int*)((nint)doc + 8224) = 0;
         }
         *(int*)((nint)doc + 96) = 0;
+    }
+
+    /// <summary>The out port: opened with the Transmitter page's settings and kept at +8236; nothing is written to it.</summary>
+    internal static unsafe void OutPortOpen(CSeasTransceiverInterfaceDoc* doc)
+    {
+        void* serial = OpenPort((ATL.TextHandle*)((nint)doc + 172), false, 32, (s, name) => Open((CSerial*)s, (sbyte*)name));
+        *(int*)((nint)doc + 8236) = (int)serial;
+        *(int*)((nint)doc + 10828) = serial == null ? 0 : 1;
     }
 
     /// <summary>The frame's handler of WM_SERIAL: hands over what the GPS sent.</summary>

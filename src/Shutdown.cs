@@ -41,8 +41,7 @@ internal partial class Module1
 
     internal static unsafe void cly(CSeasTransceiverInterfaceDoc* e) => StopThraneAndThrane(e);
 
-    /// <summary>The out port holds no open port: it is only marked not in use.</summary>
-    internal static unsafe void cmb(CSeasTransceiverInterfaceDoc* e) => *(int*)((nint)e + 10828) = 0;
+    internal static unsafe void cmb(CSeasTransceiverInterfaceDoc* e) => CloseTransceiverPort(e, 8236, 10828);
 
     /// <summary>Releases a link {+0 block, +4 count}: at the last release the channel block
     /// (its pending text CString at +0) and the count are freed; the link is zeroed.</summary>

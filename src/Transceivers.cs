@@ -60,7 +60,7 @@ internal partial class Module1
         *(int*)((nint)doc + flag) = 1;
     }
 
-    /// <summary>Closes a transceiver's port, once its command thread has stopped and let go of its channel, and clears the flag.</summary>
+    /// <summary>Closes a transceiver's or the out port, once a command thread has stopped and let go of its channel, and clears the flag.</summary>
     private static unsafe void CloseTransceiverPort(CSeasTransceiverInterfaceDoc* doc, int port, int flag)
     {
         CSerial* serial = (CSerial*)(*(int*)((nint)doc + port));

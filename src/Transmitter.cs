@@ -46,12 +46,16 @@ internal partial class Module1
         return 1;
     }
 
-    /// <summary>1062 turns the out port's column on and off.</summary>
+    /// <summary>1062 turns the out port's column on and off, and opens or closes the port.</summary>
     internal static unsafe void OnOutPortUse(CTransmitterDlg* e)
     {
         dpw((CWnd*)e, 1);
         cgd(e, (int*)((nint)e + 116));
-        *(int*)((nint)TransmitterDocument(e) + 10828) = *(int*)((nint)e + 116);
+        cmb(TransmitterDocument(e));
+        if (*(int*)((nint)e + 116) != 0)
+        {
+            OutPortOpen(TransmitterDocument(e));
+        }
     }
 
     /// <summary>The forwarding check: refused, with the value as it was, while the port is not a number.</summary>
@@ -64,8 +68,17 @@ internal partial class Module1
         }
     }
 
-    /// <summary>The out port's six settings go to the document.</summary>
-    internal static unsafe void cgb(CTransmitterDlg* e) => SettingColumnToDocument(e, 540, 84, TransmitterDocument(e), 172);
+    /// <summary>The out port's six settings go to the document; an open out port opens again with them.</summary>
+    internal static unsafe void cgb(CTransmitterDlg* e)
+    {
+        var doc = TransmitterDocument(e);
+        SettingColumnToDocument(e, 540, 84, doc, 172);
+        if (*(int*)((nint)doc + 10828) != 0)
+        {
+            cmb(doc);
+            OutPortOpen(doc);
+        }
+    }
 
     /// <summary>The remote computer's host and port go to the document.</summary>
     internal static unsafe void cgn(CTransmitterDlg* e)

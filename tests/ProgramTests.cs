@@ -78,16 +78,26 @@ public unsafe class ProgramTests
     }
 
     [Fact]
-    public void TransmitterEnablesAppliesAndRefusesAPortThatIsNoNumber()
+    public void TransmitterOpensTheOutPortAppliesAndClosesItAndRefusesAPortThatIsNoNumber()
     {
+        string dir = Path.Combine(Path.GetTempPath(), "seas-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        Environment.SetEnvironmentVariable("SEAS_COM_DIR", dir);
+        using (Process outDevice = new SerialTests.DeviceProcess())
         using (var run = new ProgramRun())
         {
+            SerialTests.Device(outDevice, dir, "COM4");
             CWnd* page = run.Transmitter;
             run.Click(page, 1062);
             Assert.True(run.Ui(() => Enumerable.Range(1063, 6).All(id => run.Item(page, id).Enabled)));
             Assert.Equal(1, At(run.Document, 10828));
             run.Choose(page, 1064, "4800");
             Assert.Equal("4800", Text(run.Document, 176));
+            Assert.Equal(CSerial.EPort.EPortInUse, Module1.ProbePort(Module1.Sz("COM4")));
+            run.Choose(page, 1063, "COM7");
+            Assert.Contains("COM7 doesn't exist", Module1.messageText);
+            Assert.Equal(0, At(run.Document, 10828) | At(run.Document, 8236));
+            Assert.Equal(CSerial.EPort.EPortAvailable, Module1.ProbePort(Module1.Sz("COM4")));
             run.Click(page, 1062);
             Assert.False(run.Item(page, 1068).Enabled);
 
@@ -109,7 +119,16 @@ public unsafe class ProgramTests
             Assert.Equal("Please enter an integer.", told);
             Assert.Equal(4001, At(page, 976));
             Assert.Equal(0, At(run.Document, 92));
+
+            run.Choose(page, 1063, "COM4");
+            run.Click(page, 1062);
+            Assert.Equal(CSerial.EPort.EPortInUse, Module1.ProbePort(Module1.Sz("COM4")));
+            run.Ui(() => run.Frame.Close());
+            Assert.True(run.Exited(3000));
+            Assert.Equal(0, run.ExitCode);
+            Assert.Equal(CSerial.EPort.EPortAvailable, Module1.ProbePort(Module1.Sz("COM4")));
         }
+        Directory.Delete(dir, true);
     }
 
     private static string Read(NetworkStream stream)
@@ -126,7 +145,7 @@ public unsafe class ProgramTests
         Environment.SetEnvironmentVariable("SEAS_COM_DIR", dir);
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
-        using (Process gpsDevice = new Process(), thraneDevice = new Process())
+        using (Process gpsDevice = new SerialTests.DeviceProcess(), thraneDevice = new SerialTests.DeviceProcess())
         {
             CSerial* gps = SerialTests.Device(gpsDevice, dir, "COM1"), thrane = SerialTests.Device(thraneDevice, dir, "COM3");
             using var run = new ProgramRun();
@@ -168,8 +187,6 @@ public unsafe class ProgramTests
                 Assert.Equal("", Read(second));
             }
             Assert.Equal(0, At(run.Document, 84) | At(run.Document, 92) | At(run.Document, 96) | At(run.Document, 8224) | At(run.Document, 10688 + 4));
-            gpsDevice.Kill();
-            thraneDevice.Kill();
         }
         listener.Stop();
         Directory.Delete(dir, true);

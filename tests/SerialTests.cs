@@ -10,7 +10,7 @@ using Xunit;
 public unsafe class SerialTests : IDisposable
 {
     private readonly string dir = Path.Combine(Path.GetTempPath(), "seas-" + Guid.NewGuid().ToString("N"));
-    private readonly Process socat = new Process();
+    private readonly Process socat = new DeviceProcess();
 
     public SerialTests()
     {
@@ -21,8 +21,18 @@ public unsafe class SerialTests : IDisposable
 
     public void Dispose()
     {
-        try { socat.Kill(); } catch (Exception) { }
+        socat.Dispose();
         Directory.Delete(dir, true);
+    }
+
+    /// <summary>A device that is killed when it is disposed, whatever the test's outcome.</summary>
+    internal sealed class DeviceProcess : Process
+    {
+        protected override void Dispose(bool disposing)
+        {
+            try { Kill(); } catch (Exception) { }
+            base.Dispose(disposing);
+        }
     }
 
     private CSerial* Device(string port) => Device(socat, dir, port);
