@@ -496,15 +496,15 @@ internal partial class Module1
 		void* handle = (void*)(*(int*)((nint)e + 12));
 		if (handle != null)
 		{
-			// The view is always mapped with full access, even for a read-only mapping. On failure
-			// the error is kept at +40 and the mapping handle is closed, but the field at +12
-			// keeps the stale value.
-			void* view = MapViewOfFile(handle, 983071u, 0u, 0u, (uint)(*(int*)((nint)e + 20)));
+			// A read-only mapping gets a read view (4). On failure the error is kept at +40 and
+			// the mapping handle is closed and marked so (-1).
+			void* view = MapViewOfFile(handle, bReadOnly == 1 ? 4u : 983071u, 0u, 0u, (uint)(*(int*)((nint)e + 20)));
 			*(int*)((nint)e + 16) = (int)view;
 			if (view == null)
 			{
 				*(int*)((nint)e + 40) = (int)GetLastError();
 				CloseHandle(*(int*)((nint)e + 12));
+				*(int*)((nint)e + 12) = -1;
 			}
 			else
 			{
@@ -524,8 +524,8 @@ internal partial class Module1
 		*(int*)((nint)e + 40) = 0;
 		*(int*)((nint)e + 24) = bReadOnly;
 		int access;
-		// Opening asks for FILE_MAP_READ (4) when read-only and for full access otherwise; the
-		// mapping must already exist, or the error goes to +40.
+		// Opening and the view ask for FILE_MAP_READ (4) when read-only and for full access
+		// otherwise; the mapping must already exist, or the error goes to +40.
 		if (bReadOnly == 1)
 		{
 			access = 4;
@@ -542,12 +542,13 @@ internal partial class Module1
 		}
 		else
 		{
-			void* view = MapViewOfFile(mapping, 983071u, 0u, 0u, (uint)(*(int*)((nint)e + 20)));
+			void* view = MapViewOfFile(mapping, (uint)access, 0u, 0u, (uint)(*(int*)((nint)e + 20)));
 			*(int*)((nint)e + 16) = (int)view;
 			if (view == null)
 			{
 				*(int*)((nint)e + 40) = (int)GetLastError();
 				CloseHandle(*(int*)((nint)e + 12));
+				*(int*)((nint)e + 12) = -1;
 			}
 			else
 			{

@@ -74,12 +74,12 @@ internal partial class Module1
         return fd < 0 ? null : NewMapping(fd, (access & 2) != 0, null);
     }
 
-    /// <summary>A full-access view (all callers ask for one) of a read-only mapping, or one
-    /// longer than the mapping, is refused with error 5.</summary>
+    /// <summary>A writable view of a read-only mapping, or one longer than the mapping, is
+    /// refused with error 5.</summary>
     internal static unsafe void* MapViewOfFile(void* mapping, uint access, uint offsetHigh, uint offsetLow, uint size)
     {
         MappingObject m = HandleObject<MappingObject>((int)(nint)mapping);
-        if (!m.Writable || size > lseek(m.Fd, 0, 2))
+        if (!m.Writable && (access & 2) != 0 || size > lseek(m.Fd, 0, 2))
         {
             lastError = 5;
             return null;

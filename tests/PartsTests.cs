@@ -22,10 +22,10 @@ public unsafe class PartsTests
 
     static string Get(void* p, params int[] slots) => string.Join(" ", slots.Select(o => T(p, o)));
 
-    static CSharedMemory* Shared(string name, delegate*<CSharedMemory*, int, void> start)
+    static CSharedMemory* Shared(string name, delegate*<CSharedMemory*, int, void> start, int readOnly = 0, int size = 4096)
     {
-        CSharedMemory* m = ConstructSharedMemory(New<CSharedMemory>(), "SeasPartsTest." + name, 4096);
-        start(m, 0);
+        CSharedMemory* m = ConstructSharedMemory(New<CSharedMemory>(), "SeasPartsTest." + name, size);
+        start(m, readOnly);
         return m;
     }
 
@@ -40,16 +40,18 @@ public unsafe class PartsTests
     public void SharedMemoryIsSharedBetweenObjectsAndProcesses()
     {
         CSharedMemory* a = Shared("a", &cwr), b = Shared("a", &cws), c = Shared("a", &cwr), missing = Shared("missing", &cws);
+        CSharedMemory* r = Shared("a", &cws, 1), ro = Shared("ro", &cwr, 1), big = Shared("a", &cwr, 0, 8192);
         byte* view = (byte*)I(a, 16);
         *view = 41;
         Assert.Equal(41, *(byte*)I(b, 16));
         cwt(b);
         cwt(b);
-        Assert.Equal(new[] { 0, 1, 1, 2, -1, 0, 0 }, new[] { I(a, 32), I(a, 36), I(c, 32), I(missing, 40), I(b, 12), I(b, 16), I(b, 40) });
+        Assert.Equal(new[] { 0, 1, 1, 2, -1, 0, 0, 1, 1, 5, -1 }, new[] { I(a, 32), I(a, 36), I(c, 32), I(missing, 40), I(b, 12), I(b, 16), I(b, 40), I(r, 36), I(ro, 36), I(big, 40), I(big, 12) });
         string args = $"-r:{typeof(Module1).Assembly.Location} -r:{typeof(PartsTests).Assembly.Location} -e PartsTests.AnswerInChild();";
         Assert.True(Process.Start(new ProcessStartInfo("csharp", args) { UseShellExecute = false, EnvironmentVariables = { ["MONO_PATH"] = Path.GetDirectoryName(typeof(PartsTests).Assembly.Location) } }).WaitForExit(60000) && view[1] == 42);
         DestroySharedMemory(a);
         DestroySharedMemory(c);
+        DestroySharedMemory(ro);
     }
 
     [Fact]
