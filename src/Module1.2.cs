@@ -363,7 +363,7 @@ internal partial class Module1
 
 	internal unsafe static int cvi(ATL.he* e, uint n)
 	{
-		return cvi(e, n);
+		return cvi(e, (void*)n);
 	}
 
 	internal unsafe static ATL.he.MatchGroup* cvk(ATL.hj* e)

@@ -1,5 +1,6 @@
 // Stand-in for ATL and the C++/CLI runtime: CString (a 4-byte pointer to its characters in the
-// heap, 0 for empty), the CAtlArray element helpers, AtlThrow and gcroot<String^>.
+// heap, 0 for empty), the CAtlArray element helpers, the match context's push, AtlThrow and
+// gcroot<String^>.
 using System;
 using System.Runtime.InteropServices;
 
@@ -57,6 +58,18 @@ internal partial class Module1
     internal static void bsn(int hr) => throw new COMException("AtlThrow", hr);
 
     internal static void dkw(int block) => free(block);
+
+    /// <summary>The match context's Push(void*): its stack is a CAtlArray of pointers (ic) at +0.</summary>
+    internal static unsafe int cvi(ATL.he* e, void* p)
+    {
+        uint count = *(uint*)((nint)e + 4);
+        if (!crf((ATL.ic*)e, count + 1, -1))
+        {
+            return 0;
+        }
+        ((int*)*(int*)e)[count] = (int)p;
+        return 1;
+    }
 
     internal static unsafe void GcNew(d* root, object value) => *(int*)root = (int)GCHandle.ToIntPtr(GCHandle.Alloc(value));
 

@@ -28,7 +28,7 @@ namespace a
 namespace ATL
 {
     [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct cd { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct he { [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct MatchGroup { } }
+    [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct he { [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct MatchGroup { } }
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct hf { [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct INSTRUCTION { } }
     [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct hi { }
     [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct hj { }

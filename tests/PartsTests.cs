@@ -89,6 +89,8 @@ public unsafe class PartsTests
         Assert.Throws<COMException>(() => { coz(re, 17); });
         cox(re);
         Assert.Equal(new[] { 0, 0, 0, 1 }, new[] { I(re, 4), I(re, 8), I(re, 12), I(re, 28) });
+        var context = Construct(New<ATL.he>());
+        Assert.True(cvi(context, 5) == 1 && cvi(context, 6) == 1 && ((int*)I(context, 0))[1] == 6);
     }
 
     // Vectors of CStrings (size 4) or std::strings (28), one for each group of items.
