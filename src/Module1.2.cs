@@ -312,7 +312,7 @@ internal partial class Module1
 		try
 		{
 			// OpenSubKey returns null when the key does not exist, so the next line then throws
-			// NullReferenceException, which is rethrown. The opened key is never disposed here.
+			// NullReferenceException, which is rethrown.
 			registryKey = currentUser.OpenSubKey(brp((d*)((nint)e + 12)), true);
 			registryKey.SetValue(name, value);
 		}
@@ -320,6 +320,10 @@ internal partial class Module1
 		{
 			error = ex;
 			throw error;
+		}
+		finally
+		{
+			(registryKey as IDisposable)?.Dispose();
 		}
 	}
 
