@@ -61,7 +61,7 @@ internal partial class Module1
         DoModal((CWnd*)about, IDD_ABOUTBOX);
         for (int text = 200; text <= 376; text += 88)
         {
-            dlg((ATL.TextHandle*)((nint)about + text));
+            dlg((ATL.CStringT*)((nint)about + text));
         }
         free(about);
     }
@@ -81,9 +81,9 @@ internal partial class Module1
     internal static unsafe int AboutInitDialog(CAboutDlg* e)
     {
         Assembly program = typeof(Module1).Assembly;
-        SetCStr((ATL.TextHandle*)((nint)e + 200), program.GetCustomAttribute<AssemblyProductAttribute>().Product);
-        SetCStr((ATL.TextHandle*)((nint)e + 288), "Version " + program.GetName().Version);
-        SetCStr((ATL.TextHandle*)((nint)e + 376), program.GetCustomAttribute<AssemblyCopyrightAttribute>().Copyright);
+        SetCStr((ATL.CStringT*)((nint)e + 200), program.GetCustomAttribute<AssemblyProductAttribute>().Product);
+        SetCStr((ATL.CStringT*)((nint)e + 288), "Version " + program.GetName().Version);
+        SetCStr((ATL.CStringT*)((nint)e + 376), program.GetCustomAttribute<AssemblyCopyrightAttribute>().Copyright);
         dpw((CWnd*)e, 0);
         return 1;
     }

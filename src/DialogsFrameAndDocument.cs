@@ -39,9 +39,9 @@ partial class Module1
         DDX_Radio(pDX, 1028, (int*)((nint)e + 1824));
         // Controls 1043 and 1044 are bound both as control objects and as text strings.
         DDX_Control(pDX, 1043, (CWnd*)((nint)e + 1828));
-        DDX_Text(pDX, 1043, (ATL.TextHandle*)((nint)e + 1912));
+        DDX_Text(pDX, 1043, (ATL.CStringT*)((nint)e + 1912));
         DDX_Control(pDX, 1044, (CWnd*)((nint)e + 1916));
-        DDX_Text(pDX, 1044, (ATL.TextHandle*)((nint)e + 2000));
+        DDX_Text(pDX, 1044, (ATL.CStringT*)((nint)e + 2000));
         DDX_Check(pDX, 1046, (int*)((nint)e + 2004));
         DDX_Check(pDX, 1047, (int*)((nint)e + 2008));
         DDX_Control(pDX, 1046, (CWnd*)((nint)e + 2012));
@@ -273,7 +273,7 @@ partial class Module1
 
     internal static unsafe void cfj(CSendToSocketThread* e)
     {
-        dlg((ATL.TextHandle*)((nint)e + 8));
+        dlg((ATL.CStringT*)((nint)e + 8));
     }
 
     /// <summary>
@@ -319,25 +319,25 @@ partial class Module1
     internal static unsafe void cfw(CTransmitterDlg* e, CDataExchange* pDX)
     {
         DDX_Control(pDX, 1048, (CWnd*)((nint)e + 624));
-        DDX_Text(pDX, 1048, (ATL.TextHandle*)((nint)e + 708));
+        DDX_Text(pDX, 1048, (ATL.CStringT*)((nint)e + 708));
         DDX_Control(pDX, 1040, (CWnd*)((nint)e + 712));
         DDX_Text(pDX, 1040, (int*)((nint)e + 796));
         DDX_Control(pDX, 1055, (CWnd*)((nint)e + 1064));
-        DDX_Text(pDX, 1055, (ATL.TextHandle*)((nint)e + 1148));
+        DDX_Text(pDX, 1055, (ATL.CStringT*)((nint)e + 1148));
         DDX_Control(pDX, 1050, (CWnd*)((nint)e + 1152));
-        DDX_Text(pDX, 1050, (ATL.TextHandle*)((nint)e + 1236));
+        DDX_Text(pDX, 1050, (ATL.CStringT*)((nint)e + 1236));
         DDX_Control(pDX, 1051, (CWnd*)((nint)e + 1240));
-        DDX_Text(pDX, 1051, (ATL.TextHandle*)((nint)e + 1324));
+        DDX_Text(pDX, 1051, (ATL.CStringT*)((nint)e + 1324));
         DDX_Control(pDX, 1052, (CWnd*)((nint)e + 1328));
-        DDX_Text(pDX, 1052, (ATL.TextHandle*)((nint)e + 1412));
+        DDX_Text(pDX, 1052, (ATL.CStringT*)((nint)e + 1412));
         DDX_Control(pDX, 1054, (CWnd*)((nint)e + 1416));
-        DDX_Text(pDX, 1054, (ATL.TextHandle*)((nint)e + 1500));
+        DDX_Text(pDX, 1054, (ATL.CStringT*)((nint)e + 1500));
         DDX_Control(pDX, 1049, (CWnd*)((nint)e + 1504));
-        DDX_Text(pDX, 1049, (ATL.TextHandle*)((nint)e + 1588));
+        DDX_Text(pDX, 1049, (ATL.CStringT*)((nint)e + 1588));
         DDX_Check(pDX, 1053, (int*)((nint)e + 1592));
         DDX_Check(pDX, 1057, (int*)((nint)e + 1596));
         DDX_Control(pDX, 1060, (CWnd*)((nint)e + 1600));
-        DDX_Text(pDX, 1060, (ATL.TextHandle*)((nint)e + 1684));
+        DDX_Text(pDX, 1060, (ATL.CStringT*)((nint)e + 1684));
         DDX_Control(pDX, 1058, (CWnd*)((nint)e + 1688));
         DDX_Control(pDX, 1059, (CWnd*)((nint)e + 1804));
         DDX_Check(pDX, 1061, (int*)((nint)e + 800));
@@ -351,7 +351,7 @@ partial class Module1
         DDX_Control(pDX, 1063, (CWnd*)((nint)e + 540));
         DDX_Check(pDX, 1062, (int*)((nint)e + 116));
         DDX_Control(pDX, 1070, (CWnd*)((nint)e + 804));
-        DDX_Text(pDX, 1070, (ATL.TextHandle*)((nint)e + 888));
+        DDX_Text(pDX, 1070, (ATL.CStringT*)((nint)e + 888));
         DDX_Control(pDX, 1071, (CWnd*)((nint)e + 892));
         DDX_Text(pDX, 1071, (int*)((nint)e + 976));
     }
@@ -436,7 +436,7 @@ partial class Module1
     }
 
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool chi(ATL.TextHandle* str1, sbyte* psz2)
+    internal static unsafe bool chi(ATL.CStringT* str1, sbyte* psz2)
     {
         return (byte)((dmd(str1, psz2) != 0) ? 1 : 0) != 0;
     }
@@ -654,9 +654,9 @@ partial class Module1
         return (CSerialMFC*)(*(int*)((nint)e + 8224));
     }
 
-    internal static unsafe void ckq(CSeasTransceiverInterfaceDoc* e, ATL.TextHandle* sRemoteComputerRawData)
+    internal static unsafe void ckq(CSeasTransceiverInterfaceDoc* e, ATL.CStringT* sRemoteComputerRawData)
     {
-        dlh((ATL.TextHandle*)((nint)e + 10684), sRemoteComputerRawData);
+        dlh((ATL.CStringT*)((nint)e + 10684), sRemoteComputerRawData);
     }
 
     internal static unsafe void cle(CSeasTransceiverInterfaceDoc* e)

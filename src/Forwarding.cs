@@ -14,7 +14,7 @@ internal partial class Module1
     internal static unsafe void StartForwarding(CSeasTransceiverInterfaceDoc* doc)
     {
         int* s = (int*)((nint)doc + 10688);
-        string host = CStr((ATL.TextHandle*)((nint)doc + 196));
+        string host = CStr((ATL.CStringT*)((nint)doc + 196));
         int port = *(int*)((nint)doc + 200);
         var client = (CWSocket*)@new(16);
         *(int*)((nint)client + 4) = -1;
@@ -57,11 +57,11 @@ internal partial class Module1
     /// <summary>One send: takes and empties the buffer, then sends its text.</summary>
     internal static unsafe void cfn(CSendToSocketThread* e)
     {
-        std.CopyableBlock block = default;
+        std.basic_string block = default;
         lock (dataLock)
         {
-            SetStdStr(&block, CStr((ATL.TextHandle*)((nint)e + 8)));
-            dlg((ATL.TextHandle*)((nint)e + 8));
+            SetStdStr(&block, CStr((ATL.CStringT*)((nint)e + 8)));
+            dlg((ATL.CStringT*)((nint)e + 8));
         }
         dbr((CWSocket*)(*(int*)((nint)e + 12)), &block);
         dku(&block);
@@ -71,7 +71,7 @@ internal partial class Module1
     /// while forwarding is on, and for the transceivers in use.</summary>
     internal static unsafe void HandOverRawData(CSeasTransceiverInterfaceDoc* doc, string text)
     {
-        ATL.TextHandle raw = default;
+        ATL.CStringT raw = default;
         SetCStr(&raw, text);
         ckq(doc, &raw);
         dlg(&raw);
@@ -79,7 +79,7 @@ internal partial class Module1
         {
             if (*(int*)((nint)doc + 92) != 0)
             {
-                ATL.TextHandle* buffer = (ATL.TextHandle*)((nint)doc + 10688 + 8);
+                ATL.CStringT* buffer = (ATL.CStringT*)((nint)doc + 10688 + 8);
                 SetCStr(buffer, CStr(buffer) + text);
             }
             QueueTransceiverCommands(doc, text);

@@ -11,7 +11,7 @@ internal partial class Module1
         Construct(e);
         *(int*)((nint)e + 12) = -1;
         *(int*)((nint)e + 20) = size;
-        SetCStr((ATL.TextHandle*)((nint)e + 28), name);
+        SetCStr((ATL.CStringT*)((nint)e + 28), name);
         *(int*)((nint)e + 48) = (int)CreateMutexA(null, 0, dlw((ATL.cd*)((nint)e + 28)));
         return e;
     }
@@ -20,7 +20,7 @@ internal partial class Module1
     {
         cwt(e);
         CloseHandle(*(int*)((nint)e + 48));
-        dlg((ATL.TextHandle*)((nint)e + 28));
+        dlg((ATL.CStringT*)((nint)e + 28));
     }
 
     internal static unsafe T* Construct<T>(T* e) where T : unmanaged
@@ -44,7 +44,7 @@ internal partial class Module1
     /// wrapper, +12 the module's name.</summary>
     internal static unsafe CDllIsolationWrapperBase* ConstructDllWrapper(CDllIsolationWrapperBase* e, string moduleName)
     {
-        SetCStr((ATL.TextHandle*)((nint)Construct(e) + 12), moduleName);
+        SetCStr((ATL.CStringT*)((nint)Construct(e) + 12), moduleName);
         return e;
     }
 
@@ -100,7 +100,7 @@ internal partial class Module1
     {
         fixed (int* p = &globalText)
         {
-            dlg((ATL.TextHandle*)p);
+            dlg((ATL.CStringT*)p);
         }
     }
 }

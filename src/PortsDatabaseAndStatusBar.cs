@@ -65,7 +65,7 @@ internal partial class Module1
 
 	internal static unsafe CRuntimeClass* GetStatusBarRuntimeClass()
 	{
-		return Module1.GetSeasBaseRuntimeClass();
+		return Module1.StatusBarClass();
 	}
 
 	internal static unsafe AFX_MSGMAP* GetStatusBarMessageMap(CSeasStatusBar* statusBar)
@@ -113,24 +113,24 @@ internal partial class Module1
 
 	internal static unsafe void OnShowTab(CSeasTabCtrl* tabCtrl, int bShow, uint nStatus)
 	{
-		Module1.InitializeWindow((CWnd*)tabCtrl);
+		Module1.Default((CWnd*)tabCtrl);
 	}
 
 	internal static unsafe int OnCreateTab(CSeasTabCtrl* tabCtrl, tagCREATESTRUCTA* lpCreateStruct)
 	{
 		// Returning -1 from OnCreate makes MFC abort creating the window.
-		if (Module1.InitializeWindow((CWnd*)tabCtrl) == -1)
+		if (Module1.Default((CWnd*)tabCtrl) == -1)
 		{
 			return -1;
 		}
-		Module1.SendWindowMessage((CWnd*)tabCtrl, 0u, 8192u, 0u);
+		Module1.ModifyStyle((CWnd*)tabCtrl, 0u, 8192u, 0u);
 		return 0;
 	}
 
 	internal static unsafe void OnDestroyTab(CSeasTabCtrl* tabCtrl)
 	{
 		Module1.dpx((CWnd*)tabCtrl);
-		Module1.SendWindowMessage((CWnd*)tabCtrl, 0u, 8192u, 0u);
+		Module1.ModifyStyle((CWnd*)tabCtrl, 0u, 8192u, 0u);
 	}
 
 	internal static unsafe void SerializeCollection(eo* collection, CArchive* archive)
@@ -194,11 +194,11 @@ internal partial class Module1
 		return *(int*)((byte*)portHandle + 1048);
 	}
 
-	internal static unsafe CSerial.EBaudrate ParseBaudRate(TextHandle* sBaudRate)
+	internal static unsafe CSerial.EBaudrate ParseBaudRate(CStringT* sBaudRate)
 	{
 		// atoi returns 0 for non-numeric text, which falls to -1 like any unlisted rate. A listed
 		// rate maps to the enum value with the same number.
-		int baudRate = Module1.atoi(GetStringBuffer((cd*)sBaudRate));
+		int baudRate = Module1.atoi(GetBuffer((cd*)sBaudRate));
 		switch (baudRate)
 		{
 			case 300:
@@ -218,11 +218,11 @@ internal partial class Module1
 		}
 	}
 
-	internal static unsafe CSerial.EDataBits ParseDataBits(TextHandle* sDataBits)
+	internal static unsafe CSerial.EDataBits ParseDataBits(CStringT* sDataBits)
 	{
 		// Only 5 to 8 data bits are accepted. Anything else, including text that is not a number,
 		// gives -1.
-		int dataBits = Module1.atoi(GetStringBuffer((cd*)sDataBits));
+		int dataBits = Module1.atoi(GetBuffer((cd*)sDataBits));
 		switch (dataBits)
 		{
 			case 5:
@@ -292,11 +292,11 @@ internal partial class Module1
 		return Module1.djs((CSerialEx*)lpArg);
 	}
 
-	internal static unsafe int InitializeSerialWnd(CSerialWnd* serialWnd)
+	internal static unsafe int Close(CSerialWnd* serialWnd)
 	{
 		*(int*)((byte*)serialWnd + 44) = 0;
 		*(int*)((byte*)serialWnd + 48) = 0;
-		return Module1.djp((CSerialEx*)serialWnd);
+		return Module1.Close((CSerialEx*)serialWnd);
 	}
 
 	internal static unsafe void PostSerialEvent(CSerialWnd* serialWnd, CSerial.EEvent eEvent, CSerial.EError eError)
@@ -484,16 +484,16 @@ namespace std
 	[DebugInfoInPDB]
 	[UnsafeValueType]
 	[MiscellaneousBits(64)]
-	internal struct CopyableBlock
+	internal struct basic_string
 	{
 		[SpecialName]
-		public static unsafe void CopyFrom(CopyableBlock* target, CopyableBlock* source)
+		public static unsafe void CopyFrom(basic_string* target, basic_string* source)
 		{
 			Module1.dkt(target, source);
 		}
 
 		[SpecialName]
-		public static unsafe void Release(CopyableBlock* block)
+		public static unsafe void Release(basic_string* block)
 		{
 			Module1.dku(block);
 		}
@@ -505,16 +505,16 @@ namespace ATL
 	[MiscellaneousBits(64)]
 	[DebugInfoInPDB]
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
-	internal struct TextHandle
+	internal struct CStringT
 	{
 		[SpecialName]
-		public static unsafe void CopyFrom(TextHandle* target, TextHandle* source)
+		public static unsafe void CopyFrom(CStringT* target, CStringT* source)
 		{
 			Module1.dlf(target, source);
 		}
 
 		[SpecialName]
-		public static unsafe void Release(TextHandle* text)
+		public static unsafe void Release(CStringT* text)
 		{
 			Module1.dlg(text);
 		}

@@ -8,7 +8,7 @@ internal partial class Module1
     /// <summary>Checks a column's settings (port, baud rate, data bits, ...), probes its port and opens
     /// a new serial object of size bytes on it with open; null after telling why on the status bar.
     /// An Iridium port held by another program first asks the Iridium FTP program to let it go.</summary>
-    internal static unsafe void* OpenPort(ATL.TextHandle* settings, bool iridium, uint size, Func<IntPtr, IntPtr, int> open)
+    internal static unsafe void* OpenPort(ATL.CStringT* settings, bool iridium, uint size, Func<IntPtr, IntPtr, int> open)
     {
         string port = CStr(settings), why;
         if (port.Length == 0)
@@ -66,7 +66,7 @@ internal partial class Module1
 
     internal static unsafe void GpsPortOpen(CSeasTransceiverInterfaceDoc* doc)
     {
-        void* serial = OpenPort((ATL.TextHandle*)((nint)doc + 100), false, 56, (s, name) => ciw((CSerialMFC*)s, (sbyte*)name, MainFrameWnd(), WM_SERIAL, 0, 0, 0));
+        void* serial = OpenPort((ATL.CStringT*)((nint)doc + 100), false, 56, (s, name) => ciw((CSerialMFC*)s, (sbyte*)name, MainFrameWnd(), WM_SERIAL, 0, 0, 0));
         if (serial != null)
         {
             *(int*)((nint)doc + 8224) = (int)serial;
@@ -89,7 +89,7 @@ internal partial class Module1
     /// <summary>The out port: opened with the Transmitter page's settings and kept at +8236; nothing is written to it.</summary>
     internal static unsafe void OutPortOpen(CSeasTransceiverInterfaceDoc* doc)
     {
-        void* serial = OpenPort((ATL.TextHandle*)((nint)doc + 172), false, 32, (s, name) => Open((CSerial*)s, (sbyte*)name));
+        void* serial = OpenPort((ATL.CStringT*)((nint)doc + 172), false, 32, (s, name) => Open((CSerial*)s, (sbyte*)name));
         *(int*)((nint)doc + 8236) = (int)serial;
         *(int*)((nint)doc + 10828) = serial == null ? 0 : 1;
     }

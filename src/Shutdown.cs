@@ -50,7 +50,7 @@ internal partial class Module1
         int* count = (int*)(*(int*)((nint)e + 4));
         if (count != null && --*count == 0)
         {
-            dlg((ATL.TextHandle*)(*(int*)e));
+            dlg((ATL.CStringT*)(*(int*)e));
             free(*(int*)e);
             free(count);
         }

@@ -43,7 +43,7 @@ internal partial class Module1
     /// at thread a channel {pending text, doc} and starts body on it; sets the flag.</summary>
     private static unsafe void StartTransceiver(CSeasTransceiverInterfaceDoc* doc, int settings, int port, int flag, int thread, delegate*<void*, uint> body, bool iridium)
     {
-        void* serial = OpenPort((ATL.TextHandle*)((nint)doc + settings), iridium, 32, (s, name) => Open((CSerial*)s, (sbyte*)name));
+        void* serial = OpenPort((ATL.CStringT*)((nint)doc + settings), iridium, 32, (s, name) => Open((CSerial*)s, (sbyte*)name));
         if (serial == null)
         {
             return;
@@ -80,7 +80,7 @@ internal partial class Module1
         {
             foreach (int thread in new[] { 10424, 10444 })
             {
-                var block = (ATL.TextHandle*)(*(int*)((nint)doc + thread + 8));
+                var block = (ATL.CStringT*)(*(int*)((nint)doc + thread + 8));
                 if (block != null)
                 {
                     SetCStr(block, CStr(block) + text);
@@ -106,7 +106,7 @@ internal partial class Module1
     private static unsafe void CommandPass(void* e, int port, int reply, bool iridium)
     {
         nint doc = *(int*)((nint)e + 16);
-        ATL.TextHandle* pending = (ATL.TextHandle*)(*(int*)((nint)e + 8));
+        ATL.CStringT* pending = (ATL.CStringT*)(*(int*)((nint)e + 8));
         CSerial* serial = (CSerial*)(*(int*)(doc + port));
         string text;
         lock (dataLock)
@@ -134,7 +134,7 @@ internal partial class Module1
                 answer = iridium ? ExplainCmsError(answer) : answer;
                 lock (dataLock)
                 {
-                    SetCStr((ATL.TextHandle*)(doc + reply), answer);
+                    SetCStr((ATL.CStringT*)(doc + reply), answer);
                 }
             }
         }

@@ -84,7 +84,7 @@ internal partial class Module1
     internal static unsafe void cgn(CTransmitterDlg* e)
     {
         var doc = TransmitterDocument(e);
-        dlh((ATL.TextHandle*)((nint)doc + 196), (ATL.TextHandle*)((nint)e + 888));
+        dlh((ATL.CStringT*)((nint)doc + 196), (ATL.CStringT*)((nint)e + 888));
         *(int*)((nint)doc + 200) = *(int*)((nint)e + 976);
     }
 

@@ -287,11 +287,11 @@ internal partial class Module1
 		// Each control id is bound twice: once as a control object and once as the text field 84
 		// bytes past it, for ids 1042, 1497 and 1498.
 		DDX_Control(pDX, 1042, (CWnd*)((nint)e + 116));
-		DDX_Text(pDX, 1042, (ATL.TextHandle*)((nint)e + 200));
+		DDX_Text(pDX, 1042, (ATL.CStringT*)((nint)e + 200));
 		DDX_Control(pDX, 1497, (CWnd*)((nint)e + 204));
-		DDX_Text(pDX, 1497, (ATL.TextHandle*)((nint)e + 288));
+		DDX_Text(pDX, 1497, (ATL.CStringT*)((nint)e + 288));
 		DDX_Control(pDX, 1498, (CWnd*)((nint)e + 292));
-		DDX_Text(pDX, 1498, (ATL.TextHandle*)((nint)e + 376));
+		DDX_Text(pDX, 1498, (ATL.CStringT*)((nint)e + 376));
 	}
 
 	internal unsafe static CRuntimeClass* ctv()
@@ -301,7 +301,7 @@ internal partial class Module1
 
 	internal unsafe static void ctz(CApplicationException* e)
 	{
-		dlg((ATL.TextHandle*)((nint)e + 8));
+		dlg((ATL.CStringT*)((nint)e + 8));
 	}
 
 	internal unsafe static void cue(CCurrentUserRegistry* e, string name, object value)
@@ -405,15 +405,15 @@ internal partial class Module1
 				// back.
 				if ((uint)rightCount <= (uint)count)
 				{
-					ATL.TextHandle* newLast = bxh((ATL.TextHandle*)rightFirst, (ATL.TextHandle*)rightLast, (ATL.TextHandle*)first);
-					ATL.TextHandle* oldLast = (ATL.TextHandle*)(*(int*)((nint)e + 16));
-					ATL.TextHandle* item = newLast;
+					ATL.CStringT* newLast = bxh((ATL.CStringT*)rightFirst, (ATL.CStringT*)rightLast, (ATL.CStringT*)first);
+					ATL.CStringT* oldLast = (ATL.CStringT*)(*(int*)((nint)e + 16));
+					ATL.CStringT* item = newLast;
 					if (newLast != oldLast)
 					{
 						do
 						{
 							dlg(item);
-							item = (ATL.TextHandle*)((nint)item + 4);
+							item = (ATL.CStringT*)((nint)item + 4);
 						}
 						while (item != oldLast);
 					}
@@ -436,7 +436,7 @@ internal partial class Module1
 					{
 						int source = *(int*)((nint)_Right + 12);
 						int sourceMiddle = count * 4 + source;
-						bxh((ATL.TextHandle*)source, (ATL.TextHandle*)sourceMiddle, (ATL.TextHandle*)first);
+						bxh((ATL.CStringT*)source, (ATL.CStringT*)sourceMiddle, (ATL.CStringT*)first);
 						*(int*)((nint)e + 16) = cwd(e, sourceMiddle, *(int*)((nint)_Right + 16), *(int*)((nint)e + 16));
 					}
 					else
@@ -446,14 +446,14 @@ internal partial class Module1
 						// is left as it was.
 						if (first != 0)
 						{
-							ATL.TextHandle* end = (ATL.TextHandle*)last;
-							ATL.TextHandle* current = (ATL.TextHandle*)first;
+							ATL.CStringT* end = (ATL.CStringT*)last;
+							ATL.CStringT* current = (ATL.CStringT*)first;
 							if (current != end)
 							{
 								do
 								{
 									dlg(current);
-									current = (ATL.TextHandle*)((nint)current + 4);
+									current = (ATL.CStringT*)((nint)current + 4);
 								}
 								while (current != end);
 							}
@@ -594,8 +594,8 @@ internal partial class Module1
 		CSpeed* target = (CSpeed*)((nint)e + 84);
 		if ((nint)target != (nint)speed)
 		{
-			dlh((ATL.TextHandle*)((nint)target + 12), (ATL.TextHandle*)((nint)speed + 12));
-			dlh((ATL.TextHandle*)((nint)target + 16), (ATL.TextHandle*)((nint)speed + 16));
+			dlh((ATL.CStringT*)((nint)target + 12), (ATL.CStringT*)((nint)speed + 12));
+			dlh((ATL.CStringT*)((nint)target + 16), (ATL.CStringT*)((nint)speed + 16));
 			*(int*)((nint)target + 20) = *(int*)((nint)speed + 20);
 		}
 	}
@@ -606,7 +606,7 @@ internal partial class Module1
 		CCourse* target = (CCourse*)((nint)e + 108);
 		if ((nint)target != (nint)course)
 		{
-			dlh((ATL.TextHandle*)((nint)target + 12), (ATL.TextHandle*)((nint)course + 12));
+			dlh((ATL.CStringT*)((nint)target + 12), (ATL.CStringT*)((nint)course + 12));
 			*(int*)((nint)target + 16) = *(int*)((nint)course + 16);
 		}
 	}
@@ -627,21 +627,21 @@ internal partial class Module1
 			CSpeed* speed = (CSpeed*)((nint)e + 84);
 			if ((nint)speed != (nint)otherSpeed)
 			{
-				dlh((ATL.TextHandle*)((nint)speed + 12), (ATL.TextHandle*)((nint)otherSpeed + 12));
-				dlh((ATL.TextHandle*)((nint)speed + 16), (ATL.TextHandle*)((nint)otherSpeed + 16));
+				dlh((ATL.CStringT*)((nint)speed + 12), (ATL.CStringT*)((nint)otherSpeed + 12));
+				dlh((ATL.CStringT*)((nint)speed + 16), (ATL.CStringT*)((nint)otherSpeed + 16));
 				*(int*)((nint)speed + 20) = *(int*)((nint)otherSpeed + 20);
 			}
 			CCourse* otherCourse = (CCourse*)((nint)other + 108);
 			CCourse* course = (CCourse*)((nint)e + 108);
 			if ((nint)course != (nint)otherCourse)
 			{
-				dlh((ATL.TextHandle*)((nint)course + 12), (ATL.TextHandle*)((nint)otherCourse + 12));
+				dlh((ATL.CStringT*)((nint)course + 12), (ATL.CStringT*)((nint)otherCourse + 12));
 				*(int*)((nint)course + 16) = *(int*)((nint)otherCourse + 16);
 			}
 			czp((CGpsDate*)((nint)e + 128), (CGpsDate*)((nint)other + 128));
 			daz((CGpsTime*)((nint)e + 156), (CGpsTime*)((nint)other + 156));
 			*(int*)((nint)e + 184) = *(int*)((nint)other + 184);
-			dlh((ATL.TextHandle*)((nint)e + 188), (ATL.TextHandle*)((nint)other + 188));
+			dlh((ATL.CStringT*)((nint)e + 188), (ATL.CStringT*)((nint)other + 188));
 			*(int*)((nint)e + 192) = *(int*)((nint)other + 192);
 		}
 		return e;
@@ -651,9 +651,9 @@ internal partial class Module1
 	{
 		if ((nint)e != (nint)other)
 		{
-			dlh((ATL.TextHandle*)((nint)e + 12), (ATL.TextHandle*)((nint)other + 12));
-			dlh((ATL.TextHandle*)((nint)e + 16), (ATL.TextHandle*)((nint)other + 16));
-			dlh((ATL.TextHandle*)((nint)e + 20), (ATL.TextHandle*)((nint)other + 20));
+			dlh((ATL.CStringT*)((nint)e + 12), (ATL.CStringT*)((nint)other + 12));
+			dlh((ATL.CStringT*)((nint)e + 16), (ATL.CStringT*)((nint)other + 16));
+			dlh((ATL.CStringT*)((nint)e + 20), (ATL.CStringT*)((nint)other + 20));
 			*(int*)((nint)e + 24) = *(int*)((nint)other + 24);
 		}
 		return e;
@@ -663,9 +663,9 @@ internal partial class Module1
 	{
 		if ((nint)e != (nint)other)
 		{
-			dlh((ATL.TextHandle*)((nint)e + 12), (ATL.TextHandle*)((nint)other + 12));
-			dlh((ATL.TextHandle*)((nint)e + 16), (ATL.TextHandle*)((nint)other + 16));
-			dlh((ATL.TextHandle*)((nint)e + 20), (ATL.TextHandle*)((nint)other + 20));
+			dlh((ATL.CStringT*)((nint)e + 12), (ATL.CStringT*)((nint)other + 12));
+			dlh((ATL.CStringT*)((nint)e + 16), (ATL.CStringT*)((nint)other + 16));
+			dlh((ATL.CStringT*)((nint)e + 20), (ATL.CStringT*)((nint)other + 20));
 			*(int*)((nint)e + 24) = *(int*)((nint)other + 24);
 		}
 		return e;
@@ -675,9 +675,9 @@ internal partial class Module1
 	{
 		if ((nint)e != (nint)other)
 		{
-			dlh((ATL.TextHandle*)((nint)e + 12), (ATL.TextHandle*)((nint)other + 12));
-			dlh((ATL.TextHandle*)((nint)e + 16), (ATL.TextHandle*)((nint)other + 16));
-			dlh((ATL.TextHandle*)((nint)e + 20), (ATL.TextHandle*)((nint)other + 20));
+			dlh((ATL.CStringT*)((nint)e + 12), (ATL.CStringT*)((nint)other + 12));
+			dlh((ATL.CStringT*)((nint)e + 16), (ATL.CStringT*)((nint)other + 16));
+			dlh((ATL.CStringT*)((nint)e + 20), (ATL.CStringT*)((nint)other + 20));
 			*(int*)((nint)e + 24) = *(int*)((nint)other + 24);
 		}
 		return e;
@@ -687,9 +687,9 @@ internal partial class Module1
 	{
 		if ((nint)e != (nint)other)
 		{
-			dlh((ATL.TextHandle*)((nint)e + 12), (ATL.TextHandle*)((nint)other + 12));
-			dlh((ATL.TextHandle*)((nint)e + 16), (ATL.TextHandle*)((nint)other + 16));
-			dlh((ATL.TextHandle*)((nint)e + 20), (ATL.TextHandle*)((nint)other + 20));
+			dlh((ATL.CStringT*)((nint)e + 12), (ATL.CStringT*)((nint)other + 12));
+			dlh((ATL.CStringT*)((nint)e + 16), (ATL.CStringT*)((nint)other + 16));
+			dlh((ATL.CStringT*)((nint)e + 20), (ATL.CStringT*)((nint)other + 20));
 			*(int*)((nint)e + 24) = *(int*)((nint)other + 24);
 		}
 		return e;
@@ -731,7 +731,7 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void dbr(CWSocket* e, std.CopyableBlock* i)
+	internal unsafe static void dbr(CWSocket* e, std.basic_string* i)
 	{
 		// The return value of send is ignored, so a partial or failed send goes unreported.
 		send((uint)(*(int*)((nint)e + 4)), dkv(i), (int)dxz(i), 0);
@@ -758,7 +758,7 @@ internal partial class Module1
 
 	internal unsafe static CSerialPortHandle* dco(CSerialPortHandle* e, CSerialPortHandle* i)
 	{
-		dlh((ATL.TextHandle*)((nint)e + 12), (ATL.TextHandle*)((nint)i + 12));
+		dlh((ATL.CStringT*)((nint)e + 12), (ATL.CStringT*)((nint)i + 12));
 		CSerialPortHandle* target = (CSerialPortHandle*)((nint)e + 16);
 		// The 1000-byte block from offset 16 is copied one byte at a time through the distance
 		// between the two objects, keeping the same offset in each.
@@ -771,13 +771,13 @@ internal partial class Module1
 			remaining -= 1u;
 		}
 		while (remaining > 0u);
-		dlh((ATL.TextHandle*)((nint)e + 1016), (ATL.TextHandle*)((nint)i + 1016));
-		dlh((ATL.TextHandle*)((nint)e + 1020), (ATL.TextHandle*)((nint)i + 1020));
-		dlh((ATL.TextHandle*)((nint)e + 1024), (ATL.TextHandle*)((nint)i + 1024));
-		dlh((ATL.TextHandle*)((nint)e + 1028), (ATL.TextHandle*)((nint)i + 1028));
-		dlh((ATL.TextHandle*)((nint)e + 1032), (ATL.TextHandle*)((nint)i + 1032));
-		dlh((ATL.TextHandle*)((nint)e + 1036), (ATL.TextHandle*)((nint)i + 1036));
-		dlh((ATL.TextHandle*)((nint)e + 1040), (ATL.TextHandle*)((nint)i + 1040));
+		dlh((ATL.CStringT*)((nint)e + 1016), (ATL.CStringT*)((nint)i + 1016));
+		dlh((ATL.CStringT*)((nint)e + 1020), (ATL.CStringT*)((nint)i + 1020));
+		dlh((ATL.CStringT*)((nint)e + 1024), (ATL.CStringT*)((nint)i + 1024));
+		dlh((ATL.CStringT*)((nint)e + 1028), (ATL.CStringT*)((nint)i + 1028));
+		dlh((ATL.CStringT*)((nint)e + 1032), (ATL.CStringT*)((nint)i + 1032));
+		dlh((ATL.CStringT*)((nint)e + 1036), (ATL.CStringT*)((nint)i + 1036));
+		dlh((ATL.CStringT*)((nint)e + 1040), (ATL.CStringT*)((nint)i + 1040));
 		*(int*)((nint)e + 1044) = *(int*)((nint)i + 1044);
 		*(int*)((nint)e + 1048) = *(int*)((nint)i + 1048);
 		return e;
@@ -794,39 +794,39 @@ internal partial class Module1
 		return (CIniFile.section*)((int)(_Pos * 72u) + *(int*)((nint)e + 12));
 	}
 
-	internal unsafe static std.CopyableBlock* ddr(std.CopyableBlock* _First, std.CopyableBlock* _Last, std.CopyableBlock* _Dest)
+	internal unsafe static std.basic_string* ddr(std.basic_string* _First, std.basic_string* _Last, std.basic_string* _Dest)
 	{
 		// Copies forward over 28-byte elements, so the destination may overlap only if it starts
 		// before the source. It returns the end of the destination: 3 items from Dest give
 		// Dest+84.
-		std.CopyableBlock* result = (std.CopyableBlock*)(((nint)_Last - (nint)_First) / 28 * 28 + (nint)_Dest);
-		std.CopyableBlock* current = _First;
+		std.basic_string* result = (std.basic_string*)(((nint)_Last - (nint)_First) / 28 * 28 + (nint)_Dest);
+		std.basic_string* current = _First;
 		if (_First != _Last)
 		{
-			std.CopyableBlock* offset = (std.CopyableBlock*)((nint)_Dest - (nint)_First);
+			std.basic_string* offset = (std.basic_string*)((nint)_Dest - (nint)_First);
 			do
 			{
-				dps((std.CopyableBlock*)((nint)offset + (nint)current), current);
-				current = (std.CopyableBlock*)((nint)current + 28);
+				dps((std.basic_string*)((nint)offset + (nint)current), current);
+				current = (std.basic_string*)((nint)current + 28);
 			}
 			while (current != _Last);
 		}
 		return result;
 	}
 
-	internal unsafe static std.CopyableBlock* ddu(std.CopyableBlock* _First, std.CopyableBlock* _Last, std.CopyableBlock* _Dest)
+	internal unsafe static std.basic_string* ddu(std.basic_string* _First, std.basic_string* _Last, std.basic_string* _Dest)
 	{
 		// Copies backward from the last element, so the destination may overlap the source's tail.
 		// It returns the start of the destination range.
-		std.CopyableBlock* result = (std.CopyableBlock*)((nint)_Dest - ((nint)_Last - (nint)_First) / 28 * 28);
-		std.CopyableBlock* current = _Last;
+		std.basic_string* result = (std.basic_string*)((nint)_Dest - ((nint)_Last - (nint)_First) / 28 * 28);
+		std.basic_string* current = _Last;
 		if (_First != _Last)
 		{
-			std.CopyableBlock* offset = (std.CopyableBlock*)((nint)_Dest - (nint)_Last);
+			std.basic_string* offset = (std.basic_string*)((nint)_Dest - (nint)_Last);
 			do
 			{
-				current = (std.CopyableBlock*)((nint)current - 28);
-				dyr((std.CopyableBlock*)((nint)offset + (nint)current), current);
+				current = (std.basic_string*)((nint)current - 28);
+				dyr((std.basic_string*)((nint)offset + (nint)current), current);
 			}
 			while (current != _First);
 		}
@@ -851,15 +851,15 @@ internal partial class Module1
 				int count = (last - first) / 28;
 				if ((uint)rightCount <= (uint)count)
 				{
-					std.CopyableBlock* newLast = ddr((std.CopyableBlock*)rightFirst, (std.CopyableBlock*)rightLast, (std.CopyableBlock*)first);
-					std.CopyableBlock* oldLast = (std.CopyableBlock*)(*(int*)((nint)e + 16));
-					std.CopyableBlock* item = newLast;
+					std.basic_string* newLast = ddr((std.basic_string*)rightFirst, (std.basic_string*)rightLast, (std.basic_string*)first);
+					std.basic_string* oldLast = (std.basic_string*)(*(int*)((nint)e + 16));
+					std.basic_string* item = newLast;
 					if (newLast != oldLast)
 					{
 						do
 						{
 							dku(item);
-							item = (std.CopyableBlock*)((nint)item + 28);
+							item = (std.basic_string*)((nint)item + 28);
 						}
 						while (item != oldLast);
 					}
@@ -879,22 +879,22 @@ internal partial class Module1
 					if ((uint)rightCount <= (uint)capacity)
 					{
 						int source = *(int*)((nint)_Right + 12);
-						std.CopyableBlock* sourceMiddle = (std.CopyableBlock*)(count * 28 + source);
-						ddr((std.CopyableBlock*)source, sourceMiddle, (std.CopyableBlock*)first);
+						std.basic_string* sourceMiddle = (std.basic_string*)(count * 28 + source);
+						ddr((std.basic_string*)source, sourceMiddle, (std.basic_string*)first);
 						*(int*)((nint)e + 16) = dee(e, (int)sourceMiddle, *(int*)((nint)_Right + 16), *(int*)((nint)e + 16));
 					}
 					else
 					{
 						if (first != 0)
 						{
-							std.CopyableBlock* end = (std.CopyableBlock*)last;
-							std.CopyableBlock* current = (std.CopyableBlock*)first;
+							std.basic_string* end = (std.basic_string*)last;
+							std.basic_string* current = (std.basic_string*)first;
 							if (current != end)
 							{
 								do
 								{
 									dku(current);
-									current = (std.CopyableBlock*)((nint)current + 28);
+									current = (std.basic_string*)((nint)current + 28);
 								}
 								while (current != end);
 							}

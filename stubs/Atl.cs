@@ -10,28 +10,28 @@ internal partial class Module1
 
     private static unsafe sbyte* emptyChars => (sbyte*)(nint)(emptyBlock != 0 ? emptyBlock : (emptyBlock = (int)@new(4)));
 
-    internal static unsafe string CStr(ATL.TextHandle* s) => Str(dlw((ATL.cd*)s));
+    internal static unsafe string CStr(ATL.CStringT* s) => Str(dlw((ATL.cd*)s));
 
-    internal static unsafe void SetCStr(ATL.TextHandle* s, string value)
+    internal static unsafe void SetCStr(ATL.CStringT* s, string value)
     {
         int old = *(int*)s;
         *(int*)s = string.IsNullOrEmpty(value) ? 0 : (int)Sz(value);
         free(old);
     }
 
-    internal static unsafe void dlf(ATL.TextHandle* target, ATL.TextHandle* source)
+    internal static unsafe void dlf(ATL.CStringT* target, ATL.CStringT* source)
     {
         *(int*)target = 0;
         dlh(target, source);
     }
 
-    internal static unsafe void dlg(ATL.TextHandle* s)
+    internal static unsafe void dlg(ATL.CStringT* s)
     {
         free(*(int*)s);
         *(int*)s = 0;
     }
 
-    internal static unsafe void dlh(ATL.TextHandle* target, ATL.TextHandle* source)
+    internal static unsafe void dlh(ATL.CStringT* target, ATL.CStringT* source)
     {
         if (target != source)
         {
@@ -47,9 +47,9 @@ internal partial class Module1
 
     internal static unsafe bool dlz(int s) => dlz((ATL.cd*)(nint)s);
 
-    internal static unsafe sbyte* GetStringBuffer(ATL.cd* s) => dlw(s);
+    internal static unsafe sbyte* GetBuffer(ATL.cd* s) => dlw(s);
 
-    internal static unsafe int dmd(ATL.TextHandle* s, sbyte* other) => string.CompareOrdinal(CStr(s), Str(other));
+    internal static unsafe int dmd(ATL.CStringT* s, sbyte* other) => string.CompareOrdinal(CStr(s), Str(other));
 
     internal static unsafe void crl(int first, uint count) => MemZero((void*)(nint)first, count * 4);
 

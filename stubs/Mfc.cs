@@ -120,7 +120,7 @@ internal partial class Module1
 
     internal static unsafe CRuntimeClass* dxq() => BaseClass("CException");
 
-    internal static unsafe CRuntimeClass* GetSeasBaseRuntimeClass() => BaseClass("CStatusBar");
+    internal static unsafe CRuntimeClass* StatusBarClass() => BaseClass("CStatusBar");
 
     internal static unsafe CRuntimeClass* GetSerialClassInfo() => BaseClass("CObject");
 
@@ -251,10 +251,10 @@ internal partial class Module1
     }
 
     /// <summary>CWnd::Default for the current message: the default window procedure's 0.</summary>
-    internal static unsafe int InitializeWindow(CWnd* wnd) => 0;
+    internal static unsafe int Default(CWnd* wnd) => 0;
 
     /// <summary>CWnd::ModifyStyle(remove, add, flags).</summary>
-    internal static unsafe int SendWindowMessage(CWnd* wnd, uint remove, uint add, uint flags)
+    internal static unsafe int ModifyStyle(CWnd* wnd, uint remove, uint add, uint flags)
     {
         Wnd w = Window(wnd);
         int old = w.Style;
@@ -345,7 +345,7 @@ internal partial class Module1
         *(int*)((nint)control + 32) = (int)DdxItem(pDX, nIDC, out _).Tag;
     }
 
-    internal static unsafe void DDX_Text(CDataExchange* pDX, int nIDC, ATL.TextHandle* value)
+    internal static unsafe void DDX_Text(CDataExchange* pDX, int nIDC, ATL.CStringT* value)
     {
         Control control = DdxItem(pDX, nIDC, out bool save);
         if (save)

@@ -94,12 +94,12 @@ internal partial class Module1
     }
 
     /// <summary>CSerialEx::Close: stops and joins the listener, then closes the port.</summary>
-    internal static unsafe int djp(CSerialEx* e)
+    internal static unsafe int Close(CSerialEx* e)
     {
         StopWorker((void*)((nint)e + 32), uint.MaxValue);
         return ClosePortHandles((CSerial*)e);
     }
 
     /// <summary>CSerialWnd's destructor: closes the port.</summary>
-    internal static unsafe void djw(CSerialWnd* e) => InitializeSerialWnd(e);
+    internal static unsafe void djw(CSerialWnd* e) => Close(e);
 }

@@ -4,9 +4,9 @@ using System;
 
 internal partial class Module1
 {
-    internal static unsafe string StdStr(std.CopyableBlock* s) => Str(dkv(s));
+    internal static unsafe string StdStr(std.basic_string* s) => Str(dkv(s));
 
-    internal static unsafe void SetStdStr(std.CopyableBlock* s, string value)
+    internal static unsafe void SetStdStr(std.basic_string* s, string value)
     {
         sbyte* chars = Sz(value);
         free(*(int*)((nint)s + 4));
@@ -15,24 +15,24 @@ internal partial class Module1
         *(int*)((nint)s + 24) = *(int*)((nint)s + 20);
     }
 
-    internal static unsafe void dkt(std.CopyableBlock* target, std.CopyableBlock* source)
+    internal static unsafe void dkt(std.basic_string* target, std.basic_string* source)
     {
         *(int*)((nint)target + 4) = 0;
         SetStdStr(target, StdStr(source));
     }
 
-    internal static unsafe void dku(std.CopyableBlock* s)
+    internal static unsafe void dku(std.basic_string* s)
     {
         free(*(int*)((nint)s + 4));
         *(int*)((nint)s + 4) = 0;
         *(int*)((nint)s + 20) = 0;
     }
 
-    internal static unsafe sbyte* dkv(std.CopyableBlock* s) => *(int*)((nint)s + 4) == 0 ? emptyChars : (sbyte*)(nint)(*(int*)((nint)s + 4));
+    internal static unsafe sbyte* dkv(std.basic_string* s) => *(int*)((nint)s + 4) == 0 ? emptyChars : (sbyte*)(nint)(*(int*)((nint)s + 4));
 
-    internal static unsafe uint dxz(std.CopyableBlock* s) => (uint)(*(int*)((nint)s + 20));
+    internal static unsafe uint dxz(std.basic_string* s) => (uint)(*(int*)((nint)s + 20));
 
-    internal static unsafe void dps(std.CopyableBlock* target, std.CopyableBlock* source)
+    internal static unsafe void dps(std.basic_string* target, std.basic_string* source)
     {
         if (target != source)
         {
@@ -40,7 +40,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void dyr(std.CopyableBlock* target, std.CopyableBlock* source) => dps(target, source);
+    internal static unsafe void dyr(std.basic_string* target, std.basic_string* source) => dps(target, source);
 
     /// <summary>Allocates room for count elements of size bytes; false for none.</summary>
     private static unsafe bool Buy(void* v, uint count, int size)
@@ -64,7 +64,7 @@ internal partial class Module1
     {
         for (int i = *(int*)((nint)v + 12); i != *(int*)((nint)v + 16); i += 28)
         {
-            dku((std.CopyableBlock*)(nint)i);
+            dku((std.basic_string*)(nint)i);
         }
         *(int*)((nint)v + 16) = *(int*)((nint)v + 12);
     }
@@ -73,7 +73,7 @@ internal partial class Module1
     {
         for (int i = *(int*)((nint)v + 12); i != *(int*)((nint)v + 16); i += 4)
         {
-            dlg((ATL.TextHandle*)(nint)i);
+            dlg((ATL.CStringT*)(nint)i);
         }
         *(int*)((nint)v + 16) = *(int*)((nint)v + 12);
     }
@@ -82,7 +82,7 @@ internal partial class Module1
     {
         for (; first != last; first += 28, dest += 28)
         {
-            dkt((std.CopyableBlock*)(nint)dest, (std.CopyableBlock*)(nint)first);
+            dkt((std.basic_string*)(nint)dest, (std.basic_string*)(nint)first);
         }
         return dest;
     }
@@ -91,12 +91,12 @@ internal partial class Module1
     {
         for (; first != last; first += 4, dest += 4)
         {
-            dlf((ATL.TextHandle*)(nint)dest, (ATL.TextHandle*)(nint)first);
+            dlf((ATL.CStringT*)(nint)dest, (ATL.CStringT*)(nint)first);
         }
         return dest;
     }
 
-    internal static unsafe ATL.TextHandle* bxh(ATL.TextHandle* first, ATL.TextHandle* last, ATL.TextHandle* dest)
+    internal static unsafe ATL.CStringT* bxh(ATL.CStringT* first, ATL.CStringT* last, ATL.CStringT* dest)
     {
         for (; first != last; first++, dest++)
         {

@@ -11,12 +11,12 @@ public unsafe class PartsTests
 {
     static T* New<T>() where T : unmanaged => (T*)@new((uint)sizeof(T));
     static int I(void* p, int o) => *(int*)((nint)p + o);
-    static string T(void* p, int o) => CStr((ATL.TextHandle*)((nint)p + o));
+    static string T(void* p, int o) => CStr((ATL.CStringT*)((nint)p + o));
 
     // CStrings "t" + offset at the slots (number fields too); Get reads them.
     static void* Set(void* p, params int[] slots)
     {
-        Array.ForEach(slots, o => SetCStr((ATL.TextHandle*)((nint)p + o), "t" + o));
+        Array.ForEach(slots, o => SetCStr((ATL.CStringT*)((nint)p + o), "t" + o));
         return p;
     }
 
@@ -105,7 +105,7 @@ public unsafe class PartsTests
             *(int*)(v + 24 * g + 16) = *(int*)(v + 24 * g + 20) = first + size * items.Length;
             for (int i = 0; i < items.Length; i++)
             {
-                (size == 4 ? (Action<int, string>)((p, t) => SetCStr((ATL.TextHandle*)p, t)) : (p, t) => SetStdStr((std.CopyableBlock*)p, t))(first + i * size, items[i]);
+                (size == 4 ? (Action<int, string>)((p, t) => SetCStr((ATL.CStringT*)p, t)) : (p, t) => SetStdStr((std.basic_string*)p, t))(first + i * size, items[i]);
             }
         }
         return v;
@@ -113,7 +113,7 @@ public unsafe class PartsTests
 
     // The items of count vectors from v.
     static string Items(byte* v, int size, int count = 1) => string.Join(" ", Enumerable.Range(0, count).Select(g => string.Join(",", Enumerable.Range(0, (I(v + 24 * g, 16) - I(v + 24 * g, 12)) / size)
-        .Select(i => size == 4 ? T((void*)I(v + 24 * g, 12), i * 4) : StdStr((std.CopyableBlock*)(I(v + 24 * g, 12) + i * 28))))));
+        .Select(i => size == 4 ? T((void*)I(v + 24 * g, 12), i * 4) : StdStr((std.basic_string*)(I(v + 24 * g, 12) + i * 28))))));
 
     [Theory]
     [InlineData(4)]
@@ -146,7 +146,7 @@ public unsafe class PartsTests
         Assert.Throws<ArgumentException>(() => { ddj(list, 3); });
 
         byte* strings = Vec(28, "a,b,c,,");
-        var s = (std.CopyableBlock*)I(strings, 12);
+        var s = (std.basic_string*)I(strings, 12);
         Assert.True(ddu(s, s + 3, s + 4) == s + 1 && Items(strings, 28) == "a,a,b,c,");
         Assert.True(ddr(s + 2, s + 5, s + 1) == s + 4 && Items(strings, 28) == "a,b,c,,");
     }
@@ -183,7 +183,7 @@ public unsafe class PartsTests
         sbyte* mixed = Sz("MiXeD");
         Assert.True(cit(mixed, 6) == mixed && new string(mixed) == "mixed");
         int text = (int)Sz("abc");
-        Assert.True(cul(Sz("abX"), Sz("abY"), 3) < 0 && cum(Sz("AbX"), Sz("aBx"), 3) == 0 && !chi((ATL.TextHandle*)&text, Sz("abc")) && chi((ATL.TextHandle*)&text, Sz("abd")));
+        Assert.True(cul(Sz("abX"), Sz("abY"), 3) < 0 && cum(Sz("AbX"), Sz("aBx"), 3) == 0 && !chi((ATL.CStringT*)&text, Sz("abc")) && chi((ATL.CStringT*)&text, Sz("abd")));
         cin(buffer, 8, Sz("1234567"), 8);
         Assert.Equal("1234567", new string(buffer));
         sbyte* sentence = Sz("$GPGGA,1");

@@ -12,7 +12,7 @@ public unsafe class ProgramTests
 {
     private static int At(void* p, int offset) => *(int*)((nint)p + offset);
 
-    private static string Text(void* p, int offset) => Module1.CStr((ATL.TextHandle*)((nint)p + offset));
+    private static string Text(void* p, int offset) => Module1.CStr((ATL.CStringT*)((nint)p + offset));
 
     [Fact]
     public void StartShowsTheCentredFrameAndExitEndsWithZeroAfterClosingTheDocument()
@@ -70,8 +70,8 @@ public unsafe class ProgramTests
             run.Ui(() => Module1.dpw(page, 0));
             Assert.True(run.Ui(() => ((CheckBox)run.Item(page, 1035)).Checked && ((RadioButton)run.Item(page, 1027)).Checked));
 
-            run.Ui(() => Module1.ckq(run.Document, (ATL.TextHandle*)((nint)run.Document + 204)));
-            Module1.SetCStr((ATL.TextHandle*)((nint)run.Document + 204), "+CSQ: 5");
+            run.Ui(() => Module1.ckq(run.Document, (ATL.CStringT*)((nint)run.Document + 204)));
+            Module1.SetCStr((ATL.CStringT*)((nint)run.Document + 204), "+CSQ: 5");
             SerialTests.Until(() => run.Item(page, 1044).Text.Contains("+CSQ: 5"));
             Assert.Contains("Thrane & Thrane: +CSQ: 5", run.Item(page, 1044).Text);
         }

@@ -51,15 +51,15 @@ public unsafe class SerialTests : IDisposable
     private static CSeasTransceiverInterfaceDoc* Doc(int column, string port, string baud = "9600")
     {
         var doc = (CSeasTransceiverInterfaceDoc*)Module1.cjb();
-        Module1.SetCStr((ATL.TextHandle*)((nint)doc + column), port);
-        Module1.SetCStr((ATL.TextHandle*)((nint)doc + column + 4), baud);
-        Module1.SetCStr((ATL.TextHandle*)((nint)doc + column + 8), "8");
+        Module1.SetCStr((ATL.CStringT*)((nint)doc + column), port);
+        Module1.SetCStr((ATL.CStringT*)((nint)doc + column + 4), baud);
+        Module1.SetCStr((ATL.CStringT*)((nint)doc + column + 8), "8");
         return doc;
     }
 
     private static int At(void* p, int offset) => *(int*)((nint)p + offset);
 
-    private static string Text(void* doc, int offset) => Module1.CStr((ATL.TextHandle*)((nint)doc + offset));
+    private static string Text(void* doc, int offset) => Module1.CStr((ATL.CStringT*)((nint)doc + offset));
 
     internal static void Send(CSerial* peer, string text)
     {

@@ -9,7 +9,7 @@ public unsafe class SocketTests
     private static CSeasTransceiverInterfaceDoc* NewDoc(int port)
     {
         var doc = (CSeasTransceiverInterfaceDoc*)Module1.cjb();
-        Module1.SetCStr((ATL.TextHandle*)((nint)doc + 196), "127.0.0.1");
+        Module1.SetCStr((ATL.CStringT*)((nint)doc + 196), "127.0.0.1");
         *(int*)((nint)doc + 200) = port;
         return doc;
     }
