@@ -1,7 +1,7 @@
 // Forwarding to the remote computer: the socket sender (CSendToSocketThread at doc+10688: +0 stop
 // flag, +4 thread handle, +8 buffer CString, +12 CWSocketClient*), its start and stop, one send
-// (cfn), the hand-over of raw data, and CWSocket's members that the first commit calls and does
-// not hold (CWSocket, 16 bytes: +4 socket handle, -1 for none; +8 the shared count that dbi makes).
+// (cfn), the hand-over of raw data, and CWSocket's members (CWSocket, 16 bytes: +4 socket
+// handle, -1 for none; +8 the shared count that dbi makes).
 using System.Net.Sockets;
 
 internal partial class Module1

@@ -1,7 +1,6 @@
-// The program's own constructors and small members for the parts that have no caller in the
-// first commit: CSharedMemory, CGpsData, CSpeed, CCourse, CSerialPortHandle (each starts zeroed:
-// an empty CString is 0), the holders hp and hq, CDllIsolationWrapperBase, the 8-byte handle
-// holders, and the global that cir registers for exit.
+// The constructors and small members of CSharedMemory, CGpsData, CSpeed, CCourse,
+// CSerialPortHandle (each starts zeroed: an empty CString is 0), the holders hp and hq,
+// CDllIsolationWrapperBase, the 8-byte handle holders, and the global that cir registers for exit.
 internal partial class Module1
 {
     /// <summary>CSharedMemory: +12 mapping handle (-1 when closed), +16 view, +20 size, +24

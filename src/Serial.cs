@@ -1,4 +1,4 @@
-// The document's GPS port (issue 4): opened with the Receiver page's GPS column, its input handed
+// The document's GPS port: opened with the Receiver page's GPS column, its input handed
 // over as the document's raw data. The opening of a port is shared with the transceivers and the out port.
 using System;
 using System.Text;

@@ -1,4 +1,4 @@
-// The transceivers (issue 6): the Thrane & Thrane and Iridium ports and their command threads,
+// The transceivers: the Thrane & Thrane and Iridium ports and their command threads,
 // which send each new piece of raw data as command lines and keep the replies; the SMS service
 // database that explains an Iridium "+CMS ERROR"; the Iridium FTP program's registry key.
 using System;
