@@ -142,8 +142,6 @@ internal partial class Module1
 
     internal static unsafe void btm(void* p) => delete((int)p);
 
-    internal static unsafe void btm(CSeasTransceiverInterfaceDoc* p) => delete((int)p);
-
     /// <summary>The document's constructor.</summary>
     internal static unsafe CSeasTransceiverInterfaceDoc* cjj(CSeasTransceiverInterfaceDoc* e)
     {

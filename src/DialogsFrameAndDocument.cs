@@ -263,7 +263,7 @@ partial class Module1
             {
                 cfi((CSendCommandThraneAndThraneThread*)lpArg);
                 // Paces the loop so a command pass runs about once per second.
-                Sleep(unchecked((uint)1000));
+                Sleep(1000);
             }
             while ((*(int*)lpArg) == 0);
         }
@@ -294,7 +294,7 @@ partial class Module1
                     cfn((CSendToSocketThread*)lpArg);
                 }
 
-                Sleep(unchecked((uint)1000));
+                Sleep(1000);
             }
             while ((*(int*)lpArg) == 0);
         }
@@ -304,7 +304,7 @@ partial class Module1
 
     internal static unsafe int cfq(a.gh* _Dest, sbyte* _Source)
     {
-        return strcpy_s((sbyte*)_Dest, unchecked((uint)1024), _Source);
+        return strcpy_s((sbyte*)_Dest, 1024, _Source);
     }
 
     internal static unsafe CRuntimeClass* cfr()
@@ -378,23 +378,15 @@ partial class Module1
     internal static unsafe void cgs(CTransmitterDlg* e)
     {
         dpw((CWnd*)e, 1);
-        int bM_Enable = *(int*)((nint)e + 1592);
-        int num = ((bM_Enable == 0) ? 1 : 0);
-        dpv((CWnd*)((nint)e + 980), num);
-        int num2 = ((bM_Enable == 0) ? 1 : 0);
-        dpv((CWnd*)((nint)e + 1152), num2);
-        int num3 = ((bM_Enable == 0) ? 1 : 0);
-        dpv((CWnd*)((nint)e + 1240), num3);
-        int num4 = ((bM_Enable == 0) ? 1 : 0);
-        dpv((CWnd*)((nint)e + 1328), num4);
-        int num5 = ((bM_Enable == 0) ? 1 : 0);
-        dpv((CWnd*)((nint)e + 1416), num5);
-        int num6 = ((bM_Enable == 0) ? 1 : 0);
-        dpv((CWnd*)((nint)e + 1504), num6);
-        int num7 = ((bM_Enable == 0) ? 1 : 0);
-        dpv((CWnd*)((nint)e + 1600), num7);
-        int num8 = ((bM_Enable == 0) ? 1 : 0);
-        dpv(drm((CWnd*)e, 1057), num8);
+        int bEnable = *(int*)((nint)e + 1592) == 0 ? 1 : 0;
+        dpv((CWnd*)((nint)e + 980), bEnable);
+        dpv((CWnd*)((nint)e + 1152), bEnable);
+        dpv((CWnd*)((nint)e + 1240), bEnable);
+        dpv((CWnd*)((nint)e + 1328), bEnable);
+        dpv((CWnd*)((nint)e + 1416), bEnable);
+        dpv((CWnd*)((nint)e + 1504), bEnable);
+        dpv((CWnd*)((nint)e + 1600), bEnable);
+        dpv(drm((CWnd*)e, 1057), bEnable);
         cgn(e);
         cgo(e);
     }
@@ -438,7 +430,7 @@ partial class Module1
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static unsafe bool chi(ATL.CStringT* str1, sbyte* psz2)
     {
-        return (byte)((dmd(str1, psz2) != 0) ? 1 : 0) != 0;
+        return dmd(str1, psz2) != 0;
     }
 
     internal static unsafe CWnd* chj(CWnd* e, int nID, int bOnlyPerm)
@@ -470,11 +462,11 @@ partial class Module1
         *(int*)((nint)cs + 32) = 524288;
         // Indices 16 and 17 give the width and height of the screen's usable client area. These
         // are used to centre a fixed 850 x 715 frame.
-        int systemMetrics = GetSystemMetrics(16);
-        int systemMetrics2 = GetSystemMetrics(17);
+        int width = GetSystemMetrics(16);
+        int height = GetSystemMetrics(17);
         *(int*)((nint)cs + 32) &= -262145;
-        *(int*)((nint)cs + 28) = (systemMetrics - 850) / 2;
-        *(int*)((nint)cs + 24) = (systemMetrics2 - 715) / 2;
+        *(int*)((nint)cs + 28) = (width - 850) / 2;
+        *(int*)((nint)cs + 24) = (height - 715) / 2;
         *(int*)((nint)cs + 20) = 850;
         *(int*)((nint)cs + 16) = 715;
         return 1;
@@ -494,7 +486,7 @@ partial class Module1
 
     internal static unsafe int cib(a.gl* _Dest, sbyte* _Format, sbyte* _Args)
     {
-        return vsprintf_s((sbyte*)_Dest, unchecked((uint)256), _Format, _Args);
+        return vsprintf_s((sbyte*)_Dest, 256, _Format, _Args);
     }
 
     internal static unsafe int cil(CSeasTransceiverInterfaceApp* e)
@@ -556,7 +548,7 @@ partial class Module1
     /// </summary>
     internal static unsafe sbyte* cit(sbyte* sz, int nSize)
     {
-        switch (_strlwr_s(sz, unchecked((uint)nSize)))
+        switch (_strlwr_s(sz, (uint)nSize))
         {
             case 0:
             case 80:
@@ -614,16 +606,16 @@ partial class Module1
     /// </summary>
     internal static unsafe CObject* cjb()
     {
-        CSeasTransceiverInterfaceDoc* ptr = (CSeasTransceiverInterfaceDoc*)@new(unchecked((uint)11900));
+        CSeasTransceiverInterfaceDoc* ptr = (CSeasTransceiverInterfaceDoc*)@new(11900);
         CSeasTransceiverInterfaceDoc* result;
         try
         {
             // A null allocation yields a null result without calling the constructor.
-            result = ((ptr != null) ? cjj(ptr) : null);
+            result = ptr != null ? cjj(ptr) : null;
         }
         catch
         {
-            ___CxxCallUnwindDelDtor((delegate*<void*, void>)(delegate*<CSeasTransceiverInterfaceDoc*, void>)(&btm), ptr);
+            ___CxxCallUnwindDelDtor(&btm, ptr);
             throw;
         }
 
@@ -642,7 +634,7 @@ partial class Module1
 
     internal static unsafe int cjq(CSeasTransceiverInterfaceDoc* e)
     {
-        return (((dvd((CDocument*)e) != 0) ? true : false) ? 1 : 0);
+        return dvd((CDocument*)e) != 0 ? 1 : 0;
     }
 
     internal static unsafe void cjr(CSeasTransceiverInterfaceDoc* e, CArchive* ar)

@@ -57,7 +57,7 @@ internal partial class Module1
 		{
 			if (!flag)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&btm), (void*)ptr);
+				___CxxCallUnwindDelDtor(&btm, ptr);
 			}
 		}
 		return (CObject*)result;
@@ -86,16 +86,7 @@ internal partial class Module1
 			{
 				HINSTANCE__* ptr3 = LoadLibraryA(Module1.dlw(ptr));
 				*(int*)((byte*)wrapper + 4) = (int)ptr3;
-				int num;
-				if (ptr3 == null)
-				{
-					num = 0;
-				}
-				else
-				{
-					num = 1;
-				}
-				*((byte*)wrapper + 8) = (byte)num;
+				*((byte*)wrapper + 8) = (byte)(ptr3 == null ? 0 : 1);
 			}
 		}
 		return (HINSTANCE__*)*(int*)((byte*)wrapper + 4);
@@ -214,7 +205,7 @@ internal partial class Module1
 			case 256000:
 				return (CSerial.EBaudrate)baudRate;
 			default:
-				return (CSerial.EBaudrate)(-1);
+				return CSerial.EBaudrate.EBaudUnknown;
 		}
 	}
 
@@ -231,7 +222,7 @@ internal partial class Module1
 			case 8:
 				return (CSerial.EDataBits)dataBits;
 			default:
-				return (CSerial.EDataBits)(-1);
+				return CSerial.EDataBits.EDataUnknown;
 		}
 	}
 
@@ -241,29 +232,19 @@ internal partial class Module1
 		// OPEN_EXISTING, so the probe never creates a file and fails if any other process holds
 		// the port. A successful open is closed at once, and 0 means the port is free.
 		void* ptr = Module1.CreateFileA(lpszDevice, 3221225472u, 0u, (_SECURITY_ATTRIBUTES*)null, 3u, 0u, null);
-		uint num;
 		if (ptr != (void*)-1)
 		{
 			Module1.CloseHandle(ptr);
-			return (CSerial.EPort)0;
+			return CSerial.EPort.EPortAvailable;
 		}
 		// Error 2 (file not found) gives 1. Error 5 (access denied) gives 2, which with share mode
 		// 0 means the port is already open elsewhere. Any other error gives -1.
-		num = Module1.GetLastError();
+		uint num = Module1.GetLastError();
 		if (num != 2u)
 		{
-			int num2;
-			if (num == 5u)
-			{
-				num2 = 2;
-			}
-			else
-			{
-				num2 = -1;
-			}
-			return (CSerial.EPort)num2;
+			return num == 5u ? CSerial.EPort.EPortInUse : CSerial.EPort.EPortUnknownError;
 		}
-		return (CSerial.EPort)1;
+		return CSerial.EPort.EPortNotAvailable;
 	}
 
 	internal static unsafe int ClosePortHandles(CSerial* serial)
@@ -304,19 +285,16 @@ internal partial class Module1
 		// wParam packs the error into the high 16 bits and the event into the low 16. For example,
 		// event 0x0004 with error 0x0002 posts 0x00020004. Both are cut to 16 bits first. The
 		// window, message id and lParam come from offsets 44, 48 and 52.
-		Module1.PostMessageA((HWND__*)*(int*)((byte*)serialWnd + 44), (uint)(*(int*)((byte*)serialWnd + 48)), (uint)(ushort)(int)eError << 16 | (ushort)(int)eEvent, *(int*)((byte*)serialWnd + 52));
+		Module1.PostMessageA((HWND__*)*(int*)((byte*)serialWnd + 44), (uint)(*(int*)((byte*)serialWnd + 48)), (uint)(ushort)eError << 16 | (ushort)eEvent, *(int*)((byte*)serialWnd + 52));
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static unsafe bool HasDatabaseFile(CIridiumSmsServiceDataProvider* provider)
 	{
-		bool flag = true;
 		bool flag2 = false;
-		IntPtr intPtr = new IntPtr(*(int*)((byte*)provider + 4));
-		GCHandle gCHandle = (GCHandle)(intPtr);
 		// The table check runs only when the file exists. By default System.Data.SQLite would
 		// create an empty database when opening a missing path.
-		if (System.IO.File.Exists((string)gCHandle.Target) == flag)
+		if (System.IO.File.Exists(Module1.brp((d*)((byte*)provider + 4))))
 		{
 			flag2 = Module1.TableExists((CSQLiteDataProvider*)provider, "CmsCommandErrorMessages");
 		}
@@ -325,18 +303,10 @@ internal partial class Module1
 
 	internal static unsafe void SetDataSourcePath(CSQLiteDataProvider* provider, string sDataBasePath)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)((byte*)provider + 4));
-		GCHandle gCHandle = (GCHandle)(intPtr);
-		gCHandle.Target = sDataBasePath;
-		IntPtr intPtr2 = new IntPtr(*(int*)((byte*)provider + 4));
-		GCHandle gCHandle2 = (GCHandle)(intPtr2);
-		string text = (string)gCHandle2.Target;
+		Module1.bro((d*)((byte*)provider + 4), sDataBasePath);
 		// For example, the path errors.db becomes "Data Source=errors.db". The path is stored at
 		// offset 4 and this connection string at offset 8, which the query methods read.
-		string str = "Data Source=" + text;
-		IntPtr intPtr3 = new IntPtr(*(int*)((byte*)provider + 8));
-		GCHandle gCHandle3 = (GCHandle)(intPtr3);
-		gCHandle3.Target = str;
+		Module1.bro((d*)((byte*)provider + 8), "Data Source=" + Module1.brp((d*)((byte*)provider + 4)));
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -356,15 +326,8 @@ internal partial class Module1
 			// Any failure to open returns false and leaves the message at offset 0. Every call
 			// opens and closes its own connection.
 			flag = false;
-			string text = ex.Message;
-			IntPtr intPtr2 = new IntPtr(*(int*)provider);
-			GCHandle gCHandle2 = (GCHandle)(intPtr2);
-			gCHandle2.Target = text;
-			IDisposable disposable = ex as IDisposable;
-			if (disposable != null)
-			{
-				disposable.Dispose();
-			}
+			Module1.bro((d*)provider, ex.Message);
+			(ex as IDisposable)?.Dispose();
 			if (sQLiteConnection != null && sQLiteConnection.State == ConnectionState.Open)
 			{
 				sQLiteConnection.Close();
@@ -403,15 +366,8 @@ internal partial class Module1
 			{
 				// The exception message is stored in the GCHandle at offset 0, where callers can
 				// read the last error.
-				string text = ex.Message;
-				IntPtr intPtr2 = new IntPtr(*(int*)provider);
-				GCHandle gCHandle2 = (GCHandle)(intPtr2);
-				gCHandle2.Target = text;
-				IDisposable disposable = ex as IDisposable;
-				if (disposable != null)
-				{
-					disposable.Dispose();
-				}
+				Module1.bro((d*)provider, ex.Message);
+				(ex as IDisposable)?.Dispose();
 				if (sQLiteConnection != null && sQLiteConnection.State == ConnectionState.Open)
 				{
 					sQLiteConnection.Close();
@@ -421,10 +377,7 @@ internal partial class Module1
 		}
 		else
 		{
-			string text2 = "CSQLiteDataProvider::IsTableExists - Table name empty.";
-			IntPtr intPtr3 = new IntPtr(*(int*)provider);
-			GCHandle gCHandle3 = (GCHandle)(intPtr3);
-			gCHandle3.Target = text2;
+			Module1.bro((d*)provider, "CSQLiteDataProvider::IsTableExists - Table name empty.");
 		}
 		return flag;
 	}
@@ -453,11 +406,7 @@ internal partial class Module1
 		catch (Exception ex)
 		{
 			string message = ex.Message;
-			IDisposable disposable = ex as IDisposable;
-			if (disposable != null)
-			{
-				disposable.Dispose();
-			}
+			(ex as IDisposable)?.Dispose();
 			if (sQLiteDataReader != null && !sQLiteDataReader.IsClosed)
 			{
 				sQLiteDataReader.Close();

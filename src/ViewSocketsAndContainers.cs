@@ -46,25 +46,7 @@ internal partial class Module1
 				if (step == 0)
 				{
 					uint eighth = (uint)(*(int*)((nint)e + 4)) >> 3;
-					uint bounded;
-					if (eighth < 4)
-					{
-						bounded = 4u;
-					}
-					else
-					{
-						int limited;
-						if (eighth > 1024)
-						{
-							limited = 1024;
-						}
-						else
-						{
-							limited = (int)eighth;
-						}
-						bounded = (uint)limited;
-					}
-					step = bounded;
+					step = eighth < 4 ? 4u : eighth > 1024 ? 1024u : eighth;
 				}
 				uint grown = step + allocated;
 				uint newSize;
@@ -131,25 +113,7 @@ internal partial class Module1
 				if (step == 0)
 				{
 					uint eighth = (uint)(*(int*)((nint)e + 4)) >> 3;
-					uint bounded;
-					if (eighth < 4)
-					{
-						bounded = 4u;
-					}
-					else
-					{
-						int limited;
-						if (eighth > 1024)
-						{
-							limited = 1024;
-						}
-						else
-						{
-							limited = (int)eighth;
-						}
-						bounded = (uint)limited;
-					}
-					step = bounded;
+					step = eighth < 4 ? 4u : eighth > 1024 ? 1024u : eighth;
 				}
 				uint grown = step + allocated;
 				uint newSize;
@@ -239,7 +203,7 @@ internal partial class Module1
 		}
 		catch
 		{
-			___CxxCallUnwindDelDtor((delegate*<void*, void>)(&btm), view);
+			___CxxCallUnwindDelDtor(&btm, view);
 			throw;
 		}
 		return (CObject*)result;
@@ -307,19 +271,16 @@ internal partial class Module1
 	internal unsafe static void cue(CCurrentUserRegistry* e, string name, object value)
 	{
 		RegistryKey registryKey = null;
-		Exception error = null;
-		RegistryKey currentUser = Registry.CurrentUser;
 		try
 		{
 			// OpenSubKey returns null when the key does not exist, so the next line then throws
 			// NullReferenceException, which is rethrown.
-			registryKey = currentUser.OpenSubKey(brp((d*)((nint)e + 12)), true);
+			registryKey = Registry.CurrentUser.OpenSubKey(brp((d*)((nint)e + 12)), true);
 			registryKey.SetValue(name, value);
 		}
 		catch (Exception ex)
 		{
-			error = ex;
-			throw error;
+			throw ex;
 		}
 		finally
 		{
@@ -336,8 +297,7 @@ internal partial class Module1
 			int initialFolder = lpData + 12;
 			if (!dlz(initialFolder))
 			{
-				int folderText = dlw(initialFolder);
-				SendMessageA(hwnd, 1126u, 1u, folderText);
+				SendMessageA(hwnd, 1126u, 1u, dlw(initialFolder));
 			}
 		}
 		return 0;
@@ -707,17 +667,11 @@ internal partial class Module1
 		}
 		// A shared count starting at 1 is kept at +8; it stays null if the allocation fails.
 		int* counter = (int*)@new(4u);
-		int* value;
 		if (counter != null)
 		{
 			*counter = 1;
-			value = counter;
 		}
-		else
-		{
-			value = null;
-		}
-		*(int*)((nint)e + 8) = (int)value;
+		*(int*)((nint)e + 8) = (int)counter;
 	}
 
 	internal unsafe static void dbm(CWSocket* e)
