@@ -19,8 +19,8 @@ internal partial class Module1
     {
         if (appVtable == 0)
         {
-            appVtable = MakeVtable((VtInitInstance, (nint)(delegate*<CSeasTransceiverInterfaceApp*, int>)&cil),
-                (VtIdle, (nint)(delegate*<CSeasTransceiverInterfaceApp*, int, int>)&cim),
+            appVtable = MakeVtable((VtInitInstance, (nint)(delegate*<CSeasTransceiverInterfaceApp*, int>)&InitInstance),
+                (VtIdle, (nint)(delegate*<CSeasTransceiverInterfaceApp*, int, int>)&OnIdle),
                 (VtMessageMap, (nint)(delegate*<void*, AFX_MSGMAP*>)&GetAppMessageMap));
         }
         *(int*)e = appVtable;
@@ -37,13 +37,13 @@ internal partial class Module1
     }
 
     /// <summary>CAmverSeasApp::InitInstance: the document template, a new document with its frame and view, shown.</summary>
-    internal static unsafe int ctn(CAmverSeasApp* e)
+    internal static unsafe int InitInstance(CAmverSeasApp* e)
     {
         if (docClassInfo == 0)
         {
-            docClassInfo = (int)RuntimeClass((nint)(delegate*<CObject*>)&cjb);
+            docClassInfo = (int)RuntimeClass((nint)(delegate*<CObject*>)&CreateDocument);
             frameClassInfo = (int)RuntimeClass((nint)(delegate*<CObject*>)&CreateMainFrame);
-            viewClassInfo = (int)RuntimeClass((nint)(delegate*<CObject*>)&csb);
+            viewClassInfo = (int)RuntimeClass((nint)(delegate*<CObject*>)&CreateView);
         }
         AddDocTemplate(IDR_MAINFRAME, (CRuntimeClass*)(nint)docClassInfo, (CRuntimeClass*)(nint)frameClassInfo, (CRuntimeClass*)(nint)viewClassInfo);
         if (OnFileNew() == 0)
@@ -61,7 +61,7 @@ internal partial class Module1
         DoModal((CWnd*)about, IDD_ABOUTBOX);
         for (int text = 200; text <= 376; text += 88)
         {
-            dlg((ATL.CStringT*)((nint)about + text));
+            Destroy((ATL.CStringT*)((nint)about + text));
         }
         free(about);
     }
@@ -70,7 +70,7 @@ internal partial class Module1
     {
         if (aboutVtable == 0)
         {
-            aboutVtable = MakeVtable((VtDataExchange, (nint)(delegate*<CAboutDlg*, CDataExchange*, void>)&cts),
+            aboutVtable = MakeVtable((VtDataExchange, (nint)(delegate*<CAboutDlg*, CDataExchange*, void>)&DoDataExchange),
                 (VtInitDialog, (nint)(delegate*<CAboutDlg*, int>)&AboutInitDialog));
         }
         *(int*)e = aboutVtable;
@@ -84,7 +84,7 @@ internal partial class Module1
         SetCStr((ATL.CStringT*)((nint)e + 200), program.GetCustomAttribute<AssemblyProductAttribute>().Product);
         SetCStr((ATL.CStringT*)((nint)e + 288), "Version " + program.GetName().Version);
         SetCStr((ATL.CStringT*)((nint)e + 376), program.GetCustomAttribute<AssemblyCopyrightAttribute>().Copyright);
-        dpw((CWnd*)e, 0);
+        UpdateData((CWnd*)e, 0);
         return 1;
     }
 
@@ -93,14 +93,14 @@ internal partial class Module1
         var e = (CMainFrame*)@new(256);
         if (frameVtable == 0)
         {
-            frameVtable = MakeVtable((VtMessageMap, (nint)(delegate*<CMainFrame*, AFX_MSGMAP*>)&chn),
-                (VtPreCreateWindow, (nint)(delegate*<CMainFrame*, tagCREATESTRUCTA*, int>)&cht));
+            frameVtable = MakeVtable((VtMessageMap, (nint)(delegate*<CMainFrame*, AFX_MSGMAP*>)&GetMessageMap),
+                (VtPreCreateWindow, (nint)(delegate*<CMainFrame*, tagCREATESTRUCTA*, int>)&PreCreateWindow));
         }
         *(int*)e = frameVtable;
         return (CObject*)e;
     }
 
-    internal static unsafe AFX_MSGMAP* cho()
+    internal static unsafe AFX_MSGMAP* MainFrameMessageMap()
     {
         if (frameMap == 0)
         {
@@ -126,9 +126,7 @@ internal partial class Module1
         return 0;
     }
 
-    internal static unsafe CWnd* MainFrameWnd() => theMainFrame;
-
-    internal static unsafe CSeasStatusBar* dgg(CSeasStatusBar* e)
+    internal static unsafe CSeasStatusBar* CSeasStatusBar(CSeasStatusBar* e)
     {
         if (statusBarVtable == 0)
         {
@@ -138,18 +136,18 @@ internal partial class Module1
         return e;
     }
 
-    internal static unsafe AFX_MSGMAP* dgd() => (AFX_MSGMAP*)(nint)(statusBarMap != 0 ? statusBarMap : statusBarMap = (int)MessageMap());
+    internal static unsafe AFX_MSGMAP* StatusBarMessageMap() => (AFX_MSGMAP*)(nint)(statusBarMap != 0 ? statusBarMap : statusBarMap = (int)MessageMap());
 
-    internal static unsafe void btm(void* p) => delete((int)p);
+    internal static unsafe void delete(void* p) => delete((int)p);
 
     /// <summary>The document's constructor.</summary>
-    internal static unsafe CSeasTransceiverInterfaceDoc* cjj(CSeasTransceiverInterfaceDoc* e)
+    internal static unsafe CSeasTransceiverInterfaceDoc* CSeasTransceiverInterfaceDoc(CSeasTransceiverInterfaceDoc* e)
     {
         if (docVtable == 0)
         {
-            docVtable = MakeVtable((VtNewDocument, (nint)(delegate*<CSeasTransceiverInterfaceDoc*, int>)&cjq),
-                (VtCloseDocument, (nint)(delegate*<CSeasTransceiverInterfaceDoc*, void>)&clg),
-                (VtDeleteContents, (nint)(delegate*<CSeasTransceiverInterfaceDoc*, void>)&cle));
+            docVtable = MakeVtable((VtNewDocument, (nint)(delegate*<CSeasTransceiverInterfaceDoc*, int>)&OnNewDocument),
+                (VtCloseDocument, (nint)(delegate*<CSeasTransceiverInterfaceDoc*, void>)&OnCloseDocument),
+                (VtDeleteContents, (nint)(delegate*<CSeasTransceiverInterfaceDoc*, void>)&DeleteContents));
         }
         *(int*)e = docVtable;
         theDocument = e;
@@ -157,13 +155,13 @@ internal partial class Module1
     }
 
     /// <summary>The view's constructor: the tab control and the two pages are members.</summary>
-    internal static unsafe CSeasTransceiverInterfaceView* csg(CSeasTransceiverInterfaceView* e)
+    internal static unsafe CSeasTransceiverInterfaceView* CSeasTransceiverInterfaceView(CSeasTransceiverInterfaceView* e)
     {
         if (viewVtable == 0)
         {
-            viewVtable = MakeVtable((VtMessageMap, (nint)(delegate*<CSeasTransceiverInterfaceView*, AFX_MSGMAP*>)&cse),
-                (VtPreCreateWindow, (nint)(delegate*<CSeasTransceiverInterfaceView*, tagCREATESTRUCTA*, int>)&csj),
-                (VtUpdate, (nint)(delegate*<CSeasTransceiverInterfaceView*, CView*, int, CObject*, void>)&cst));
+            viewVtable = MakeVtable((VtMessageMap, (nint)(delegate*<CSeasTransceiverInterfaceView*, AFX_MSGMAP*>)&GetMessageMap),
+                (VtPreCreateWindow, (nint)(delegate*<CSeasTransceiverInterfaceView*, tagCREATESTRUCTA*, int>)&PreCreateWindow),
+                (VtUpdate, (nint)(delegate*<CSeasTransceiverInterfaceView*, CView*, int, CObject*, void>)&OnUpdate));
         }
         *(int*)e = viewVtable;
         if (tabVtable == 0)
@@ -176,13 +174,13 @@ internal partial class Module1
         return e;
     }
 
-    internal static unsafe AFX_MSGMAP* csf() => (AFX_MSGMAP*)(nint)(viewMap != 0 ? viewMap
+    internal static unsafe AFX_MSGMAP* ViewMessageMap() => (AFX_MSGMAP*)(nint)(viewMap != 0 ? viewMap
         : viewMap = (int)MessageMap((WM_CREATE, 0, 0, SigCreate, (nint)(delegate*<CSeasTransceiverInterfaceView*, tagCREATESTRUCTA*, int>)&OnCreateView)));
 
     /// <summary>CSeasTransceiverInterfaceView::OnCreate: the tab control with the Receiver and Transmitter pages.</summary>
     internal static unsafe int OnCreateView(CSeasTransceiverInterfaceView* e, tagCREATESTRUCTA* cs)
     {
-        css(e);
+        UpdateFromDocument(e);
         var tabs = CreateTabCtrl((CWnd*)((nint)e + 88), (CWnd*)e, 1);
         string[] titles = { "Receiver", "Transmitter" };
         int[] pages = { 184, 3392 }, templates = { IDD_RECEIVER, IDD_TRANSMITTER };
@@ -197,13 +195,13 @@ internal partial class Module1
     }
 
     /// <summary>Refresh from the document: both pages work on the view's document.</summary>
-    internal static unsafe void css(CSeasTransceiverInterfaceView* e)
+    internal static unsafe void UpdateFromDocument(CSeasTransceiverInterfaceView* e)
     {
         *(int*)((nint)e + 184 + 3204) = *(int*)((nint)e + 84);
         *(int*)((nint)e + 3392 + 2008) = *(int*)((nint)e + 84);
     }
 
-    internal static unsafe AFX_MSGMAP* dgz() => (AFX_MSGMAP*)(nint)(tabMap != 0 ? tabMap
+    internal static unsafe AFX_MSGMAP* TabMessageMap() => (AFX_MSGMAP*)(nint)(tabMap != 0 ? tabMap
         : tabMap = (int)MessageMap((WM_CREATE, 0, 0, SigCreate, (nint)(delegate*<CSeasTabCtrl*, tagCREATESTRUCTA*, int>)&OnCreateTab),
             (WM_SHOWWINDOW, 0, 0, SigShow, (nint)(delegate*<CSeasTabCtrl*, int, uint, void>)&OnShowTab),
             (WM_DESTROY, 0, 0, SigVoid, (nint)(delegate*<CSeasTabCtrl*, void>)&OnDestroyTab)));

@@ -5,7 +5,7 @@ partial class Module1
     /// fixed byte offset in the dialog object. Control members are spaced 84 bytes apart, so the
     /// offsets must stay in step with the object layout.
     /// </summary>
-    internal static unsafe void cav(CReceiverDlg* e, CDataExchange* pDX)
+    internal static unsafe void DoDataExchange(CReceiverDlg* e, CDataExchange* pDX)
     {
         DDX_Control(pDX, 1034, (CWnd*)((nint)e + 116));
         DDX_Control(pDX, 1033, (CWnd*)((nint)e + 200));
@@ -60,68 +60,69 @@ partial class Module1
         DDX_Control(pDX, 1042, (CWnd*)((nint)e + 3104));
     }
 
-    internal static unsafe AFX_MSGMAP* caw(CReceiverDlg* e)
+    internal static unsafe AFX_MSGMAP* GetMessageMap(CReceiverDlg* e)
     {
-        return cax();
+        return ReceiverMessageMap();
     }
 
     /// <summary>
-    /// caz, cba and cbb each enable or disable one of three columns of six controls. These are the
-    /// members bound above at 84-byte steps, taken 252 bytes apart.
+    /// EnableGpsColumn, EnableIridiumColumn and EnableThraneAndThraneColumn each enable or
+    /// disable one of three columns of six controls. These are the members bound above at 84-byte
+    /// steps, taken 252 bytes apart.
     /// </summary>
-    internal static unsafe void caz(CReceiverDlg* e, int* bEnable)
+    internal static unsafe void EnableGpsColumn(CReceiverDlg* e, int* bEnable)
     {
-        dpv((CWnd*)((nint)e + 1712), *bEnable);
-        dpv((CWnd*)((nint)e + 1460), *bEnable);
-        dpv((CWnd*)((nint)e + 1208), *bEnable);
-        dpv((CWnd*)((nint)e + 956), *bEnable);
-        dpv((CWnd*)((nint)e + 704), *bEnable);
-        dpv((CWnd*)((nint)e + 452), *bEnable);
+        EnableWindow((CWnd*)((nint)e + 1712), *bEnable);
+        EnableWindow((CWnd*)((nint)e + 1460), *bEnable);
+        EnableWindow((CWnd*)((nint)e + 1208), *bEnable);
+        EnableWindow((CWnd*)((nint)e + 956), *bEnable);
+        EnableWindow((CWnd*)((nint)e + 704), *bEnable);
+        EnableWindow((CWnd*)((nint)e + 452), *bEnable);
     }
 
-    internal static unsafe void cba(CReceiverDlg* e, int* bEnable)
+    internal static unsafe void EnableIridiumColumn(CReceiverDlg* e, int* bEnable)
     {
-        dpv((CWnd*)((nint)e + 1544), *bEnable);
-        dpv((CWnd*)((nint)e + 1292), *bEnable);
-        dpv((CWnd*)((nint)e + 1040), *bEnable);
-        dpv((CWnd*)((nint)e + 788), *bEnable);
-        dpv((CWnd*)((nint)e + 536), *bEnable);
-        dpv((CWnd*)((nint)e + 284), *bEnable);
+        EnableWindow((CWnd*)((nint)e + 1544), *bEnable);
+        EnableWindow((CWnd*)((nint)e + 1292), *bEnable);
+        EnableWindow((CWnd*)((nint)e + 1040), *bEnable);
+        EnableWindow((CWnd*)((nint)e + 788), *bEnable);
+        EnableWindow((CWnd*)((nint)e + 536), *bEnable);
+        EnableWindow((CWnd*)((nint)e + 284), *bEnable);
     }
 
-    internal static unsafe void cbb(CReceiverDlg* e, int* bEnable)
+    internal static unsafe void EnableThraneAndThraneColumn(CReceiverDlg* e, int* bEnable)
     {
-        dpv((CWnd*)((nint)e + 1628), *bEnable);
-        dpv((CWnd*)((nint)e + 1376), *bEnable);
-        dpv((CWnd*)((nint)e + 1124), *bEnable);
-        dpv((CWnd*)((nint)e + 872), *bEnable);
-        dpv((CWnd*)((nint)e + 620), *bEnable);
-        dpv((CWnd*)((nint)e + 368), *bEnable);
+        EnableWindow((CWnd*)((nint)e + 1628), *bEnable);
+        EnableWindow((CWnd*)((nint)e + 1376), *bEnable);
+        EnableWindow((CWnd*)((nint)e + 1124), *bEnable);
+        EnableWindow((CWnd*)((nint)e + 872), *bEnable);
+        EnableWindow((CWnd*)((nint)e + 620), *bEnable);
+        EnableWindow((CWnd*)((nint)e + 368), *bEnable);
     }
 
-    internal static unsafe void ccd(CReceiverDlg* e)
+    internal static unsafe void OnGpsUse(CReceiverDlg* e)
     {
-        cbg(e);
+        UseGps(e);
     }
 
-    internal static unsafe void ccj(CReceiverDlg* e)
+    internal static unsafe void OnIridiumUse(CReceiverDlg* e)
     {
-        cci(e);
+        UseIridium(e);
     }
 
-    internal static unsafe void ccx(CReceiverDlg* e)
+    internal static unsafe void OnThraneAndThraneUse(CReceiverDlg* e)
     {
-        cbk(e);
-        cbj(e);
+        UpdateThraneAndThraneColumn(e);
+        UseThraneAndThrane(e);
     }
 
     /// <summary>
     /// Timer cleanup. The window handle is read from offset 32, and the timer IDs stored at +3200
     /// and +3196 are killed.
     /// </summary>
-    internal static unsafe void ccz(CReceiverDlg* e)
+    internal static unsafe void OnDestroy(CReceiverDlg* e)
     {
-        dpx((CWnd*)e);
+        OnDestroy((CWnd*)e);
         KillTimer(*(int*)((nint)e + 32), (uint)(*(int*)((nint)e + 3200)));
         KillTimer(*(int*)((nint)e + 32), (uint)(*(int*)((nint)e + 3196)));
     }
@@ -132,128 +133,128 @@ partial class Module1
     /// </summary>
     internal static unsafe void cdi(CReceiverDlg* e)
     {
-        dpw((CWnd*)e, 1);
-        cbn(e);
+        UpdateData((CWnd*)e, 1);
+        ApplyGpsColumn(e);
     }
 
     internal static unsafe void cdj(CReceiverDlg* e)
     {
-        dpw((CWnd*)e, 1);
-        cbn(e);
+        UpdateData((CWnd*)e, 1);
+        ApplyGpsColumn(e);
     }
 
     internal static unsafe void cdk(CReceiverDlg* e)
     {
-        dpw((CWnd*)e, 1);
-        cbn(e);
+        UpdateData((CWnd*)e, 1);
+        ApplyGpsColumn(e);
     }
 
     internal static unsafe void cdl(CReceiverDlg* e)
     {
-        dpw((CWnd*)e, 1);
-        cbn(e);
+        UpdateData((CWnd*)e, 1);
+        ApplyGpsColumn(e);
     }
 
     internal static unsafe void cdm(CReceiverDlg* e)
     {
-        dpw((CWnd*)e, 1);
-        cbn(e);
+        UpdateData((CWnd*)e, 1);
+        ApplyGpsColumn(e);
     }
 
     internal static unsafe void cdn(CReceiverDlg* e)
     {
-        dpw((CWnd*)e, 1);
-        cbn(e);
+        UpdateData((CWnd*)e, 1);
+        ApplyGpsColumn(e);
     }
 
     internal static unsafe void cdo(CReceiverDlg* e)
     {
-        dpw((CWnd*)e, 1);
-        cbo(e);
+        UpdateData((CWnd*)e, 1);
+        ApplyIridiumColumn(e);
     }
 
     internal static unsafe void cdp(CReceiverDlg* e)
     {
-        dpw((CWnd*)e, 1);
-        cbo(e);
+        UpdateData((CWnd*)e, 1);
+        ApplyIridiumColumn(e);
     }
 
     internal static unsafe void cdq(CReceiverDlg* e)
     {
-        dpw((CWnd*)e, 1);
-        cbo(e);
+        UpdateData((CWnd*)e, 1);
+        ApplyIridiumColumn(e);
     }
 
     internal static unsafe void cdr(CReceiverDlg* e)
     {
-        dpw((CWnd*)e, 1);
-        cbo(e);
+        UpdateData((CWnd*)e, 1);
+        ApplyIridiumColumn(e);
     }
 
     internal static unsafe void cds(CReceiverDlg* e)
     {
-        dpw((CWnd*)e, 1);
-        cbo(e);
+        UpdateData((CWnd*)e, 1);
+        ApplyIridiumColumn(e);
     }
 
     internal static unsafe void cdt(CReceiverDlg* e)
     {
-        dpw((CWnd*)e, 1);
-        cbo(e);
+        UpdateData((CWnd*)e, 1);
+        ApplyIridiumColumn(e);
     }
 
     internal static unsafe void cdu(CReceiverDlg* e)
     {
-        dpw((CWnd*)e, 1);
-        cbp(e);
+        UpdateData((CWnd*)e, 1);
+        ApplyThraneAndThraneColumn(e);
     }
 
     internal static unsafe void cdv(CReceiverDlg* e)
     {
-        dpw((CWnd*)e, 1);
-        cbp(e);
+        UpdateData((CWnd*)e, 1);
+        ApplyThraneAndThraneColumn(e);
     }
 
     internal static unsafe void cdw(CReceiverDlg* e)
     {
-        dpw((CWnd*)e, 1);
-        cbp(e);
+        UpdateData((CWnd*)e, 1);
+        ApplyThraneAndThraneColumn(e);
     }
 
     internal static unsafe void cdx(CReceiverDlg* e)
     {
-        dpw((CWnd*)e, 1);
-        cbp(e);
+        UpdateData((CWnd*)e, 1);
+        ApplyThraneAndThraneColumn(e);
     }
 
     internal static unsafe void cdy(CReceiverDlg* e)
     {
-        dpw((CWnd*)e, 1);
-        cbp(e);
+        UpdateData((CWnd*)e, 1);
+        ApplyThraneAndThraneColumn(e);
     }
 
     internal static unsafe void cdz(CReceiverDlg* e)
     {
-        dpw((CWnd*)e, 1);
-        cbp(e);
+        UpdateData((CWnd*)e, 1);
+        ApplyThraneAndThraneColumn(e);
     }
 
-    internal static unsafe void cez(CSendCommandIridiumThread* e)
+    internal static unsafe void Destroy(CSendCommandIridiumThread* e)
     {
-        bxy((RefCountedLink*)((nint)e + 8));
+        Destroy((RefCountedLink*)((nint)e + 8));
     }
 
-    internal static unsafe uint cfc(void* lpArg)
+    internal static unsafe uint IridiumCommandThread(void* lpArg)
     {
-        return cfc((CSendCommandIridiumThread*)lpArg);
+        return IridiumCommandThread((CSendCommandIridiumThread*)lpArg);
     }
 
-    internal static unsafe void cfe(CSendCommandThraneAndThraneThread* e)
+    internal static unsafe void Destroy(CSendCommandThraneAndThraneThread* e)
     {
-        bxy((RefCountedLink*)((nint)e + 8));
+        Destroy((RefCountedLink*)((nint)e + 8));
     }
 
-    internal static unsafe uint cfh(void* lpArg)
+    internal static unsafe uint ThraneAndThraneCommandThread(void* lpArg)
     {
         // Thread body. The int at lpArg is a stop flag, and any nonzero value ends the loop. If
         // the flag is already set on entry, nothing is sent and the thread returns 0 at once.
@@ -261,7 +262,7 @@ partial class Module1
         {
             do
             {
-                cfi((CSendCommandThraneAndThraneThread*)lpArg);
+                ThraneAndThraneCommandPass((CSendCommandThraneAndThraneThread*)lpArg);
                 // Paces the loop so a command pass runs about once per second.
                 Sleep(1000);
             }
@@ -271,16 +272,16 @@ partial class Module1
         return 0U;
     }
 
-    internal static unsafe void cfj(CSendToSocketThread* e)
+    internal static unsafe void Destroy(CSendToSocketThread* e)
     {
-        dlg((ATL.CStringT*)((nint)e + 8));
+        Destroy((ATL.CStringT*)((nint)e + 8));
     }
 
     /// <summary>
     /// Socket sender thread. It shares the stop-flag layout with the other workers, and its send
     /// buffer starts at +8.
     /// </summary>
-    internal static unsafe uint cfm(void* lpArg)
+    internal static unsafe uint SocketSenderThread(void* lpArg)
     {
         if ((*(int*)lpArg) == 0)
         {
@@ -289,9 +290,9 @@ partial class Module1
             {
                 // The send step is skipped when the check on the buffer at +8 returns true. The
                 // loop still sleeps and polls the stop flag on those passes.
-                if (!dlz((ATL.cd*)pWz_Sender))
+                if (!IsEmpty((ATL.cd*)pWz_Sender))
                 {
-                    cfn((CSendToSocketThread*)lpArg);
+                    SendToSocket((CSendToSocketThread*)lpArg);
                 }
 
                 Sleep(1000);
@@ -302,21 +303,21 @@ partial class Module1
         return 0U;
     }
 
-    internal static unsafe int cfq(a.gh* _Dest, sbyte* _Source)
+    internal static unsafe int strcpy_s(a.gh* _Dest, sbyte* _Source)
     {
         return strcpy_s((sbyte*)_Dest, 1024, _Source);
     }
 
     internal static unsafe CRuntimeClass* cfr()
     {
-        return doo();
+        return DialogClass();
     }
 
     /// <summary>
     /// Data exchange for the transmitter dialog. Offsets are tied to this object's layout in the
     /// same way as the receiver dialog's.
     /// </summary>
-    internal static unsafe void cfw(CTransmitterDlg* e, CDataExchange* pDX)
+    internal static unsafe void DoDataExchange(CTransmitterDlg* e, CDataExchange* pDX)
     {
         DDX_Control(pDX, 1048, (CWnd*)((nint)e + 624));
         DDX_Text(pDX, 1048, (ATL.CStringT*)((nint)e + 708));
@@ -356,105 +357,105 @@ partial class Module1
         DDX_Text(pDX, 1071, (int*)((nint)e + 976));
     }
 
-    internal static unsafe AFX_MSGMAP* cfx(CTransmitterDlg* e)
+    internal static unsafe AFX_MSGMAP* GetMessageMap(CTransmitterDlg* e)
     {
-        return cfy();
+        return TransmitterMessageMap();
     }
 
-    internal static unsafe void cgd(CTransmitterDlg* e, int* bEnable)
+    internal static unsafe void EnableOutPortColumn(CTransmitterDlg* e, int* bEnable)
     {
-        dpv((CWnd*)((nint)e + 540), *bEnable);
-        dpv((CWnd*)((nint)e + 456), *bEnable);
-        dpv((CWnd*)((nint)e + 372), *bEnable);
-        dpv((CWnd*)((nint)e + 288), *bEnable);
-        dpv((CWnd*)((nint)e + 204), *bEnable);
-        dpv((CWnd*)((nint)e + 120), *bEnable);
+        EnableWindow((CWnd*)((nint)e + 540), *bEnable);
+        EnableWindow((CWnd*)((nint)e + 456), *bEnable);
+        EnableWindow((CWnd*)((nint)e + 372), *bEnable);
+        EnableWindow((CWnd*)((nint)e + 288), *bEnable);
+        EnableWindow((CWnd*)((nint)e + 204), *bEnable);
+        EnableWindow((CWnd*)((nint)e + 120), *bEnable);
     }
 
     /// <summary>
     /// Pulls the values, then enables the controls listed below only when the flag at +1592 is 0.
     /// Setting that flag disables them all, including the check box with ID 1057.
     /// </summary>
-    internal static unsafe void cgs(CTransmitterDlg* e)
+    internal static unsafe void OnDisableFields(CTransmitterDlg* e)
     {
-        dpw((CWnd*)e, 1);
+        UpdateData((CWnd*)e, 1);
         int bEnable = *(int*)((nint)e + 1592) == 0 ? 1 : 0;
-        dpv((CWnd*)((nint)e + 980), bEnable);
-        dpv((CWnd*)((nint)e + 1152), bEnable);
-        dpv((CWnd*)((nint)e + 1240), bEnable);
-        dpv((CWnd*)((nint)e + 1328), bEnable);
-        dpv((CWnd*)((nint)e + 1416), bEnable);
-        dpv((CWnd*)((nint)e + 1504), bEnable);
-        dpv((CWnd*)((nint)e + 1600), bEnable);
-        dpv(drm((CWnd*)e, 1057), bEnable);
-        cgn(e);
-        cgo(e);
+        EnableWindow((CWnd*)((nint)e + 980), bEnable);
+        EnableWindow((CWnd*)((nint)e + 1152), bEnable);
+        EnableWindow((CWnd*)((nint)e + 1240), bEnable);
+        EnableWindow((CWnd*)((nint)e + 1328), bEnable);
+        EnableWindow((CWnd*)((nint)e + 1416), bEnable);
+        EnableWindow((CWnd*)((nint)e + 1504), bEnable);
+        EnableWindow((CWnd*)((nint)e + 1600), bEnable);
+        EnableWindow(GetDlgItem((CWnd*)e, 1057), bEnable);
+        RemoteComputerToDocument(e);
+        ApplyForwarding(e);
     }
 
     internal static unsafe void cgt(CTransmitterDlg* e)
     {
-        dpw((CWnd*)e, 1);
-        cgb(e);
+        UpdateData((CWnd*)e, 1);
+        ApplyOutPortColumn(e);
     }
 
     internal static unsafe void cgu(CTransmitterDlg* e)
     {
-        dpw((CWnd*)e, 1);
-        cgb(e);
+        UpdateData((CWnd*)e, 1);
+        ApplyOutPortColumn(e);
     }
 
     internal static unsafe void cgv(CTransmitterDlg* e)
     {
-        dpw((CWnd*)e, 1);
-        cgb(e);
+        UpdateData((CWnd*)e, 1);
+        ApplyOutPortColumn(e);
     }
 
     internal static unsafe void cgw(CTransmitterDlg* e)
     {
-        dpw((CWnd*)e, 1);
-        cgb(e);
+        UpdateData((CWnd*)e, 1);
+        ApplyOutPortColumn(e);
     }
 
     internal static unsafe void cgx(CTransmitterDlg* e)
     {
-        dpw((CWnd*)e, 1);
-        cgb(e);
+        UpdateData((CWnd*)e, 1);
+        ApplyOutPortColumn(e);
     }
 
     internal static unsafe void cgy(CTransmitterDlg* e)
     {
-        dpw((CWnd*)e, 1);
-        cgb(e);
+        UpdateData((CWnd*)e, 1);
+        ApplyOutPortColumn(e);
     }
 
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool chi(ATL.CStringT* str1, sbyte* psz2)
+    internal static unsafe bool NotEqual(ATL.CStringT* str1, sbyte* psz2)
     {
-        return dmd(str1, psz2) != 0;
+        return Compare(str1, psz2) != 0;
     }
 
-    internal static unsafe CWnd* chj(CWnd* e, int nID, int bOnlyPerm)
+    internal static unsafe CWnd* GetDescendantWindow(CWnd* e, int nID, int bOnlyPerm)
     {
-        return chj(*(int*)((nint)e + 32), nID, bOnlyPerm);
+        return GetDescendantWindow(*(int*)((nint)e + 32), nID, bOnlyPerm);
     }
 
     internal static unsafe CRuntimeClass* chl()
     {
-        return drs();
+        return FrameWndClass();
     }
 
-    internal static unsafe AFX_MSGMAP* chn(CMainFrame* e)
+    internal static unsafe AFX_MSGMAP* GetMessageMap(CMainFrame* e)
     {
-        return cho();
+        return MainFrameMessageMap();
     }
 
     /// <summary>
     /// Adjusts the frame's CREATESTRUCT before the window is created. If the base PreCreateWindow
     /// fails, it returns 0 and creation is aborted.
     /// </summary>
-    internal static unsafe int cht(CMainFrame* e, tagCREATESTRUCTA* cs)
+    internal static unsafe int PreCreateWindow(CMainFrame* e, tagCREATESTRUCTA* cs)
     {
-        if (dsx((CFrameWnd*)e, cs) == 0)
+        if (PreCreateWindow((CFrameWnd*)e, cs) == 0)
         {
             return 0;
         }
@@ -484,19 +485,19 @@ partial class Module1
     {
     }
 
-    internal static unsafe int cib(a.gl* _Dest, sbyte* _Format, sbyte* _Args)
+    internal static unsafe int vsprintf_s(a.gl* _Dest, sbyte* _Format, sbyte* _Args)
     {
         return vsprintf_s((sbyte*)_Dest, 256, _Format, _Args);
     }
 
-    internal static unsafe int cil(CSeasTransceiverInterfaceApp* e)
+    internal static unsafe int InitInstance(CSeasTransceiverInterfaceApp* e)
     {
-        return ctn((CAmverSeasApp*)e);
+        return InitInstance((CAmverSeasApp*)e);
     }
 
-    internal static unsafe int cim(CSeasTransceiverInterfaceApp* e, int lCount)
+    internal static unsafe int OnIdle(CSeasTransceiverInterfaceApp* e, int lCount)
     {
-        return duk((CWinApp*)e, lCount);
+        return OnIdle((CWinApp*)e, lCount);
     }
 
     /// <summary>
@@ -525,14 +526,14 @@ partial class Module1
     }
 
     /// <summary>
-    /// Reads the modified flag stored at +72 of the document. cip writes the same field.
+    /// Reads the modified flag stored at +72 of the document. SetModifiedFlag writes the same field.
     /// </summary>
-    internal static unsafe int cio(CDocument* e)
+    internal static unsafe int IsModified(CDocument* e)
     {
         return *(int*)((nint)e + 72);
     }
 
-    internal static unsafe void cip(CDocument* e, int bModified)
+    internal static unsafe void SetModifiedFlag(CDocument* e, int bModified)
     {
         *(int*)((nint)e + 72) = bModified;
     }
@@ -572,7 +573,7 @@ partial class Module1
     /// Frees the instruction buffer at +4 only when it is non-null. The pointer is not cleared
     /// afterwards, so this is only for final destruction.
     /// </summary>
-    internal static unsafe void ciu(ATL.hf* e)
+    internal static unsafe void Destroy(ATL.hf* e)
     {
         uint num = (uint)(*(int*)((nint)e + 4));
         if (num != 0)
@@ -585,7 +586,7 @@ partial class Module1
     /// Opens the serial device, sending notifications to the window handle read from offset 32 of
     /// pwndDest. A null pwndDest passes a null handle.
     /// </summary>
-    internal static unsafe int ciw(CSerialMFC* e, sbyte* lpszDevice, CWnd* pwndDest, uint nComMsg, int lParam, uint dwInQueue, uint dwOutQueue)
+    internal static unsafe int Open(CSerialMFC* e, sbyte* lpszDevice, CWnd* pwndDest, uint nComMsg, int lParam, uint dwInQueue, uint dwOutQueue)
     {
         HWND__* hWnd;
         if (pwndDest == null)
@@ -597,25 +598,25 @@ partial class Module1
             hWnd = (HWND__*)(*(int*)((nint)pwndDest + 32));
         }
 
-        return djx((CSerialWnd*)e, lpszDevice, hWnd, nComMsg, lParam, dwInQueue, dwOutQueue);
+        return Open((CSerialWnd*)e, lpszDevice, hWnd, nComMsg, lParam, dwInQueue, dwOutQueue);
     }
 
     /// <summary>
     /// Dynamic-creation factory. The 11900 bytes must match the size of the document object. If the
     /// constructor throws, the raw block is freed before the exception is rethrown.
     /// </summary>
-    internal static unsafe CObject* cjb()
+    internal static unsafe CObject* CreateDocument()
     {
         CSeasTransceiverInterfaceDoc* ptr = (CSeasTransceiverInterfaceDoc*)@new(11900);
         CSeasTransceiverInterfaceDoc* result;
         try
         {
             // A null allocation yields a null result without calling the constructor.
-            result = ptr != null ? cjj(ptr) : null;
+            result = ptr != null ? CSeasTransceiverInterfaceDoc(ptr) : null;
         }
         catch
         {
-            ___CxxCallUnwindDelDtor(&btm, ptr);
+            ___CxxCallUnwindDelDtor(&delete, ptr);
             throw;
         }
 
@@ -624,51 +625,51 @@ partial class Module1
 
     internal static unsafe CRuntimeClass* cjc()
     {
-        return duv();
+        return DocumentClass();
     }
 
-    internal static unsafe void cjn(CSerialMFC* e)
+    internal static unsafe void Destroy(CSerialMFC* e)
     {
-        djw((CSerialWnd*)e);
+        Destroy((CSerialWnd*)e);
     }
 
-    internal static unsafe int cjq(CSeasTransceiverInterfaceDoc* e)
+    internal static unsafe int OnNewDocument(CSeasTransceiverInterfaceDoc* e)
     {
-        return dvd((CDocument*)e) != 0 ? 1 : 0;
+        return OnNewDocument((CDocument*)e) != 0 ? 1 : 0;
     }
 
-    internal static unsafe void cjr(CSeasTransceiverInterfaceDoc* e, CArchive* ar)
+    internal static unsafe void Serialize(CSeasTransceiverInterfaceDoc* e, CArchive* ar)
     {
     }
 
-    internal static unsafe CSerialMFC* ckc(CSeasTransceiverInterfaceDoc* e)
+    internal static unsafe CSerialMFC* GetGpsPort(CSeasTransceiverInterfaceDoc* e)
     {
         return (CSerialMFC*)(*(int*)((nint)e + 8224));
     }
 
-    internal static unsafe void ckq(CSeasTransceiverInterfaceDoc* e, ATL.CStringT* sRemoteComputerRawData)
+    internal static unsafe void SetRawData(CSeasTransceiverInterfaceDoc* e, ATL.CStringT* sRemoteComputerRawData)
     {
-        dlh((ATL.CStringT*)((nint)e + 10684), sRemoteComputerRawData);
+        Assign((ATL.CStringT*)((nint)e + 10684), sRemoteComputerRawData);
     }
 
-    internal static unsafe void cle(CSeasTransceiverInterfaceDoc* e)
+    internal static unsafe void DeleteContents(CSeasTransceiverInterfaceDoc* e)
     {
-        dvc((CDocument*)e);
+        DeleteContents((CDocument*)e);
     }
 
     /// <summary>
     /// Shutdown order for the document. Every worker is stopped and waited on before the base close
     /// runs, so no thread is left touching document members after they are released.
     /// </summary>
-    internal static unsafe void clg(CSeasTransceiverInterfaceDoc* e)
+    internal static unsafe void OnCloseDocument(CSeasTransceiverInterfaceDoc* e)
     {
         // A wait of uint.MaxValue means the call blocks without a timeout until the GPS archiving
         // thread has finished.
-        bug((CArchiveGpsDataThread*)((nint)e + 10396), uint.MaxValue);
-        clf(e);
+        StopWorker((CArchiveGpsDataThread*)((nint)e + 10396), uint.MaxValue);
+        GpsPortClose(e);
         if (*(int*)((nint)e + 92) != 0)
         {
-            clz(e);
+            StopForwarding(e);
         }
 
         if (*(int*)((nint)e + 88) != 0)
@@ -685,7 +686,7 @@ partial class Module1
                 *(int*)((nint)e + 10424 + 4) = 0;
             }
 
-            cma(e);
+            StopIridium(e);
         }
 
         if (*(int*)((nint)e + 84) != 0)
@@ -699,42 +700,42 @@ partial class Module1
                 *(int*)((nint)e + 10444 + 4) = 0;
             }
 
-            cly(e);
+            StopThraneAndThrane(e);
         }
 
         if (*(int*)((nint)e + 10828) != 0)
         {
-            cmb(e);
+            OutPortClose(e);
         }
 
         // The serial-port open and read threads are stopped only after the senders above, each
         // with an unbounded wait.
-        byk((COpenNmeaSerialPortThread*)((nint)e + 10464), uint.MaxValue);
-        bzw((CReadNmeaSerialPortThread*)((nint)e + 10492), uint.MaxValue);
-        byy((COpenThraneAndThraneSerialPortThread*)((nint)e + 10572), uint.MaxValue);
-        cad((CReadThraneAndThraneSerialPortThread*)((nint)e + 10604), uint.MaxValue);
-        bxv((COpenIridiumSerialPortThread*)((nint)e + 10516), uint.MaxValue);
-        bzp((CReadIridiumSerialPortThread*)((nint)e + 10548), uint.MaxValue);
-        byr((COpenOutSerialPortThread*)((nint)e + 10628), uint.MaxValue);
-        dvg((CDocument*)e);
+        StopWorker((COpenNmeaSerialPortThread*)((nint)e + 10464), uint.MaxValue);
+        StopWorker((CReadNmeaSerialPortThread*)((nint)e + 10492), uint.MaxValue);
+        StopWorker((COpenThraneAndThraneSerialPortThread*)((nint)e + 10572), uint.MaxValue);
+        StopWorker((CReadThraneAndThraneSerialPortThread*)((nint)e + 10604), uint.MaxValue);
+        StopWorker((COpenIridiumSerialPortThread*)((nint)e + 10516), uint.MaxValue);
+        StopWorker((CReadIridiumSerialPortThread*)((nint)e + 10548), uint.MaxValue);
+        StopWorker((COpenOutSerialPortThread*)((nint)e + 10628), uint.MaxValue);
+        OnCloseDocument((CDocument*)e);
     }
 
     /// <summary>
     /// Releases the held handle through dkw and then zeroes it, so a second call passes 0.
     /// </summary>
-    internal static unsafe void cms(ATL.hi* e)
+    internal static unsafe void Free(ATL.hi* e)
     {
         dkw(*(int*)e);
         *(int*)e = 0;
     }
 
-    internal static unsafe void cmv(ATL.hj* e)
+    internal static unsafe void Free(ATL.hj* e)
     {
         dkw(*(int*)e);
         *(int*)e = 0;
     }
 
-    internal static unsafe void com(std.hs* e)
+    internal static unsafe void Destroy(std.hs* e)
     {
         delete(*(int*)e);
     }
@@ -743,7 +744,7 @@ partial class Module1
     /// Frees the instruction buffer and resets the count, capacity and state fields. The field at
     /// +28 is set back to 1, not 0.
     /// </summary>
-    internal static unsafe void cox(ATL.hf* e)
+    internal static unsafe void Reset(ATL.hf* e)
     {
         uint num = (uint)(*(int*)((nint)e + 4));
         if (num != 0)
@@ -762,13 +763,13 @@ partial class Module1
 
     /// <summary>
     /// Bounds-checked element access with 8-byte elements. An index greater than or equal to the
-    /// count at +8 raises the error through bsn with E_INVALIDARG.
+    /// count at +8 raises the error through AtlThrow with E_INVALIDARG.
     /// </summary>
-    internal static unsafe ATL.hf.INSTRUCTION* coz(ATL.hf* e, uint nIndex)
+    internal static unsafe ATL.hf.INSTRUCTION* GetInstruction(ATL.hf* e, uint nIndex)
     {
         if (nIndex >= (uint)(*(int*)((nint)e + 4 + 4)))
         {
-            bsn(-2147024809);
+            AtlThrow(-2147024809);
         }
 
         return (ATL.hf.INSTRUCTION*)(unchecked((int)(nIndex * 8)) + *(int*)((nint)e + 4));
@@ -779,7 +780,7 @@ partial class Module1
     /// capacity at +8 and grow step at +12. A grow step of -1 leaves the current step unchanged.
     /// </summary>
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool crf(ATL.ic* e, uint nNewSize, int nGrowBy)
+    internal static unsafe bool SetCount(ATL.ic* e, uint nNewSize, int nGrowBy)
     {
         if (nGrowBy != -1)
         {
@@ -806,7 +807,7 @@ partial class Module1
             {
                 // Example: with count 3 and new size 5, the two slots starting at byte offset 12
                 // are initialised.
-                crl(*(int*)e + (int)(num * 4), nNewSize - num);
+                ConstructPointers(*(int*)e + (int)(num * 4), nNewSize - num);
             }
 
             *(int*)((nint)e + 4) = (int)nNewSize;
@@ -815,20 +816,20 @@ partial class Module1
         {
             // Growing past the capacity reallocates first. On failure it returns false with the
             // count and contents unchanged.
-            if (!crk(e, nNewSize))
+            if (!GrowBuffer(e, nNewSize))
             {
                 return false;
             }
 
             uint num = (uint)(*(int*)((nint)e + 4));
-            crl(*(int*)e + (int)(num * 4), nNewSize - num);
+            ConstructPointers(*(int*)e + (int)(num * 4), nNewSize - num);
             *(int*)((nint)e + 4) = (int)nNewSize;
         }
 
         return true;
     }
 
-    internal static unsafe void crg(ATL.ic* e)
+    internal static unsafe void Destroy(ATL.ic* e)
     {
         uint num = (uint)(*(int*)e);
         if (num != 0)
@@ -838,10 +839,10 @@ partial class Module1
     }
 
     /// <summary>
-    /// Same resize rules as crf, but for 8-byte elements, so offsets scale by 8.
+    /// Same resize rules as SetCount, but for 8-byte elements, so offsets scale by 8.
     /// </summary>
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool crh(ATL.id* e, uint nNewSize, int nGrowBy)
+    internal static unsafe bool SetCount(ATL.id* e, uint nNewSize, int nGrowBy)
     {
         if (nGrowBy != -1)
         {
@@ -865,20 +866,20 @@ partial class Module1
             uint num = (uint)(*(int*)((nint)e + 4));
             if (nNewSize > num)
             {
-                crn(*(int*)e + (int)(num * 8), nNewSize - num);
+                ConstructInstructions(*(int*)e + (int)(num * 8), nNewSize - num);
             }
 
             *(int*)((nint)e + 4) = (int)nNewSize;
         }
         else
         {
-            if (!crm(e, nNewSize))
+            if (!GrowBuffer(e, nNewSize))
             {
                 return false;
             }
 
             uint num = (uint)(*(int*)((nint)e + 4));
-            crn(*(int*)e + (int)(num * 8), nNewSize - num);
+            ConstructInstructions(*(int*)e + (int)(num * 8), nNewSize - num);
             *(int*)((nint)e + 4) = (int)nNewSize;
         }
 
@@ -888,17 +889,17 @@ partial class Module1
     /// <summary>
     /// Checked indexing. The limit is the count at +4, not the capacity.
     /// </summary>
-    internal static unsafe ATL.hf.INSTRUCTION* cri(ATL.id* e, uint iElement)
+    internal static unsafe ATL.hf.INSTRUCTION* GetAt(ATL.id* e, uint iElement)
     {
         if (iElement >= (uint)(*(int*)((nint)e + 4)))
         {
-            bsn(-2147024809);
+            AtlThrow(-2147024809);
         }
 
         return (ATL.hf.INSTRUCTION*)(unchecked((int)(iElement * 8)) + *(int*)e);
     }
 
-    internal static unsafe void crj(ATL.id* e)
+    internal static unsafe void Destroy(ATL.id* e)
     {
         uint num = (uint)(*(int*)e);
         if (num != 0)

@@ -1,7 +1,7 @@
 // Forwarding to the remote computer: the socket sender (CSendToSocketThread at doc+10688: +0 stop
 // flag, +4 thread handle, +8 buffer CString, +12 CWSocketClient*), its start and stop, one send
-// (cfn), the hand-over of raw data, and CWSocket's members (CWSocket, 16 bytes: +4 socket
-// handle, -1 for none; +8 the shared count that dbi makes).
+// (SendToSocket), the hand-over of raw data, and CWSocket's members (CWSocket, 16 bytes: +4 socket
+// handle, -1 for none; +8 the shared count that Create makes).
 using System.Net.Sockets;
 
 internal partial class Module1
@@ -20,15 +20,15 @@ internal partial class Module1
         *(int*)((nint)client + 4) = -1;
         try
         {
-            dbi(client);
+            Create(client);
             if (connect((uint)(*(int*)((nint)client + 4)), host, port) != 0)
             {
-                dbh(0);
+                ThrowError(0);
             }
         }
         catch (SocketException ex)
         {
-            dbl(client);
+            Destroy(client);
             free(client);
             SetMessageText($"Cannot connect to the remote computer {host}:{port} (error {ex.ErrorCode})");
             return;
@@ -36,7 +36,7 @@ internal partial class Module1
         s[3] = (int)client;
         s[0] = 0;
         *(int*)((nint)doc + 92) = 1;
-        s[1] = CreateThread(&cfm, s);
+        s[1] = CreateThread(&SocketSenderThread, s);
     }
 
     /// <summary>Stops the sender, closes its socket and drops what it had not sent.</summary>
@@ -44,37 +44,37 @@ internal partial class Module1
     {
         int* s = (int*)((nint)doc + 10688);
         StopWorker(s, uint.MaxValue);
-        dbu((CWSocketClient*)s[3]);
+        Destroy((CWSocketClient*)s[3]);
         free(s[3]);
         s[3] = 0;
         lock (dataLock)
         {
-            cfj((CSendToSocketThread*)s);
+            Destroy((CSendToSocketThread*)s);
             *(int*)((nint)doc + 92) = 0;
         }
     }
 
     /// <summary>One send: takes and empties the buffer, then sends its text.</summary>
-    internal static unsafe void cfn(CSendToSocketThread* e)
+    internal static unsafe void SendToSocket(CSendToSocketThread* e)
     {
         std.basic_string block = default;
         lock (dataLock)
         {
             SetStdStr(&block, CStr((ATL.CStringT*)((nint)e + 8)));
-            dlg((ATL.CStringT*)((nint)e + 8));
+            Destroy((ATL.CStringT*)((nint)e + 8));
         }
-        dbr((CWSocket*)(*(int*)((nint)e + 12)), &block);
-        dku(&block);
+        Send((CWSocket*)(*(int*)((nint)e + 12)), &block);
+        Destroy(&block);
     }
 
-    /// <summary>A new piece of raw data: kept as the document's (ckq), queued for the sender
+    /// <summary>A new piece of raw data: kept as the document's (SetRawData), queued for the sender
     /// while forwarding is on, and for the transceivers in use.</summary>
     internal static unsafe void HandOverRawData(CSeasTransceiverInterfaceDoc* doc, string text)
     {
         ATL.CStringT raw = default;
         SetCStr(&raw, text);
-        ckq(doc, &raw);
-        dlg(&raw);
+        SetRawData(doc, &raw);
+        Destroy(&raw);
         lock (dataLock)
         {
             if (*(int*)((nint)doc + 92) != 0)
@@ -87,12 +87,12 @@ internal partial class Module1
     }
 
     /// <summary>CWSocket's error handler: throws the error nError, or the last error when nError is 0.</summary>
-    internal static void dbh(int nError) => throw new SocketException(nError != 0 ? nError : (int)GetLastError());
+    internal static void ThrowError(int nError) => throw new SocketException(nError != 0 ? nError : (int)GetLastError());
 
     /// <summary>CWSocket's destructor: closes the socket, then releases the shared count.</summary>
-    internal static unsafe void dbl(CWSocket* e)
+    internal static unsafe void Destroy(CWSocket* e)
     {
-        dbm(e);
+        Close(e);
         int* count = (int*)(*(int*)((nint)e + 8));
         if (count != null && --*count == 0)
         {

@@ -11,15 +11,15 @@ internal partial class Module1
         *(int*)((nint)e + 12) = -1;
         *(int*)((nint)e + 20) = size;
         SetCStr((ATL.CStringT*)((nint)e + 28), name);
-        *(int*)((nint)e + 48) = (int)CreateMutexA(null, 0, dlw((ATL.cd*)((nint)e + 28)));
+        *(int*)((nint)e + 48) = (int)CreateMutexA(null, 0, GetString((ATL.cd*)((nint)e + 28)));
         return e;
     }
 
-    internal static unsafe void DestroySharedMemory(CSharedMemory* e)
+    internal static unsafe void Destroy(CSharedMemory* e)
     {
-        cwt(e);
+        Close(e);
         CloseHandle(*(int*)((nint)e + 48));
-        dlg((ATL.CStringT*)((nint)e + 28));
+        Destroy((ATL.CStringT*)((nint)e + 28));
     }
 
     internal static unsafe T* Construct<T>(T* e) where T : unmanaged
@@ -35,9 +35,9 @@ internal partial class Module1
         return e;
     }
 
-    internal static unsafe CSpeed* cyz(hp* p) => (CSpeed*)(nint)(*(int*)p);
+    internal static unsafe CSpeed* GetSpeed(hp* p) => (CSpeed*)(nint)(*(int*)p);
 
-    internal static unsafe CCourse* czb(hq* p) => (CCourse*)(nint)(*(int*)p);
+    internal static unsafe CCourse* GetCourse(hq* p) => (CCourse*)(nint)(*(int*)p);
 
     /// <summary>CDllIsolationWrapperBase: +4 module handle (0 until looked up), +8 loaded by the
     /// wrapper, +12 the module's name.</summary>
@@ -64,7 +64,7 @@ internal partial class Module1
         {
             if (kind == 1)
             {
-                dyh((void*)(nint)h[0]);
+                ReleaseMutex((void*)(nint)h[0]);
             }
             else if (kind == 2)
             {
@@ -99,7 +99,7 @@ internal partial class Module1
     {
         fixed (int* p = &globalText)
         {
-            dlg((ATL.CStringT*)p);
+            Destroy((ATL.CStringT*)p);
         }
     }
 }

@@ -23,9 +23,9 @@ internal partial class Module1
 			{
 				_Last = (CIniFile.section*)((byte*)_Last - 72);
 				_Dest = (CIniFile.section*)((byte*)_Dest - 72);
-				dea((std.ce*)_Dest, (std.ce*)_Last);
-				dea((std.ce*)((byte*)_Dest + 24), (std.ce*)((byte*)_Last + 24));
-				dea((std.ce*)((byte*)_Dest + 48), (std.ce*)((byte*)_Last + 48));
+				Assign((std.ce*)_Dest, (std.ce*)_Last);
+				Assign((std.ce*)((byte*)_Dest + 24), (std.ce*)((byte*)_Last + 24));
+				Assign((std.ce*)((byte*)_Dest + 48), (std.ce*)((byte*)_Last + 48));
 			}
 			while (_Last != _First);
 		}
@@ -42,7 +42,7 @@ internal partial class Module1
 			// A null allocation yields a null result without construction.
 			if (ptr != null)
 			{
-				result = dgg(ptr);
+				result = CSeasStatusBar(ptr);
 			}
 			else
 			{
@@ -57,7 +57,7 @@ internal partial class Module1
 		{
 			if (!flag)
 			{
-				___CxxCallUnwindDelDtor(&btm, ptr);
+				___CxxCallUnwindDelDtor(&delete, ptr);
 			}
 		}
 		return (CObject*)result;
@@ -70,7 +70,7 @@ internal partial class Module1
 
 	internal static unsafe AFX_MSGMAP* GetStatusBarMessageMap(CSeasStatusBar* statusBar)
 	{
-		return Module1.dgd();
+		return Module1.StatusBarMessageMap();
 	}
 
 	internal static unsafe HINSTANCE__* GetWrappedModuleHandle(CDllIsolationWrapperBase* wrapper)
@@ -80,11 +80,11 @@ internal partial class Module1
 		if (*(int*)((byte*)wrapper + 4) == 0)
 		{
 			cd* ptr = (cd*)((byte*)wrapper + 12);
-			HINSTANCE__* ptr2 = GetModuleHandleA(Module1.dlw(ptr));
+			HINSTANCE__* ptr2 = GetModuleHandleA(Module1.GetString(ptr));
 			*(int*)((byte*)wrapper + 4) = (int)ptr2;
 			if (ptr2 == null)
 			{
-				HINSTANCE__* ptr3 = LoadLibraryA(Module1.dlw(ptr));
+				HINSTANCE__* ptr3 = LoadLibraryA(Module1.GetString(ptr));
 				*(int*)((byte*)wrapper + 4) = (int)ptr3;
 				*((byte*)wrapper + 8) = (byte)(ptr3 == null ? 0 : 1);
 			}
@@ -99,7 +99,7 @@ internal partial class Module1
 
 	internal static unsafe AFX_MSGMAP* GetSeasTabMessageMap(CSeasTabCtrl* tabCtrl)
 	{
-		return Module1.dgz();
+		return Module1.TabMessageMap();
 	}
 
 	internal static unsafe void OnShowTab(CSeasTabCtrl* tabCtrl, int bShow, uint nStatus)
@@ -120,7 +120,7 @@ internal partial class Module1
 
 	internal static unsafe void OnDestroyTab(CSeasTabCtrl* tabCtrl)
 	{
-		Module1.dpx((CWnd*)tabCtrl);
+		Module1.OnDestroy((CWnd*)tabCtrl);
 		Module1.ModifyStyle((CWnd*)tabCtrl, 0u, 8192u, 0u);
 	}
 
@@ -135,7 +135,7 @@ internal partial class Module1
 			// On load the collection is first resized to the stored count, so the raw read that
 			// follows has room for exactly that many 4-byte elements.
 			uint num = Module1.ReadArchiveCount(archive);
-			Module1.dhl(collection, (int)num, -1);
+			Module1.SetSize(collection, (int)num, -1);
 		}
 		// Element data lives at offset 4 and the count at offset 8. Both are read after any
 		// resize, so a load sees the new buffer.
@@ -270,7 +270,7 @@ internal partial class Module1
 
 	internal static unsafe uint DispatchSerialEx(void* lpArg)
 	{
-		return Module1.djs((CSerialEx*)lpArg);
+		return Module1.ThreadProc((CSerialEx*)lpArg);
 	}
 
 	internal static unsafe int Close(CSerialWnd* serialWnd)
@@ -294,7 +294,7 @@ internal partial class Module1
 		bool flag2 = false;
 		// The table check runs only when the file exists. By default System.Data.SQLite would
 		// create an empty database when opening a missing path.
-		if (System.IO.File.Exists(Module1.brp((d*)((byte*)provider + 4))))
+		if (System.IO.File.Exists(Module1.Target((gcroot*)((byte*)provider + 4))))
 		{
 			flag2 = Module1.TableExists((CSQLiteDataProvider*)provider, "CmsCommandErrorMessages");
 		}
@@ -303,10 +303,10 @@ internal partial class Module1
 
 	internal static unsafe void SetDataSourcePath(CSQLiteDataProvider* provider, string sDataBasePath)
 	{
-		Module1.bro((d*)((byte*)provider + 4), sDataBasePath);
+		Module1.Assign((gcroot*)((byte*)provider + 4), sDataBasePath);
 		// For example, the path errors.db becomes "Data Source=errors.db". The path is stored at
 		// offset 4 and this connection string at offset 8, which the query methods read.
-		Module1.bro((d*)((byte*)provider + 8), "Data Source=" + Module1.brp((d*)((byte*)provider + 4)));
+		Module1.Assign((gcroot*)((byte*)provider + 8), "Data Source=" + Module1.Target((gcroot*)((byte*)provider + 4)));
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -316,7 +316,7 @@ internal partial class Module1
 		bool flag = true;
 		try
 		{
-			sQLiteConnection = new SQLiteConnection(Module1.brp((d*)((byte*)provider + 8)));
+			sQLiteConnection = new SQLiteConnection(Module1.Target((gcroot*)((byte*)provider + 8)));
 			sQLiteConnection.Open();
 			sQLiteConnection.Close();
 			sQLiteConnection.Dispose();
@@ -326,7 +326,7 @@ internal partial class Module1
 			// Any failure to open returns false and leaves the message at offset 0. Every call
 			// opens and closes its own connection.
 			flag = false;
-			Module1.bro((d*)provider, ex.Message);
+			Module1.Assign((gcroot*)provider, ex.Message);
 			(ex as IDisposable)?.Dispose();
 			if (sQLiteConnection != null && sQLiteConnection.State == ConnectionState.Open)
 			{
@@ -347,7 +347,7 @@ internal partial class Module1
 		{
 			try
 			{
-				sQLiteConnection = new SQLiteConnection(Module1.brp((d*)((byte*)provider + 8)));
+				sQLiteConnection = new SQLiteConnection(Module1.Target((gcroot*)((byte*)provider + 8)));
 				sQLiteConnection.Open();
 				// Single quotes are doubled for the DataTable.Select filter, so a name a'b becomes
 				// 'a''b'.
@@ -357,7 +357,7 @@ internal partial class Module1
 				}
 				else
 				{
-					Module1.bro((d*)provider, "Table '" + sTableName + "' in " + Module1.brp((d*)((byte*)provider + 4)) + " doesn't exist.");
+					Module1.Assign((gcroot*)provider, "Table '" + sTableName + "' in " + Module1.Target((gcroot*)((byte*)provider + 4)) + " doesn't exist.");
 				}
 				sQLiteConnection.Close();
 				sQLiteConnection.Dispose();
@@ -366,7 +366,7 @@ internal partial class Module1
 			{
 				// The exception message is stored in the GCHandle at offset 0, where callers can
 				// read the last error.
-				Module1.bro((d*)provider, ex.Message);
+				Module1.Assign((gcroot*)provider, ex.Message);
 				(ex as IDisposable)?.Dispose();
 				if (sQLiteConnection != null && sQLiteConnection.State == ConnectionState.Open)
 				{
@@ -377,7 +377,7 @@ internal partial class Module1
 		}
 		else
 		{
-			Module1.bro((d*)provider, "CSQLiteDataProvider::IsTableExists - Table name empty.");
+			Module1.Assign((gcroot*)provider, "CSQLiteDataProvider::IsTableExists - Table name empty.");
 		}
 		return flag;
 	}
@@ -390,7 +390,7 @@ internal partial class Module1
 		DataTable dataTable = new DataTable();
 		try
 		{
-			sQLiteConnection = new SQLiteConnection(Module1.brp((d*)((byte*)provider + 8)));
+			sQLiteConnection = new SQLiteConnection(Module1.Target((gcroot*)((byte*)provider + 8)));
 			sQLiteConnection.Open();
 			sQLiteCommand = new SQLiteCommand(sQLiteConnection);
 			sQLiteCommand.CommandText = sql;
@@ -438,13 +438,13 @@ namespace std
 		[SpecialName]
 		public static unsafe void CopyFrom(basic_string* target, basic_string* source)
 		{
-			Module1.dkt(target, source);
+			Module1.CopyConstruct(target, source);
 		}
 
 		[SpecialName]
 		public static unsafe void Release(basic_string* block)
 		{
-			Module1.dku(block);
+			Module1.Destroy(block);
 		}
 	}
 }
@@ -459,13 +459,13 @@ namespace ATL
 		[SpecialName]
 		public static unsafe void CopyFrom(CStringT* target, CStringT* source)
 		{
-			Module1.dlf(target, source);
+			Module1.CopyConstruct(target, source);
 		}
 
 		[SpecialName]
 		public static unsafe void Release(CStringT* text)
 		{
-			Module1.dlg(text);
+			Module1.Destroy(text);
 		}
 	}
 }
@@ -485,7 +485,7 @@ internal struct CIniFile
 		[SpecialName]
 		public static unsafe void Reset(section* iniSection)
 		{
-			Module1.bvk(iniSection);
+			Module1.Destroy(iniSection);
 		}
 	}
 }
@@ -541,7 +541,7 @@ internal struct RefCountedLink
 	[SpecialName]
 	public static unsafe void Destroy(RefCountedLink* link)
 	{
-		Module1.bxy(link);
+		Module1.Destroy(link);
 	}
 }
 [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, Size = 8)]

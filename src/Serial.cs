@@ -66,7 +66,7 @@ internal partial class Module1
 
     internal static unsafe void GpsPortOpen(CSeasTransceiverInterfaceDoc* doc)
     {
-        void* serial = OpenPort((ATL.CStringT*)((nint)doc + 100), false, 56, (s, name) => ciw((CSerialMFC*)s, (sbyte*)name, MainFrameWnd(), WM_SERIAL, 0, 0, 0));
+        void* serial = OpenPort((ATL.CStringT*)((nint)doc + 100), false, 56, (s, name) => Open((CSerialMFC*)s, (sbyte*)name, theMainFrame, WM_SERIAL, 0, 0, 0));
         if (serial != null)
         {
             *(int*)((nint)doc + 8224) = (int)serial;
@@ -76,10 +76,10 @@ internal partial class Module1
 
     internal static unsafe void GpsPortClose(CSeasTransceiverInterfaceDoc* doc)
     {
-        CSerialMFC* serial = ckc(doc);
+        CSerialMFC* serial = GetGpsPort(doc);
         if (serial != null)
         {
-            cjn(serial);
+            Destroy(serial);
             free(serial);
             *(int*)((nint)doc + 8224) = 0;
         }
@@ -97,7 +97,7 @@ internal partial class Module1
     /// <summary>The frame's handler of WM_SERIAL: hands over what the GPS sent.</summary>
     internal static unsafe void OnGpsSerialEvent(CSeasTransceiverInterfaceDoc* doc, uint wParam)
     {
-        string text = ckc(doc) == null ? "" : ReadPort((CSerial*)ckc(doc), 0);
+        string text = GetGpsPort(doc) == null ? "" : ReadPort((CSerial*)GetGpsPort(doc), 0);
         if (text.Length != 0)
         {
             HandOverRawData(doc, text);

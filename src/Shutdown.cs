@@ -1,5 +1,5 @@
-// The document's close steps that clg calls, the workers' stop functions and the release of a
-// command thread's link to its channel block.
+// The document's close steps that OnCloseDocument calls, the workers' stop function and the
+// release of a command thread's link to its channel block.
 internal partial class Module1
 {
     /// <summary>Every worker: sets the stop flag at +0, waits for the thread at +4, closes and
@@ -16,41 +16,16 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void bug(CArchiveGpsDataThread* e, uint timeout) => StopWorker(e, timeout);
-
-    internal static unsafe void byk(COpenNmeaSerialPortThread* e, uint timeout) => StopWorker(e, timeout);
-
-    internal static unsafe void bzw(CReadNmeaSerialPortThread* e, uint timeout) => StopWorker(e, timeout);
-
-    internal static unsafe void byy(COpenThraneAndThraneSerialPortThread* e, uint timeout) => StopWorker(e, timeout);
-
-    internal static unsafe void cad(CReadThraneAndThraneSerialPortThread* e, uint timeout) => StopWorker(e, timeout);
-
-    internal static unsafe void bxv(COpenIridiumSerialPortThread* e, uint timeout) => StopWorker(e, timeout);
-
-    internal static unsafe void bzp(CReadIridiumSerialPortThread* e, uint timeout) => StopWorker(e, timeout);
-
-    internal static unsafe void byr(COpenOutSerialPortThread* e, uint timeout) => StopWorker(e, timeout);
-
-    internal static unsafe void clf(CSeasTransceiverInterfaceDoc* e) => GpsPortClose(e);
-
-    internal static unsafe void clz(CSeasTransceiverInterfaceDoc* e) => StopForwarding(e);
-
-    /// <summary>After clg stopped the command thread: its link, then the port.</summary>
-    internal static unsafe void cma(CSeasTransceiverInterfaceDoc* e) => StopIridium(e);
-
-    internal static unsafe void cly(CSeasTransceiverInterfaceDoc* e) => StopThraneAndThrane(e);
-
-    internal static unsafe void cmb(CSeasTransceiverInterfaceDoc* e) => CloseTransceiverPort(e, 8236, 10828);
+    internal static unsafe void OutPortClose(CSeasTransceiverInterfaceDoc* e) => CloseTransceiverPort(e, 8236, 10828);
 
     /// <summary>Releases a link {+0 block, +4 count}: at the last release the channel block
     /// (its pending text CString at +0) and the count are freed; the link is zeroed.</summary>
-    internal static unsafe void bxy(RefCountedLink* e)
+    internal static unsafe void Destroy(RefCountedLink* e)
     {
         int* count = (int*)(*(int*)((nint)e + 4));
         if (count != null && --*count == 0)
         {
-            dlg((ATL.CStringT*)(*(int*)e));
+            Destroy((ATL.CStringT*)(*(int*)e));
             free(*(int*)e);
             free(count);
         }

@@ -20,22 +20,22 @@ internal partial class Module1
     internal const string IridiumFtpKey = @"Software\Iridium\Iridium FTP";
 
     internal static unsafe void StartIridium(CSeasTransceiverInterfaceDoc* doc) =>
-        StartTransceiver(doc, 124, 8232, 88, 10424, &cfc, true);
+        StartTransceiver(doc, 124, 8232, 88, 10424, &IridiumCommandThread, true);
 
     internal static unsafe void StartThraneAndThrane(CSeasTransceiverInterfaceDoc* doc) =>
-        StartTransceiver(doc, 148, 8228, 84, 10444, &cfh, false);
+        StartTransceiver(doc, 148, 8228, 84, 10444, &ThraneAndThraneCommandThread, false);
 
     internal static unsafe void StopIridium(CSeasTransceiverInterfaceDoc* doc)
     {
         StopWorker((void*)((nint)doc + 10424), uint.MaxValue);
-        cez((CSendCommandIridiumThread*)((nint)doc + 10424));
+        Destroy((CSendCommandIridiumThread*)((nint)doc + 10424));
         CloseTransceiverPort(doc, 8232, 88);
     }
 
     internal static unsafe void StopThraneAndThrane(CSeasTransceiverInterfaceDoc* doc)
     {
         StopWorker((void*)((nint)doc + 10444), uint.MaxValue);
-        cfe((CSendCommandThraneAndThraneThread*)((nint)doc + 10444));
+        Destroy((CSendCommandThraneAndThraneThread*)((nint)doc + 10444));
         CloseTransceiverPort(doc, 8228, 84);
     }
 
@@ -89,9 +89,9 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void cfi(CSendCommandThraneAndThraneThread* e) => CommandPass(e, 8228, 204, false);
+    internal static unsafe void ThraneAndThraneCommandPass(CSendCommandThraneAndThraneThread* e) => CommandPass(e, 8228, 204, false);
 
-    internal static unsafe uint cfc(CSendCommandIridiumThread* e)
+    internal static unsafe uint IridiumCommandThread(CSendCommandIridiumThread* e)
     {
         while (*(int*)e == 0)
         {
@@ -170,7 +170,7 @@ internal partial class Module1
         var provider = (CIridiumSmsServiceDataProvider*)@new(12);
         for (int i = 0; i < 12; i += 4)
         {
-            GcNew((d*)((nint)provider + i), "");
+            GcNew((gcroot*)((nint)provider + i), "");
         }
         try
         {
@@ -187,7 +187,7 @@ internal partial class Module1
             SetDataSourcePath((CSQLiteDataProvider*)provider, path);
             if (!HasDatabaseFile(provider))
             {
-                string why = brp((d*)provider);
+                string why = Target((gcroot*)provider);
                 SetMessageText(why.Length != 0 ? why : $"The SMS service database {path} doesn't exist.");
                 return answer;
             }
@@ -205,29 +205,29 @@ internal partial class Module1
         {
             for (int i = 0; i < 12; i += 4)
             {
-                FreeRoot((d*)((nint)provider + i));
+                FreeRoot((gcroot*)((nint)provider + i));
             }
             free(provider);
         }
     }
 
-    private static unsafe void FreeRoot(d* root) => GCHandle.FromIntPtr((nint)(*(int*)root)).Free();
+    private static unsafe void FreeRoot(gcroot* root) => GCHandle.FromIntPtr((nint)(*(int*)root)).Free();
 
     /// <summary>Asks the Iridium FTP program, through its registry key (made when missing), to let its port go.</summary>
     private static unsafe void ReleaseIridiumPort()
     {
         var registry = (CIridiumFtpRegistry*)@new(16);
-        GcNew((d*)((nint)registry + 12), IridiumFtpKey);
+        GcNew((gcroot*)((nint)registry + 12), IridiumFtpKey);
         try
         {
             Registry.CurrentUser.CreateSubKey(IridiumFtpKey).Close();
-            cvr(registry);
+            RequestClose(registry);
         }
         catch (Exception ex)
         {
             SetMessageText(ex.Message);
         }
-        FreeRoot((d*)((nint)registry + 12));
+        FreeRoot((gcroot*)((nint)registry + 12));
         free(registry);
     }
 }

@@ -8,8 +8,8 @@ internal partial class Module1
     {
         if (transmitterVtable == 0)
         {
-            transmitterVtable = MakeVtable((VtMessageMap, (nint)(delegate*<CTransmitterDlg*, AFX_MSGMAP*>)&cfx),
-                (VtDataExchange, (nint)(delegate*<CTransmitterDlg*, CDataExchange*, void>)&cfw),
+            transmitterVtable = MakeVtable((VtMessageMap, (nint)(delegate*<CTransmitterDlg*, AFX_MSGMAP*>)&GetMessageMap),
+                (VtDataExchange, (nint)(delegate*<CTransmitterDlg*, CDataExchange*, void>)&DoDataExchange),
                 (VtInitDialog, (nint)(delegate*<CTransmitterDlg*, int>)&TransmitterInitDialog));
         }
         *(int*)e = transmitterVtable;
@@ -18,11 +18,11 @@ internal partial class Module1
 
     private static unsafe nint Handler(delegate*<CTransmitterDlg*, void> handler) => (nint)handler;
 
-    internal static unsafe AFX_MSGMAP* cfy()
+    internal static unsafe AFX_MSGMAP* TransmitterMessageMap()
     {
         if (transmitterMap == 0)
         {
-            transmitterMap = (int)MessageMap((WM_COMMAND, BN_CLICKED, 1053, SigVoid, Handler(&cgs)),
+            transmitterMap = (int)MessageMap((WM_COMMAND, BN_CLICKED, 1053, SigVoid, Handler(&OnDisableFields)),
                 (WM_COMMAND, BN_CLICKED, 1062, SigVoid, Handler(&OnOutPortUse)),
                 (WM_COMMAND, BN_CLICKED, 1061, SigVoid, Handler(&OnForwarding)),
                 (WM_COMMAND, CBN_SELCHANGE, 1063, SigVoid, Handler(&cgt)),
@@ -39,19 +39,19 @@ internal partial class Module1
 
     internal static unsafe int TransmitterInitDialog(CTransmitterDlg* e)
     {
-        dpw((CWnd*)e, 0);
+        UpdateData((CWnd*)e, 0);
         FillSettingColumn(e, 540, 84, 3);
-        cgd(e, (int*)((nint)e + 116));
-        cgb(e);
+        EnableOutPortColumn(e, (int*)((nint)e + 116));
+        ApplyOutPortColumn(e);
         return 1;
     }
 
     /// <summary>1062 turns the out port's column on and off, and opens or closes the port.</summary>
     internal static unsafe void OnOutPortUse(CTransmitterDlg* e)
     {
-        dpw((CWnd*)e, 1);
-        cgd(e, (int*)((nint)e + 116));
-        cmb(TransmitterDocument(e));
+        UpdateData((CWnd*)e, 1);
+        EnableOutPortColumn(e, (int*)((nint)e + 116));
+        OutPortClose(TransmitterDocument(e));
         if (*(int*)((nint)e + 116) != 0)
         {
             OutPortOpen(TransmitterDocument(e));
@@ -61,35 +61,35 @@ internal partial class Module1
     /// <summary>The forwarding check: refused, with the value as it was, while the port is not a number.</summary>
     internal static unsafe void OnForwarding(CTransmitterDlg* e)
     {
-        if (dpw((CWnd*)e, 1) != 0)
+        if (UpdateData((CWnd*)e, 1) != 0)
         {
-            cgn(e);
-            cgo(e);
+            RemoteComputerToDocument(e);
+            ApplyForwarding(e);
         }
     }
 
     /// <summary>The out port's six settings go to the document; an open out port opens again with them.</summary>
-    internal static unsafe void cgb(CTransmitterDlg* e)
+    internal static unsafe void ApplyOutPortColumn(CTransmitterDlg* e)
     {
         var doc = TransmitterDocument(e);
         SettingColumnToDocument(e, 540, 84, doc, 172);
         if (*(int*)((nint)doc + 10828) != 0)
         {
-            cmb(doc);
+            OutPortClose(doc);
             OutPortOpen(doc);
         }
     }
 
     /// <summary>The remote computer's host and port go to the document.</summary>
-    internal static unsafe void cgn(CTransmitterDlg* e)
+    internal static unsafe void RemoteComputerToDocument(CTransmitterDlg* e)
     {
         var doc = TransmitterDocument(e);
-        dlh((ATL.CStringT*)((nint)doc + 196), (ATL.CStringT*)((nint)e + 888));
+        Assign((ATL.CStringT*)((nint)doc + 196), (ATL.CStringT*)((nint)e + 888));
         *(int*)((nint)doc + 200) = *(int*)((nint)e + 976);
     }
 
     /// <summary>Forwarding follows the check box 1061.</summary>
-    internal static unsafe void cgo(CTransmitterDlg* e)
+    internal static unsafe void ApplyForwarding(CTransmitterDlg* e)
     {
         var doc = TransmitterDocument(e);
         if (*(int*)((nint)e + 800) != 0 && *(int*)((nint)doc + 92) == 0)

@@ -5,7 +5,7 @@ using Microsoft.Win32;
 internal partial class Module1
 {
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool crk(ATL.ic* e, uint nNewSize)
+	internal unsafe static bool GrowBuffer(ATL.ic* e, uint nNewSize)
 	{
 		// Grows the pointer-sized element buffer to hold at least nNewSize items; returns false
 		// only when allocation fails. The word at +8 is the allocated count, +4 the used count,
@@ -69,7 +69,7 @@ internal partial class Module1
 				}
 				// Only the used count is copied; slots past it in the new buffer stay zeroed from
 				// calloc.
-				cro(buffer, (void**)(*(int*)e), (uint)(*(int*)((nint)e + 4)));
+				RelocateElements(buffer, (void**)(*(int*)e), (uint)(*(int*)((nint)e + 4)));
 				free((void*)(*(int*)e));
 				*(int*)e = (int)buffer;
 				*(int*)((nint)e + 8) = (int)newSize;
@@ -79,9 +79,9 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool crm(ATL.id* e, uint nNewSize)
+	internal unsafe static bool GrowBuffer(ATL.id* e, uint nNewSize)
 	{
-		// Same growth rule as crk, for 8-byte elements: the first buffer takes max(grow-by,
+		// Same growth rule as GrowBuffer, for 8-byte elements: the first buffer takes max(grow-by,
 		// request), and later growth steps by one eighth of the used count, clamped to 4..1024,
 		// when grow-by is zero.
 		uint allocated = (uint)(*(int*)((nint)e + 8));
@@ -130,7 +130,7 @@ internal partial class Module1
 				{
 					return false;
 				}
-				crp(buffer, (ATL.hf.INSTRUCTION*)(*(int*)e), (uint)(*(int*)((nint)e + 4)));
+				RelocateElements(buffer, (ATL.hf.INSTRUCTION*)(*(int*)e), (uint)(*(int*)((nint)e + 4)));
 				free((void*)(*(int*)e));
 				*(int*)e = (int)buffer;
 				*(int*)((nint)e + 8) = (int)newSize;
@@ -139,7 +139,7 @@ internal partial class Module1
 		return true;
 	}
 
-	internal unsafe static void cro(void** pDest, void** pSrc, uint nElements)
+	internal unsafe static void RelocateElements(void** pDest, void** pSrc, uint nElements)
 	{
 		uint size = nElements * 4u;
 		// memmove_s gets the same size for the destination and the count, so the destination must
@@ -159,7 +159,7 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void crp(ATL.hf.INSTRUCTION* pDest, ATL.hf.INSTRUCTION* pSrc, uint nElements)
+	internal unsafe static void RelocateElements(ATL.hf.INSTRUCTION* pDest, ATL.hf.INSTRUCTION* pSrc, uint nElements)
 	{
 		uint size = nElements * 8u;
 		switch (memmove_s(pDest, size, pSrc, size))
@@ -176,14 +176,14 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static int csa(CWnd* e, uint message, uint wParam, int lParam)
+	internal unsafe static int PostMessage(CWnd* e, uint message, uint wParam, int lParam)
 	{
 		// The word at +32 of the window object is passed as the target window handle. PostMessageA
 		// queues the message and returns at once, giving nonzero on success.
 		return PostMessageA(*(int*)((nint)e + 32), message, wParam, lParam);
 	}
 
-	internal unsafe static CObject* csb()
+	internal unsafe static CObject* CreateView()
 	{
 		// Allocates 5772 bytes and builds the view in place. If the build throws, the unwind
 		// helper destroys and frees the half-built object before the exception is rethrown; a
@@ -194,7 +194,7 @@ internal partial class Module1
 		{
 			if (view != null)
 			{
-				result = csg(view);
+				result = CSeasTransceiverInterfaceView(view);
 			}
 			else
 			{
@@ -203,7 +203,7 @@ internal partial class Module1
 		}
 		catch
 		{
-			___CxxCallUnwindDelDtor(&btm, view);
+			___CxxCallUnwindDelDtor(&delete, view);
 			throw;
 		}
 		return (CObject*)result;
@@ -211,42 +211,42 @@ internal partial class Module1
 
 	internal unsafe static CRuntimeClass* csc()
 	{
-		return dwf();
+		return ViewClass();
 	}
 
-	internal unsafe static AFX_MSGMAP* cse(CSeasTransceiverInterfaceView* e)
+	internal unsafe static AFX_MSGMAP* GetMessageMap(CSeasTransceiverInterfaceView* e)
 	{
-		return csf();
+		return ViewMessageMap();
 	}
 
-	internal unsafe static int csj(CSeasTransceiverInterfaceView* e, tagCREATESTRUCTA* cs)
+	internal unsafe static int PreCreateWindow(CSeasTransceiverInterfaceView* e, tagCREATESTRUCTA* cs)
 	{
-		return dxb((CView*)e, cs);
+		return PreCreateWindow((CView*)e, cs);
 	}
 
-	internal unsafe static void csk(CSeasTransceiverInterfaceView* e, CDC* pDC)
-	{
-	}
-
-	internal unsafe static int csl(CSeasTransceiverInterfaceView* e, CPrintInfo* pInfo)
-	{
-		return dwh((CView*)e, pInfo);
-	}
-
-	internal unsafe static void csm(CSeasTransceiverInterfaceView* e, CDC* pDC, CPrintInfo* pInfo)
+	internal unsafe static void OnDraw(CSeasTransceiverInterfaceView* e, CDC* pDC)
 	{
 	}
 
-	internal unsafe static void csn(CSeasTransceiverInterfaceView* e, CDC* pDC, CPrintInfo* pInfo)
+	internal unsafe static int OnPreparePrinting(CSeasTransceiverInterfaceView* e, CPrintInfo* pInfo)
+	{
+		return DoPreparePrinting((CView*)e, pInfo);
+	}
+
+	internal unsafe static void OnBeginPrinting(CSeasTransceiverInterfaceView* e, CDC* pDC, CPrintInfo* pInfo)
 	{
 	}
 
-	internal unsafe static void cst(CSeasTransceiverInterfaceView* e, CView* pSender, int lHint, CObject* pHint)
+	internal unsafe static void OnEndPrinting(CSeasTransceiverInterfaceView* e, CDC* pDC, CPrintInfo* pInfo)
 	{
-		css(e);
 	}
 
-	internal unsafe static void cts(CAboutDlg* e, CDataExchange* pDX)
+	internal unsafe static void OnUpdate(CSeasTransceiverInterfaceView* e, CView* pSender, int lHint, CObject* pHint)
+	{
+		UpdateFromDocument(e);
+	}
+
+	internal unsafe static void DoDataExchange(CAboutDlg* e, CDataExchange* pDX)
 	{
 		// Each control id is bound twice: once as a control object and once as the text field 84
 		// bytes past it, for ids 1042, 1497 and 1498.
@@ -260,22 +260,22 @@ internal partial class Module1
 
 	internal unsafe static CRuntimeClass* ctv()
 	{
-		return dxq();
+		return ExceptionClass();
 	}
 
-	internal unsafe static void ctz(CApplicationException* e)
+	internal unsafe static void Destroy(CApplicationException* e)
 	{
-		dlg((ATL.CStringT*)((nint)e + 8));
+		Destroy((ATL.CStringT*)((nint)e + 8));
 	}
 
-	internal unsafe static void cue(CCurrentUserRegistry* e, string name, object value)
+	internal unsafe static void SetValue(CCurrentUserRegistry* e, string name, object value)
 	{
 		RegistryKey registryKey = null;
 		try
 		{
 			// OpenSubKey returns null when the key does not exist, so the next line then throws
 			// NullReferenceException, which is rethrown.
-			registryKey = Registry.CurrentUser.OpenSubKey(brp((d*)((nint)e + 12)), true);
+			registryKey = Registry.CurrentUser.OpenSubKey(Target((gcroot*)((nint)e + 12)), true);
 			registryKey.SetValue(name, value);
 		}
 		catch (Exception ex)
@@ -288,33 +288,33 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static int cuf(HWND__* hwnd, uint uMsg, int lParam, int lpData)
+	internal unsafe static int BrowseCallbackProc(HWND__* hwnd, uint uMsg, int lParam, int lpData)
 	{
 		// Message 1 is the folder dialog's initialization notice. The initial folder is sent only
 		// when the string at lpData+12 is not empty.
 		if (uMsg == 1u)
 		{
 			int initialFolder = lpData + 12;
-			if (!dlz(initialFolder))
+			if (!IsEmpty(initialFolder))
 			{
-				SendMessageA(hwnd, 1126u, 1u, dlw(initialFolder));
+				SendMessageA(hwnd, 1126u, 1u, GetString(initialFolder));
 			}
 		}
 		return 0;
 	}
 
-	internal unsafe static int cul(sbyte* szLeft, sbyte* szRight, uint nCount)
+	internal unsafe static int Strncmp(sbyte* szLeft, sbyte* szRight, uint nCount)
 	{
 		return strncmp(szLeft, szRight, nCount);
 	}
 
-	internal unsafe static int cum(sbyte* szLeft, sbyte* szRight, uint nCount)
+	internal unsafe static int Strnicmp(sbyte* szLeft, sbyte* szRight, uint nCount)
 	{
 		return _strnicmp(szLeft, szRight, nCount);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool cus(sbyte** szInput, string sPat)
+	internal unsafe static bool IsMatch(sbyte** szInput, string sPat)
 	{
 		// The input is read as a null-terminated ANSI string. A new Regex is built on every call,
 		// so an invalid pattern throws ArgumentException from here.
@@ -325,9 +325,9 @@ internal partial class Module1
 		return result;
 	}
 
-	internal unsafe static int cvi(ATL.he* e, uint n)
+	internal unsafe static int Push(ATL.he* e, uint n)
 	{
-		return cvi(e, (void*)n);
+		return Push(e, (void*)n);
 	}
 
 	internal unsafe static ATL.he.MatchGroup* cvk(ATL.hj* e)
@@ -335,12 +335,12 @@ internal partial class Module1
 		return (ATL.he.MatchGroup*)(*(int*)e);
 	}
 
-	internal unsafe static void cvr(CIridiumFtpRegistry* e)
+	internal unsafe static void RequestClose(CIridiumFtpRegistry* e)
 	{
-		cue((CCurrentUserRegistry*)e, "close", "true");
+		SetValue((CCurrentUserRegistry*)e, "close", "true");
 	}
 
-	internal unsafe static std.ea* cwa(std.ea* e, std.ea* _Right)
+	internal unsafe static std.ea* Assign(std.ea* e, std.ea* _Right)
 	{
 		// Assigning to itself is a no-op. Three cases follow: the source fits in the used part, it
 		// fits in the capacity, or the storage must be reallocated.
@@ -353,7 +353,7 @@ internal partial class Module1
 			int rightCount = rightLast - rightFirst >> 2;
 			if (rightCount == 0)
 			{
-				cwc(e);
+				clear(e);
 			}
 			else
 			{
@@ -365,14 +365,14 @@ internal partial class Module1
 				// back.
 				if ((uint)rightCount <= (uint)count)
 				{
-					ATL.CStringT* newLast = bxh((ATL.CStringT*)rightFirst, (ATL.CStringT*)rightLast, (ATL.CStringT*)first);
+					ATL.CStringT* newLast = CopyCStrings((ATL.CStringT*)rightFirst, (ATL.CStringT*)rightLast, (ATL.CStringT*)first);
 					ATL.CStringT* oldLast = (ATL.CStringT*)(*(int*)((nint)e + 16));
 					ATL.CStringT* item = newLast;
 					if (newLast != oldLast)
 					{
 						do
 						{
-							dlg(item);
+							Destroy(item);
 							item = (ATL.CStringT*)((nint)item + 4);
 						}
 						while (item != oldLast);
@@ -396,8 +396,8 @@ internal partial class Module1
 					{
 						int source = *(int*)((nint)_Right + 12);
 						int sourceMiddle = count * 4 + source;
-						bxh((ATL.CStringT*)source, (ATL.CStringT*)sourceMiddle, (ATL.CStringT*)first);
-						*(int*)((nint)e + 16) = cwd(e, sourceMiddle, *(int*)((nint)_Right + 16), *(int*)((nint)e + 16));
+						CopyCStrings((ATL.CStringT*)source, (ATL.CStringT*)sourceMiddle, (ATL.CStringT*)first);
+						*(int*)((nint)e + 16) = _Ucopy(e, sourceMiddle, *(int*)((nint)_Right + 16), *(int*)((nint)e + 16));
 					}
 					else
 					{
@@ -412,7 +412,7 @@ internal partial class Module1
 							{
 								do
 								{
-									dlg(current);
+									Destroy(current);
 									current = (ATL.CStringT*)((nint)current + 4);
 								}
 								while (current != end);
@@ -420,9 +420,9 @@ internal partial class Module1
 							delete(*(int*)((nint)e + 12));
 						}
 						uint newCount = (uint)(*(int*)((nint)_Right + 16) - *(int*)((nint)_Right + 12) >> 2);
-						if (bww(e, newCount))
+						if (_Buy(e, newCount))
 						{
-							*(int*)((nint)e + 16) = cwd(e, *(int*)((nint)_Right + 12), *(int*)((nint)_Right + 16), *(int*)((nint)e + 12));
+							*(int*)((nint)e + 16) = _Ucopy(e, *(int*)((nint)_Right + 12), *(int*)((nint)_Right + 16), *(int*)((nint)e + 12));
 						}
 					}
 				}
@@ -431,11 +431,11 @@ internal partial class Module1
 		return e;
 	}
 
-	internal unsafe static void cwr(CSharedMemory* e, int bReadOnly)
+	internal unsafe static void Create(CSharedMemory* e, int bReadOnly)
 	{
 		// All changes to the mapping state happen under the object's wait handle, which is
 		// released at the end on every path.
-		dyg((void*)(*(int*)((nint)e + 48)), uint.MaxValue);
+		WaitForSingleObject((void*)(*(int*)((nint)e + 48)), uint.MaxValue);
 		*(int*)((nint)e + 40) = 0;
 		*(int*)((nint)e + 24) = bReadOnly;
 		uint protect;
@@ -449,7 +449,7 @@ internal partial class Module1
 		{
 			protect = 4u;
 		}
-		void* mapping = CreateFileMappingA((void*)(-1), null, protect, 0u, (uint)(*(int*)((nint)e + 20)), dlw((ATL.cd*)((nint)e + 28)));
+		void* mapping = CreateFileMappingA((void*)(-1), null, protect, 0u, (uint)(*(int*)((nint)e + 20)), GetString((ATL.cd*)((nint)e + 28)));
 		*(int*)((nint)e + 12) = (int)mapping;
 		// Error 183 (already exists) means another process created the mapping first; the handle
 		// is still valid and is then flagged at +32.
@@ -479,12 +479,12 @@ internal partial class Module1
 		{
 			*(int*)((nint)e + 40) = (int)GetLastError();
 		}
-		dyh((void*)(*(int*)((nint)e + 48)));
+		ReleaseMutex((void*)(*(int*)((nint)e + 48)));
 	}
 
-	internal unsafe static void cws(CSharedMemory* e, int bReadOnly)
+	internal unsafe static void Open(CSharedMemory* e, int bReadOnly)
 	{
-		dyg((void*)(*(int*)((nint)e + 48)), uint.MaxValue);
+		WaitForSingleObject((void*)(*(int*)((nint)e + 48)), uint.MaxValue);
 		*(int*)((nint)e + 40) = 0;
 		*(int*)((nint)e + 24) = bReadOnly;
 		int access;
@@ -498,7 +498,7 @@ internal partial class Module1
 		{
 			access = 983071;
 		}
-		void* mapping = OpenFileMappingA((uint)access, 0, dlw((ATL.cd*)((nint)e + 28)));
+		void* mapping = OpenFileMappingA((uint)access, 0, GetString((ATL.cd*)((nint)e + 28)));
 		*(int*)((nint)e + 12) = (int)mapping;
 		if (mapping == null)
 		{
@@ -519,12 +519,12 @@ internal partial class Module1
 				*(int*)((nint)e + 36) = 1;
 			}
 		}
-		dyh((void*)(*(int*)((nint)e + 48)));
+		ReleaseMutex((void*)(*(int*)((nint)e + 48)));
 	}
 
-	internal unsafe static void cwt(CSharedMemory* e)
+	internal unsafe static void Close(CSharedMemory* e)
 	{
-		dyg((void*)(*(int*)((nint)e + 48)), uint.MaxValue);
+		WaitForSingleObject((void*)(*(int*)((nint)e + 48)), uint.MaxValue);
 		*(int*)((nint)e + 40) = 0;
 		void* view = (void*)(*(int*)((nint)e + 16));
 		if (view != null)
@@ -545,33 +545,33 @@ internal partial class Module1
 			CloseHandle(handle);
 			*(int*)((nint)e + 12) = -1;
 		}
-		dyh((void*)(*(int*)((nint)e + 48)));
+		ReleaseMutex((void*)(*(int*)((nint)e + 48)));
 	}
 
-	internal unsafe static void cyq(CGpsData* e, hp* pSpeed)
+	internal unsafe static void SetSpeed(CGpsData* e, hp* pSpeed)
 	{
-		CSpeed* speed = cyz(pSpeed);
+		CSpeed* speed = GetSpeed(pSpeed);
 		CSpeed* target = (CSpeed*)((nint)e + 84);
 		if ((nint)target != (nint)speed)
 		{
-			dlh((ATL.CStringT*)((nint)target + 12), (ATL.CStringT*)((nint)speed + 12));
-			dlh((ATL.CStringT*)((nint)target + 16), (ATL.CStringT*)((nint)speed + 16));
+			Assign((ATL.CStringT*)((nint)target + 12), (ATL.CStringT*)((nint)speed + 12));
+			Assign((ATL.CStringT*)((nint)target + 16), (ATL.CStringT*)((nint)speed + 16));
 			*(int*)((nint)target + 20) = *(int*)((nint)speed + 20);
 		}
 	}
 
-	internal unsafe static void cys(CGpsData* e, hq* pCourse)
+	internal unsafe static void SetCourse(CGpsData* e, hq* pCourse)
 	{
-		CCourse* course = czb(pCourse);
+		CCourse* course = GetCourse(pCourse);
 		CCourse* target = (CCourse*)((nint)e + 108);
 		if ((nint)target != (nint)course)
 		{
-			dlh((ATL.CStringT*)((nint)target + 12), (ATL.CStringT*)((nint)course + 12));
+			Assign((ATL.CStringT*)((nint)target + 12), (ATL.CStringT*)((nint)course + 12));
 			*(int*)((nint)target + 16) = *(int*)((nint)course + 16);
 		}
 	}
 
-	internal unsafe static CGpsData* cyx(CGpsData* e, CGpsData* other)
+	internal unsafe static CGpsData* Assign(CGpsData* e, CGpsData* other)
 	{
 		if ((nint)e != (nint)other)
 		{
@@ -579,91 +579,91 @@ internal partial class Module1
 			CGpsPosition* otherPosition = (CGpsPosition*)((nint)other + 12);
 			if ((nint)position != (nint)otherPosition)
 			{
-				czy((CGpsLatitude*)((nint)position + 12), (CGpsLatitude*)((nint)otherPosition + 12));
-				dah((CGpsLongitude*)((nint)position + 40), (CGpsLongitude*)((nint)otherPosition + 40));
+				Assign((CGpsLatitude*)((nint)position + 12), (CGpsLatitude*)((nint)otherPosition + 12));
+				Assign((CGpsLongitude*)((nint)position + 40), (CGpsLongitude*)((nint)otherPosition + 40));
 				*(int*)((nint)position + 68) = *(int*)((nint)otherPosition + 68);
 			}
 			CSpeed* otherSpeed = (CSpeed*)((nint)other + 84);
 			CSpeed* speed = (CSpeed*)((nint)e + 84);
 			if ((nint)speed != (nint)otherSpeed)
 			{
-				dlh((ATL.CStringT*)((nint)speed + 12), (ATL.CStringT*)((nint)otherSpeed + 12));
-				dlh((ATL.CStringT*)((nint)speed + 16), (ATL.CStringT*)((nint)otherSpeed + 16));
+				Assign((ATL.CStringT*)((nint)speed + 12), (ATL.CStringT*)((nint)otherSpeed + 12));
+				Assign((ATL.CStringT*)((nint)speed + 16), (ATL.CStringT*)((nint)otherSpeed + 16));
 				*(int*)((nint)speed + 20) = *(int*)((nint)otherSpeed + 20);
 			}
 			CCourse* otherCourse = (CCourse*)((nint)other + 108);
 			CCourse* course = (CCourse*)((nint)e + 108);
 			if ((nint)course != (nint)otherCourse)
 			{
-				dlh((ATL.CStringT*)((nint)course + 12), (ATL.CStringT*)((nint)otherCourse + 12));
+				Assign((ATL.CStringT*)((nint)course + 12), (ATL.CStringT*)((nint)otherCourse + 12));
 				*(int*)((nint)course + 16) = *(int*)((nint)otherCourse + 16);
 			}
-			czp((CGpsDate*)((nint)e + 128), (CGpsDate*)((nint)other + 128));
-			daz((CGpsTime*)((nint)e + 156), (CGpsTime*)((nint)other + 156));
+			Assign((CGpsDate*)((nint)e + 128), (CGpsDate*)((nint)other + 128));
+			Assign((CGpsTime*)((nint)e + 156), (CGpsTime*)((nint)other + 156));
 			*(int*)((nint)e + 184) = *(int*)((nint)other + 184);
-			dlh((ATL.CStringT*)((nint)e + 188), (ATL.CStringT*)((nint)other + 188));
+			Assign((ATL.CStringT*)((nint)e + 188), (ATL.CStringT*)((nint)other + 188));
 			*(int*)((nint)e + 192) = *(int*)((nint)other + 192);
 		}
 		return e;
 	}
 
-	internal unsafe static CGpsDate* czp(CGpsDate* e, CGpsDate* other)
+	internal unsafe static CGpsDate* Assign(CGpsDate* e, CGpsDate* other)
 	{
 		if ((nint)e != (nint)other)
 		{
-			dlh((ATL.CStringT*)((nint)e + 12), (ATL.CStringT*)((nint)other + 12));
-			dlh((ATL.CStringT*)((nint)e + 16), (ATL.CStringT*)((nint)other + 16));
-			dlh((ATL.CStringT*)((nint)e + 20), (ATL.CStringT*)((nint)other + 20));
+			Assign((ATL.CStringT*)((nint)e + 12), (ATL.CStringT*)((nint)other + 12));
+			Assign((ATL.CStringT*)((nint)e + 16), (ATL.CStringT*)((nint)other + 16));
+			Assign((ATL.CStringT*)((nint)e + 20), (ATL.CStringT*)((nint)other + 20));
 			*(int*)((nint)e + 24) = *(int*)((nint)other + 24);
 		}
 		return e;
 	}
 
-	internal unsafe static CGpsLatitude* czy(CGpsLatitude* e, CGpsLatitude* other)
+	internal unsafe static CGpsLatitude* Assign(CGpsLatitude* e, CGpsLatitude* other)
 	{
 		if ((nint)e != (nint)other)
 		{
-			dlh((ATL.CStringT*)((nint)e + 12), (ATL.CStringT*)((nint)other + 12));
-			dlh((ATL.CStringT*)((nint)e + 16), (ATL.CStringT*)((nint)other + 16));
-			dlh((ATL.CStringT*)((nint)e + 20), (ATL.CStringT*)((nint)other + 20));
+			Assign((ATL.CStringT*)((nint)e + 12), (ATL.CStringT*)((nint)other + 12));
+			Assign((ATL.CStringT*)((nint)e + 16), (ATL.CStringT*)((nint)other + 16));
+			Assign((ATL.CStringT*)((nint)e + 20), (ATL.CStringT*)((nint)other + 20));
 			*(int*)((nint)e + 24) = *(int*)((nint)other + 24);
 		}
 		return e;
 	}
 
-	internal unsafe static CGpsLongitude* dah(CGpsLongitude* e, CGpsLongitude* other)
+	internal unsafe static CGpsLongitude* Assign(CGpsLongitude* e, CGpsLongitude* other)
 	{
 		if ((nint)e != (nint)other)
 		{
-			dlh((ATL.CStringT*)((nint)e + 12), (ATL.CStringT*)((nint)other + 12));
-			dlh((ATL.CStringT*)((nint)e + 16), (ATL.CStringT*)((nint)other + 16));
-			dlh((ATL.CStringT*)((nint)e + 20), (ATL.CStringT*)((nint)other + 20));
+			Assign((ATL.CStringT*)((nint)e + 12), (ATL.CStringT*)((nint)other + 12));
+			Assign((ATL.CStringT*)((nint)e + 16), (ATL.CStringT*)((nint)other + 16));
+			Assign((ATL.CStringT*)((nint)e + 20), (ATL.CStringT*)((nint)other + 20));
 			*(int*)((nint)e + 24) = *(int*)((nint)other + 24);
 		}
 		return e;
 	}
 
-	internal unsafe static CGpsTime* daz(CGpsTime* e, CGpsTime* other)
+	internal unsafe static CGpsTime* Assign(CGpsTime* e, CGpsTime* other)
 	{
 		if ((nint)e != (nint)other)
 		{
-			dlh((ATL.CStringT*)((nint)e + 12), (ATL.CStringT*)((nint)other + 12));
-			dlh((ATL.CStringT*)((nint)e + 16), (ATL.CStringT*)((nint)other + 16));
-			dlh((ATL.CStringT*)((nint)e + 20), (ATL.CStringT*)((nint)other + 20));
+			Assign((ATL.CStringT*)((nint)e + 12), (ATL.CStringT*)((nint)other + 12));
+			Assign((ATL.CStringT*)((nint)e + 16), (ATL.CStringT*)((nint)other + 16));
+			Assign((ATL.CStringT*)((nint)e + 20), (ATL.CStringT*)((nint)other + 20));
 			*(int*)((nint)e + 24) = *(int*)((nint)other + 24);
 		}
 		return e;
 	}
 
-	internal unsafe static void dbi(CWSocket* e)
+	internal unsafe static void Create(CWSocket* e)
 	{
-		// Opens an IPv4 TCP socket (AF_INET, SOCK_STREAM). On INVALID_SOCKET the error handler dbh
+		// Opens an IPv4 TCP socket (AF_INET, SOCK_STREAM). On INVALID_SOCKET the error handler ThrowError
 		// is called with 0.
 		uint handle = socket(2, 1, 0);
 		*(int*)((nint)e + 4) = (int)handle;
 		if (handle == uint.MaxValue)
 		{
-			dbh(0);
+			ThrowError(0);
 		}
 		// A shared count starting at 1 is kept at +8; it stays null if the allocation fails.
 		int* counter = (int*)@new(4u);
@@ -674,7 +674,7 @@ internal partial class Module1
 		*(int*)((nint)e + 8) = (int)counter;
 	}
 
-	internal unsafe static void dbm(CWSocket* e)
+	internal unsafe static void Close(CWSocket* e)
 	{
 		uint handle = (uint)(*(int*)((nint)e + 4));
 		if (handle != uint.MaxValue)
@@ -685,34 +685,34 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void dbr(CWSocket* e, std.basic_string* i)
+	internal unsafe static void Send(CWSocket* e, std.basic_string* i)
 	{
 		// The return value of send is ignored, so a partial or failed send goes unreported.
-		send((uint)(*(int*)((nint)e + 4)), dkv(i), (int)dxz(i), 0);
+		send((uint)(*(int*)((nint)e + 4)), c_str(i), (int)size(i), 0);
 	}
 
-	internal unsafe static void dbu(CWSocketClient* e)
+	internal unsafe static void Destroy(CWSocketClient* e)
 	{
-		dbl((CWSocket*)e);
+		Destroy((CWSocket*)e);
 	}
 
 	internal unsafe static CRuntimeClass* dbv()
 	{
-		return dxq();
+		return ExceptionClass();
 	}
 
-	internal unsafe static void dbz(CWSocketException* e)
+	internal unsafe static void Destroy(CWSocketException* e)
 	{
 	}
 
-	internal unsafe static void dcd(CWSocketServer* e)
+	internal unsafe static void Destroy(CWSocketServer* e)
 	{
-		dbl((CWSocket*)e);
+		Destroy((CWSocket*)e);
 	}
 
-	internal unsafe static CSerialPortHandle* dco(CSerialPortHandle* e, CSerialPortHandle* i)
+	internal unsafe static CSerialPortHandle* Assign(CSerialPortHandle* e, CSerialPortHandle* i)
 	{
-		dlh((ATL.CStringT*)((nint)e + 12), (ATL.CStringT*)((nint)i + 12));
+		Assign((ATL.CStringT*)((nint)e + 12), (ATL.CStringT*)((nint)i + 12));
 		CSerialPortHandle* target = (CSerialPortHandle*)((nint)e + 16);
 		// The 1000-byte block from offset 16 is copied one byte at a time through the distance
 		// between the two objects, keeping the same offset in each.
@@ -725,19 +725,19 @@ internal partial class Module1
 			remaining -= 1u;
 		}
 		while (remaining > 0u);
-		dlh((ATL.CStringT*)((nint)e + 1016), (ATL.CStringT*)((nint)i + 1016));
-		dlh((ATL.CStringT*)((nint)e + 1020), (ATL.CStringT*)((nint)i + 1020));
-		dlh((ATL.CStringT*)((nint)e + 1024), (ATL.CStringT*)((nint)i + 1024));
-		dlh((ATL.CStringT*)((nint)e + 1028), (ATL.CStringT*)((nint)i + 1028));
-		dlh((ATL.CStringT*)((nint)e + 1032), (ATL.CStringT*)((nint)i + 1032));
-		dlh((ATL.CStringT*)((nint)e + 1036), (ATL.CStringT*)((nint)i + 1036));
-		dlh((ATL.CStringT*)((nint)e + 1040), (ATL.CStringT*)((nint)i + 1040));
+		Assign((ATL.CStringT*)((nint)e + 1016), (ATL.CStringT*)((nint)i + 1016));
+		Assign((ATL.CStringT*)((nint)e + 1020), (ATL.CStringT*)((nint)i + 1020));
+		Assign((ATL.CStringT*)((nint)e + 1024), (ATL.CStringT*)((nint)i + 1024));
+		Assign((ATL.CStringT*)((nint)e + 1028), (ATL.CStringT*)((nint)i + 1028));
+		Assign((ATL.CStringT*)((nint)e + 1032), (ATL.CStringT*)((nint)i + 1032));
+		Assign((ATL.CStringT*)((nint)e + 1036), (ATL.CStringT*)((nint)i + 1036));
+		Assign((ATL.CStringT*)((nint)e + 1040), (ATL.CStringT*)((nint)i + 1040));
 		*(int*)((nint)e + 1044) = *(int*)((nint)i + 1044);
 		*(int*)((nint)e + 1048) = *(int*)((nint)i + 1048);
 		return e;
 	}
 
-	internal unsafe static CIniFile.section* ddj(std.cf* e, uint _Pos)
+	internal unsafe static CIniFile.section* At(std.cf* e, uint _Pos)
 	{
 		// Sections are 72 bytes each. An index at or past the count goes to the invalid-parameter
 		// handler, which normally ends the process.
@@ -748,7 +748,7 @@ internal partial class Module1
 		return (CIniFile.section*)((int)(_Pos * 72u) + *(int*)((nint)e + 12));
 	}
 
-	internal unsafe static std.basic_string* ddr(std.basic_string* _First, std.basic_string* _Last, std.basic_string* _Dest)
+	internal unsafe static std.basic_string* CopyStrings(std.basic_string* _First, std.basic_string* _Last, std.basic_string* _Dest)
 	{
 		// Copies forward over 28-byte elements, so the destination may overlap only if it starts
 		// before the source. It returns the end of the destination: 3 items from Dest give
@@ -760,7 +760,7 @@ internal partial class Module1
 			std.basic_string* offset = (std.basic_string*)((nint)_Dest - (nint)_First);
 			do
 			{
-				dps((std.basic_string*)((nint)offset + (nint)current), current);
+				Assign((std.basic_string*)((nint)offset + (nint)current), current);
 				current = (std.basic_string*)((nint)current + 28);
 			}
 			while (current != _Last);
@@ -768,7 +768,7 @@ internal partial class Module1
 		return result;
 	}
 
-	internal unsafe static std.basic_string* ddu(std.basic_string* _First, std.basic_string* _Last, std.basic_string* _Dest)
+	internal unsafe static std.basic_string* CopyStringsBackward(std.basic_string* _First, std.basic_string* _Last, std.basic_string* _Dest)
 	{
 		// Copies backward from the last element, so the destination may overlap the source's tail.
 		// It returns the start of the destination range.
@@ -780,14 +780,14 @@ internal partial class Module1
 			do
 			{
 				current = (std.basic_string*)((nint)current - 28);
-				dyr((std.basic_string*)((nint)offset + (nint)current), current);
+				Assign((std.basic_string*)((nint)offset + (nint)current), current);
 			}
 			while (current != _First);
 		}
 		return result;
 	}
 
-	internal unsafe static std.ce* dea(std.ce* e, std.ce* _Right)
+	internal unsafe static std.ce* Assign(std.ce* e, std.ce* _Right)
 	{
 		if (e != _Right)
 		{
@@ -796,7 +796,7 @@ internal partial class Module1
 			int rightCount = (rightLast - rightFirst) / 28;
 			if (rightCount == 0)
 			{
-				ddh(e);
+				clear(e);
 			}
 			else
 			{
@@ -805,14 +805,14 @@ internal partial class Module1
 				int count = (last - first) / 28;
 				if ((uint)rightCount <= (uint)count)
 				{
-					std.basic_string* newLast = ddr((std.basic_string*)rightFirst, (std.basic_string*)rightLast, (std.basic_string*)first);
+					std.basic_string* newLast = CopyStrings((std.basic_string*)rightFirst, (std.basic_string*)rightLast, (std.basic_string*)first);
 					std.basic_string* oldLast = (std.basic_string*)(*(int*)((nint)e + 16));
 					std.basic_string* item = newLast;
 					if (newLast != oldLast)
 					{
 						do
 						{
-							dku(item);
+							Destroy(item);
 							item = (std.basic_string*)((nint)item + 28);
 						}
 						while (item != oldLast);
@@ -834,8 +834,8 @@ internal partial class Module1
 					{
 						int source = *(int*)((nint)_Right + 12);
 						std.basic_string* sourceMiddle = (std.basic_string*)(count * 28 + source);
-						ddr((std.basic_string*)source, sourceMiddle, (std.basic_string*)first);
-						*(int*)((nint)e + 16) = dee(e, (int)sourceMiddle, *(int*)((nint)_Right + 16), *(int*)((nint)e + 16));
+						CopyStrings((std.basic_string*)source, sourceMiddle, (std.basic_string*)first);
+						*(int*)((nint)e + 16) = _Ucopy(e, (int)sourceMiddle, *(int*)((nint)_Right + 16), *(int*)((nint)e + 16));
 					}
 					else
 					{
@@ -847,7 +847,7 @@ internal partial class Module1
 							{
 								do
 								{
-									dku(current);
+									Destroy(current);
 									current = (std.basic_string*)((nint)current + 28);
 								}
 								while (current != end);
@@ -855,9 +855,9 @@ internal partial class Module1
 							delete(*(int*)((nint)e + 12));
 						}
 						uint newCount = (uint)((*(int*)((nint)_Right + 16) - *(int*)((nint)_Right + 12)) / 28);
-						if (bus(e, newCount))
+						if (_Buy(e, newCount))
 						{
-							*(int*)((nint)e + 16) = dee(e, *(int*)((nint)_Right + 12), *(int*)((nint)_Right + 16), *(int*)((nint)e + 12));
+							*(int*)((nint)e + 16) = _Ucopy(e, *(int*)((nint)_Right + 12), *(int*)((nint)_Right + 16), *(int*)((nint)e + 12));
 						}
 					}
 				}
@@ -866,7 +866,7 @@ internal partial class Module1
 		return e;
 	}
 
-	internal unsafe static CIniFile.section* deb(CIniFile.section* _First, CIniFile.section* _Last, CIniFile.section* _Dest, std.forward_iterator_tag __unnamed003, std._Nonscalar_ptr_iterator_tag __unnamed004, std._Range_checked_iterator_tag __unnamed005)
+	internal unsafe static CIniFile.section* CopyIniSections(CIniFile.section* _First, CIniFile.section* _Last, CIniFile.section* _Dest, std.forward_iterator_tag __unnamed003, std._Nonscalar_ptr_iterator_tag __unnamed004, std._Range_checked_iterator_tag __unnamed005)
 	{
 		if (_First != _Last)
 		{
@@ -875,9 +875,9 @@ internal partial class Module1
 				// Each 72-byte section holds three 24-byte containers at offsets 0, 24 and 48,
 				// each assigned element by element. The returned value is the end of the
 				// destination range.
-				dea((std.ce*)_Dest, (std.ce*)_First);
-				dea((std.ce*)((nint)_Dest + 24), (std.ce*)((nint)_First + 24));
-				dea((std.ce*)((nint)_Dest + 48), (std.ce*)((nint)_First + 48));
+				Assign((std.ce*)_Dest, (std.ce*)_First);
+				Assign((std.ce*)((nint)_Dest + 24), (std.ce*)((nint)_First + 24));
+				Assign((std.ce*)((nint)_Dest + 48), (std.ce*)((nint)_First + 48));
 				_Dest = (CIniFile.section*)((nint)_Dest + 72);
 				_First = (CIniFile.section*)((nint)_First + 72);
 			}

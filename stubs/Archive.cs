@@ -76,7 +76,7 @@ internal partial class Module1
 
     /// <summary>CArray&lt;CWnd*&gt;::SetSize: +4 data, +8 size, +12 allocated (the only caller
     /// keeps the grow-by, so growth takes exactly the new size).</summary>
-    internal static unsafe void dhl(eo* e, int nNewSize, int nGrowBy)
+    internal static unsafe void SetSize(eo* e, int nNewSize, int nGrowBy)
     {
         int* a = (int*)e;
         if (nNewSize < 0)

@@ -110,15 +110,15 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe CRuntimeClass* drs() => BaseClass("CFrameWnd");
+    internal static unsafe CRuntimeClass* FrameWndClass() => BaseClass("CFrameWnd");
 
-    internal static unsafe CRuntimeClass* dwf() => BaseClass("CView");
+    internal static unsafe CRuntimeClass* ViewClass() => BaseClass("CView");
 
-    internal static unsafe CRuntimeClass* duv() => BaseClass("CDocument");
+    internal static unsafe CRuntimeClass* DocumentClass() => BaseClass("CDocument");
 
-    internal static unsafe CRuntimeClass* doo() => BaseClass("CDialog");
+    internal static unsafe CRuntimeClass* DialogClass() => BaseClass("CDialog");
 
-    internal static unsafe CRuntimeClass* dxq() => BaseClass("CException");
+    internal static unsafe CRuntimeClass* ExceptionClass() => BaseClass("CException");
 
     internal static unsafe CRuntimeClass* StatusBarClass() => BaseClass("CStatusBar");
 
@@ -237,7 +237,7 @@ internal partial class Module1
     internal static unsafe void SetCurSel(CWnd* combo, int index) => ((ComboBox)Window(combo).Control).SelectedIndex = index;
 
     /// <summary>CWnd::EnableWindow: nonzero when the window was disabled before.</summary>
-    internal static unsafe int dpv(CWnd* wnd, int enable)
+    internal static unsafe int EnableWindow(CWnd* wnd, int enable)
     {
         Control control = Window(wnd).Control;
         int wasDisabled = control.Enabled ? 0 : 1;
@@ -246,7 +246,7 @@ internal partial class Module1
     }
 
     /// <summary>CWnd::OnDestroy, the default handling: nothing to do.</summary>
-    internal static unsafe void dpx(CWnd* wnd)
+    internal static unsafe void OnDestroy(CWnd* wnd)
     {
     }
 
@@ -262,7 +262,7 @@ internal partial class Module1
     }
 
     /// <summary>The object of the dialog item id, or of a descendant window with that id.</summary>
-    internal static unsafe CWnd* chj(int hWnd, int nID, int bOnlyPerm)
+    internal static unsafe CWnd* GetDescendantWindow(int hWnd, int nID, int bOnlyPerm)
     {
         Wnd wnd = Window(hWnd);
         if (wnd == null)
@@ -275,7 +275,7 @@ internal partial class Module1
         }
         foreach (int child in wnd.Children)
         {
-            CWnd* found = chj(child, nID, bOnlyPerm);
+            CWnd* found = GetDescendantWindow(child, nID, bOnlyPerm);
             if (found != null)
             {
                 return found;
@@ -284,9 +284,9 @@ internal partial class Module1
         return null;
     }
 
-    internal static unsafe CWnd* drm(CWnd* wnd, int nID) => chj(*(int*)((nint)wnd + 32), nID, 0);
+    internal static unsafe CWnd* GetDlgItem(CWnd* wnd, int nID) => GetDescendantWindow(*(int*)((nint)wnd + 32), nID, 0);
 
-    internal static unsafe Control Item(CWnd* dialog, int nID) => Window(drm(dialog, nID)).Control;
+    internal static unsafe Control Item(CWnd* dialog, int nID) => Window(GetDlgItem(dialog, nID)).Control;
 
     internal static unsafe uint SetTimer(CWnd* wnd, uint id, uint milliseconds)
     {
@@ -318,7 +318,7 @@ internal partial class Module1
     }
 
     /// <summary>CWnd::UpdateData: runs DoDataExchange in the given direction.</summary>
-    internal static unsafe int dpw(CWnd* wnd, int bSaveAndValidate)
+    internal static unsafe int UpdateData(CWnd* wnd, int bSaveAndValidate)
     {
         int* dx = stackalloc int[2];
         dx[0] = bSaveAndValidate;
@@ -501,7 +501,7 @@ internal partial class Module1
         {
             Form form = control.FindForm();
             int dialog = (int)control.Parent.Tag;
-            if (item.Id == 2 || dpw((CWnd*)(nint)Window(dialog).Obj, 1) != 0)
+            if (item.Id == 2 || UpdateData((CWnd*)(nint)Window(dialog).Obj, 1) != 0)
             {
                 form.DialogResult = (DialogResult)item.Id;
             }
@@ -571,27 +571,27 @@ internal partial class Module1
         return control;
     }
 
-    internal static unsafe int dsx(CFrameWnd* frame, tagCREATESTRUCTA* cs) => 1;
+    internal static unsafe int PreCreateWindow(CFrameWnd* frame, tagCREATESTRUCTA* cs) => 1;
 
-    internal static unsafe int dxb(CView* view, tagCREATESTRUCTA* cs) => 1;
+    internal static unsafe int PreCreateWindow(CView* view, tagCREATESTRUCTA* cs) => 1;
 
-    internal static unsafe int dwh(CView* view, CPrintInfo* info) => 0;
+    internal static unsafe int DoPreparePrinting(CView* view, CPrintInfo* info) => 0;
 
-    internal static unsafe int duk(CWinApp* app, int lCount) => 0;
+    internal static unsafe int OnIdle(CWinApp* app, int lCount) => 0;
 
-    internal static unsafe int dvd(CDocument* doc)
+    internal static unsafe int OnNewDocument(CDocument* doc)
     {
         ((delegate*<void*, void>)Virtual(doc, VtDeleteContents))(doc);
-        cip(doc, 0);
+        SetModifiedFlag(doc, 0);
         return 1;
     }
 
-    internal static unsafe void dvc(CDocument* doc)
+    internal static unsafe void DeleteContents(CDocument* doc)
     {
     }
 
     /// <summary>CDocument::OnCloseDocument: destroys the frame's windows, then the contents.</summary>
-    internal static unsafe void dvg(CDocument* doc)
+    internal static unsafe void OnCloseDocument(CDocument* doc)
     {
         bool viewed = mainForm != null && !mainForm.IsDisposed && *(int*)(*(int*)((nint)theMainFrame + 88) + 84) == (int)doc;
         if (viewed)

@@ -59,7 +59,7 @@ internal partial class Module1
     }
 
     /// <summary>CSerialWnd::Open: opens the port and starts the listener that posts nComMsg to hwndDest.</summary>
-    internal static unsafe int djx(CSerialWnd* e, sbyte* lpszDevice, HWND__* hwndDest, uint nComMsg, int lParam, uint dwInQueue, uint dwOutQueue)
+    internal static unsafe int Open(CSerialWnd* e, sbyte* lpszDevice, HWND__* hwndDest, uint nComMsg, int lParam, uint dwInQueue, uint dwOutQueue)
     {
         int* p = (int*)e;
         int error = Open((CSerial*)e, lpszDevice);
@@ -76,7 +76,7 @@ internal partial class Module1
 
     /// <summary>CSerialEx's listener: tells of waiting input without reading it, then gives the
     /// window's handler up to half a second to take it before telling again. Ends when +32 is set.</summary>
-    internal static unsafe uint djs(CSerialEx* e)
+    internal static unsafe uint ThreadProc(CSerialEx* e)
     {
         int fd = PortFd((CSerial*)e);
         while (*(int*)((nint)e + 32) == 0)
@@ -101,5 +101,5 @@ internal partial class Module1
     }
 
     /// <summary>CSerialWnd's destructor: closes the port.</summary>
-    internal static unsafe void djw(CSerialWnd* e) => Close(e);
+    internal static unsafe void Destroy(CSerialWnd* e) => Close(e);
 }

@@ -119,7 +119,7 @@ internal partial class Module1
         (void*)(nint)NewHandle(new MutexObject { Fd = OpenMode("/dev/shm/" + Str(name) + ".mutex", 0x42, 0x180) });
 
     /// <summary>WaitForSingleObject on a mutex (callers wait without a time-out).</summary>
-    internal static unsafe uint dyg(void* handle, uint timeout)
+    internal static unsafe uint WaitForSingleObject(void* handle, uint timeout)
     {
         MutexObject mutex = HandleObject<MutexObject>((int)(nint)handle);
         mutex.Gate.Wait();
@@ -129,7 +129,7 @@ internal partial class Module1
     }
 
     /// <summary>ReleaseMutex (callers release only what they hold).</summary>
-    internal static unsafe int dyh(void* handle)
+    internal static unsafe int ReleaseMutex(void* handle)
     {
         MutexObject mutex = HandleObject<MutexObject>((int)(nint)handle);
         // LOCK_UN

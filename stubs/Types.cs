@@ -19,7 +19,7 @@ using System.Runtime.InteropServices;
 [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct HWND__ { }
 [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct HINSTANCE__ { }
 [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct _SECURITY_ATTRIBUTES { }
-[StructLayout(LayoutKind.Sequential, Size = 4)] internal struct d { }
+[StructLayout(LayoutKind.Sequential, Size = 4)] internal struct gcroot { }
 namespace a
 {
     [StructLayout(LayoutKind.Sequential, Size = 1024)] internal struct gh { }
@@ -51,8 +51,8 @@ internal struct CSerial
     internal enum EBaudrate { EBaudUnknown = -1 }
     internal enum EDataBits { EDataUnknown = -1 }
     internal enum EPort { EPortUnknownError = -1, EPortAvailable = 0, EPortNotAvailable = 1, EPortInUse = 2 }
-    internal enum EEvent { EEventNone = 0, EEventRecv = 1, EEventSend = 4 }
-    internal enum EError { EErrorUnknown = 0 }
+    internal enum EEvent { EEventRecv = 1 }
+    internal enum EError { }
 }
 [StructLayout(LayoutKind.Sequential, Size = 44)] internal struct CSerialEx { }
 [StructLayout(LayoutKind.Sequential, Size = 56)] internal struct CSerialWnd { }

@@ -67,10 +67,10 @@ public unsafe class ProgramTests
             Assert.Equal(2, At(page, 1824));
             *(int*)((nint)page + 1796) = 1;
             *(int*)((nint)page + 1820) = 1;
-            run.Ui(() => Module1.dpw(page, 0));
+            run.Ui(() => Module1.UpdateData(page, 0));
             Assert.True(run.Ui(() => ((CheckBox)run.Item(page, 1035)).Checked && ((RadioButton)run.Item(page, 1027)).Checked));
 
-            run.Ui(() => Module1.ckq(run.Document, (ATL.CStringT*)((nint)run.Document + 204)));
+            run.Ui(() => Module1.SetRawData(run.Document, (ATL.CStringT*)((nint)run.Document + 204)));
             Module1.SetCStr((ATL.CStringT*)((nint)run.Document + 204), "+CSQ: 5");
             SerialTests.Until(() => run.Item(page, 1044).Text.Contains("+CSQ: 5"));
             Assert.Contains("Thrane & Thrane: +CSQ: 5", run.Item(page, 1044).Text);
@@ -200,12 +200,12 @@ public unsafe class ProgramTests
             int data = (int)Module1.@new(16);
             var frame = (HWND__*)At(Module1.theMainFrame, 32);
             string title = run.Ui(() => run.Frame.Text);
-            run.Ui(() => Module1.cuf(frame, 1, 0, data));
+            run.Ui(() => Module1.BrowseCallbackProc(frame, 1, 0, data));
             Assert.Equal(title, run.Ui(() => run.Frame.Text));
             *(int*)(data + 12) = (int)Module1.Sz("C:\\Data");
-            run.Ui(() => Module1.cuf(frame, 1, 0, data));
+            run.Ui(() => Module1.BrowseCallbackProc(frame, 1, 0, data));
             Assert.Equal("C:\\Data", run.Ui(() => run.Frame.Text));
-            Assert.Equal(1, Module1.csa(Module1.theMainFrame, Module1.WM_SETTEXT, 0, (int)Module1.Sz("posted")));
+            Assert.Equal(1, Module1.PostMessage(Module1.theMainFrame, Module1.WM_SETTEXT, 0, (int)Module1.Sz("posted")));
             SerialTests.Until(() => run.Ui(() => run.Frame.Text) == "posted");
             Assert.Equal("posted", run.Ui(() => run.Frame.Text));
         }

@@ -50,7 +50,7 @@ public unsafe class SerialTests : IDisposable
 
     private static CSeasTransceiverInterfaceDoc* Doc(int column, string port, string baud = "9600")
     {
-        var doc = (CSeasTransceiverInterfaceDoc*)Module1.cjb();
+        var doc = (CSeasTransceiverInterfaceDoc*)Module1.CreateDocument();
         Module1.SetCStr((ATL.CStringT*)((nint)doc + column), port);
         Module1.SetCStr((ATL.CStringT*)((nint)doc + column + 4), baud);
         Module1.SetCStr((ATL.CStringT*)((nint)doc + column + 8), "8");

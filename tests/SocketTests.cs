@@ -8,7 +8,7 @@ public unsafe class SocketTests
 {
     private static CSeasTransceiverInterfaceDoc* NewDoc(int port)
     {
-        var doc = (CSeasTransceiverInterfaceDoc*)Module1.cjb();
+        var doc = (CSeasTransceiverInterfaceDoc*)Module1.CreateDocument();
         Module1.SetCStr((ATL.CStringT*)((nint)doc + 196), "127.0.0.1");
         *(int*)((nint)doc + 200) = port;
         return doc;
@@ -28,7 +28,7 @@ public unsafe class SocketTests
         Assert.Equal(0, *(int*)((nint)doc + 92));
         Module1.HandOverRawData(doc, "x");
 
-        // With no file descriptor left, dbi gets INVALID_SOCKET and dbh throws: told as well.
+        // With no file descriptor left, Create gets INVALID_SOCKET and ThrowError throws: told as well.
         long* limit = stackalloc long[2];
         getrlimit(7, limit);
         long soft = limit[0];
