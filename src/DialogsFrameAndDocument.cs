@@ -285,12 +285,12 @@ partial class Module1
     {
         if ((*(int*)lpArg) == 0)
         {
-            void* pWz_Sender = (void*)((nint)lpArg + 8);
+            void* buffer = (void*)((nint)lpArg + 8);
             do
             {
                 // The send step is skipped when the check on the buffer at +8 returns true. The
                 // loop still sleeps and polls the stop flag on those passes.
-                if (!IsEmpty((ATL.cd*)pWz_Sender))
+                if (!IsEmpty((ATL.cd*)buffer))
                 {
                     SendToSocket((CSendToSocketThread*)lpArg);
                 }
@@ -575,10 +575,10 @@ partial class Module1
     /// </summary>
     internal static unsafe void Destroy(ATL.hf* e)
     {
-        uint num = (uint)(*(int*)((nint)e + 4));
-        if (num != 0)
+        uint instructions = (uint)(*(int*)((nint)e + 4));
+        if (instructions != 0)
         {
-            free(num);
+            free(instructions);
         }
     }
 
@@ -607,16 +607,16 @@ partial class Module1
     /// </summary>
     internal static unsafe CObject* CreateDocument()
     {
-        CSeasTransceiverInterfaceDoc* ptr = (CSeasTransceiverInterfaceDoc*)@new(11900);
+        CSeasTransceiverInterfaceDoc* document = (CSeasTransceiverInterfaceDoc*)@new(11900);
         CSeasTransceiverInterfaceDoc* result;
         try
         {
             // A null allocation yields a null result without calling the constructor.
-            result = ptr != null ? CSeasTransceiverInterfaceDoc(ptr) : null;
+            result = document != null ? CSeasTransceiverInterfaceDoc(document) : null;
         }
         catch
         {
-            ___CxxCallUnwindDelDtor(&delete, ptr);
+            ___CxxCallUnwindDelDtor(&delete, document);
             throw;
         }
 
@@ -674,14 +674,14 @@ partial class Module1
 
         if (*(int*)((nint)e + 88) != 0)
         {
-            uint num = (uint)(*(int*)((nint)e + 10424 + 4));
-            if (num != 0)
+            uint thread = (uint)(*(int*)((nint)e + 10424 + 4));
+            if (thread != 0)
             {
                 *(int*)((nint)e + 10424) = 1;
                 // This wait has no timeout. The worker checks its flag only between one-second
                 // sleeps, so closing can stall for up to about a second plus the length of one
                 // pass.
-                WaitForSingleObject(num, uint.MaxValue);
+                WaitForSingleObject(thread, uint.MaxValue);
                 CloseHandle(*(int*)((nint)e + 10424 + 4));
                 *(int*)((nint)e + 10424 + 4) = 0;
             }
@@ -691,11 +691,11 @@ partial class Module1
 
         if (*(int*)((nint)e + 84) != 0)
         {
-            uint num = (uint)(*(int*)((nint)e + 10444 + 4));
-            if (num != 0)
+            uint thread = (uint)(*(int*)((nint)e + 10444 + 4));
+            if (thread != 0)
             {
                 *(int*)((nint)e + 10444) = 1;
-                WaitForSingleObject(num, uint.MaxValue);
+                WaitForSingleObject(thread, uint.MaxValue);
                 CloseHandle(*(int*)((nint)e + 10444 + 4));
                 *(int*)((nint)e + 10444 + 4) = 0;
             }
@@ -746,10 +746,10 @@ partial class Module1
     /// </summary>
     internal static unsafe void Reset(ATL.hf* e)
     {
-        uint num = (uint)(*(int*)((nint)e + 4));
-        if (num != 0)
+        uint instructions = (uint)(*(int*)((nint)e + 4));
+        if (instructions != 0)
         {
-            free(num);
+            free(instructions);
             *(int*)((nint)e + 4) = 0;
         }
 
@@ -790,10 +790,10 @@ partial class Module1
         // A size of zero frees the storage and zeroes both the count and the capacity.
         if (nNewSize == 0)
         {
-            uint num = (uint)(*(int*)e);
-            if (num != 0)
+            uint buffer = (uint)(*(int*)e);
+            if (buffer != 0)
             {
-                free(num);
+                free(buffer);
                 *(int*)e = 0;
             }
 
@@ -802,12 +802,12 @@ partial class Module1
         }
         else if (nNewSize <= (uint)(*(int*)((nint)e + 8)))
         {
-            uint num = (uint)(*(int*)((nint)e + 4));
-            if (nNewSize > num)
+            uint count = (uint)(*(int*)((nint)e + 4));
+            if (nNewSize > count)
             {
                 // Example: with count 3 and new size 5, the two slots starting at byte offset 12
                 // are initialised.
-                ConstructPointers(*(int*)e + (int)(num * 4), nNewSize - num);
+                ConstructPointers(*(int*)e + (int)(count * 4), nNewSize - count);
             }
 
             *(int*)((nint)e + 4) = (int)nNewSize;
@@ -821,8 +821,8 @@ partial class Module1
                 return false;
             }
 
-            uint num = (uint)(*(int*)((nint)e + 4));
-            ConstructPointers(*(int*)e + (int)(num * 4), nNewSize - num);
+            uint count = (uint)(*(int*)((nint)e + 4));
+            ConstructPointers(*(int*)e + (int)(count * 4), nNewSize - count);
             *(int*)((nint)e + 4) = (int)nNewSize;
         }
 
@@ -831,10 +831,10 @@ partial class Module1
 
     internal static unsafe void Destroy(ATL.ic* e)
     {
-        uint num = (uint)(*(int*)e);
-        if (num != 0)
+        uint buffer = (uint)(*(int*)e);
+        if (buffer != 0)
         {
-            free(num);
+            free(buffer);
         }
     }
 
@@ -851,10 +851,10 @@ partial class Module1
 
         if (nNewSize == 0)
         {
-            uint num = (uint)(*(int*)e);
-            if (num != 0)
+            uint buffer = (uint)(*(int*)e);
+            if (buffer != 0)
             {
-                free(num);
+                free(buffer);
                 *(int*)e = 0;
             }
 
@@ -863,10 +863,10 @@ partial class Module1
         }
         else if (nNewSize <= (uint)(*(int*)((nint)e + 8)))
         {
-            uint num = (uint)(*(int*)((nint)e + 4));
-            if (nNewSize > num)
+            uint count = (uint)(*(int*)((nint)e + 4));
+            if (nNewSize > count)
             {
-                ConstructInstructions(*(int*)e + (int)(num * 8), nNewSize - num);
+                ConstructInstructions(*(int*)e + (int)(count * 8), nNewSize - count);
             }
 
             *(int*)((nint)e + 4) = (int)nNewSize;
@@ -878,8 +878,8 @@ partial class Module1
                 return false;
             }
 
-            uint num = (uint)(*(int*)((nint)e + 4));
-            ConstructInstructions(*(int*)e + (int)(num * 8), nNewSize - num);
+            uint count = (uint)(*(int*)((nint)e + 4));
+            ConstructInstructions(*(int*)e + (int)(count * 8), nNewSize - count);
             *(int*)((nint)e + 4) = (int)nNewSize;
         }
 
@@ -901,10 +901,10 @@ partial class Module1
 
     internal static unsafe void Destroy(ATL.id* e)
     {
-        uint num = (uint)(*(int*)e);
-        if (num != 0)
+        uint buffer = (uint)(*(int*)e);
+        if (buffer != 0)
         {
-            free(num);
+            free(buffer);
         }
     }
 }

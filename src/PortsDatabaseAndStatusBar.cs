@@ -34,15 +34,15 @@ internal partial class Module1
 
 	internal static unsafe CObject* CreateSeasStatusBar()
 	{
-		CSeasStatusBar* ptr = (CSeasStatusBar*)@new(168u);
-		bool flag = false;
+		CSeasStatusBar* statusBar = (CSeasStatusBar*)@new(168u);
+		bool constructed = false;
 		CSeasStatusBar* result;
 		try
 		{
 			// A null allocation yields a null result without construction.
-			if (ptr != null)
+			if (statusBar != null)
 			{
-				result = CSeasStatusBar(ptr);
+				result = CSeasStatusBar(statusBar);
 			}
 			else
 			{
@@ -51,13 +51,13 @@ internal partial class Module1
 			// Set only after construction returns. Any exception before this point frees the
 			// 168-byte block through the unwind deleter, so a failed construction does not leak
 			// it.
-			flag = true;
+			constructed = true;
 		}
 		finally
 		{
-			if (!flag)
+			if (!constructed)
 			{
-				___CxxCallUnwindDelDtor(&delete, ptr);
+				___CxxCallUnwindDelDtor(&delete, statusBar);
 			}
 		}
 		return (CObject*)result;
@@ -79,14 +79,14 @@ internal partial class Module1
 		// is already loaded is found by GetModuleHandleA without loading it again.
 		if (*(int*)((byte*)wrapper + 4) == 0)
 		{
-			cd* ptr = (cd*)((byte*)wrapper + 12);
-			HINSTANCE__* ptr2 = GetModuleHandleA(Module1.GetString(ptr));
-			*(int*)((byte*)wrapper + 4) = (int)ptr2;
-			if (ptr2 == null)
+			cd* name = (cd*)((byte*)wrapper + 12);
+			HINSTANCE__* module = GetModuleHandleA(Module1.GetString(name));
+			*(int*)((byte*)wrapper + 4) = (int)module;
+			if (module == null)
 			{
-				HINSTANCE__* ptr3 = LoadLibraryA(Module1.GetString(ptr));
-				*(int*)((byte*)wrapper + 4) = (int)ptr3;
-				*((byte*)wrapper + 8) = (byte)(ptr3 == null ? 0 : 1);
+				HINSTANCE__* loaded = LoadLibraryA(Module1.GetString(name));
+				*(int*)((byte*)wrapper + 4) = (int)loaded;
+				*((byte*)wrapper + 8) = (byte)(loaded == null ? 0 : 1);
 			}
 		}
 		return (HINSTANCE__*)*(int*)((byte*)wrapper + 4);
@@ -134,8 +134,8 @@ internal partial class Module1
 		{
 			// On load the collection is first resized to the stored count, so the raw read that
 			// follows has room for exactly that many 4-byte elements.
-			uint num = Module1.ReadArchiveCount(archive);
-			Module1.SetSize(collection, (int)num, -1);
+			uint count = Module1.ReadArchiveCount(archive);
+			Module1.SetSize(collection, (int)count, -1);
 		}
 		// Element data lives at offset 4 and the count at offset 8. Both are read after any
 		// resize, so a load sees the new buffer.
@@ -231,18 +231,18 @@ internal partial class Module1
 		// Opens with read and write access (GENERIC_READ | GENERIC_WRITE), share mode 0 and
 		// OPEN_EXISTING, so the probe never creates a file and fails if any other process holds
 		// the port. A successful open is closed at once, and 0 means the port is free.
-		void* ptr = Module1.CreateFileA(lpszDevice, 3221225472u, 0u, (_SECURITY_ATTRIBUTES*)null, 3u, 0u, null);
-		if (ptr != (void*)-1)
+		void* handle = Module1.CreateFileA(lpszDevice, 3221225472u, 0u, (_SECURITY_ATTRIBUTES*)null, 3u, 0u, null);
+		if (handle != (void*)-1)
 		{
-			Module1.CloseHandle(ptr);
+			Module1.CloseHandle(handle);
 			return CSerial.EPort.EPortAvailable;
 		}
 		// Error 2 (file not found) gives 1. Error 5 (access denied) gives 2, which with share mode
 		// 0 means the port is already open elsewhere. Any other error gives -1.
-		uint num = Module1.GetLastError();
-		if (num != 2u)
+		uint error = Module1.GetLastError();
+		if (error != 2u)
 		{
-			return num == 5u ? CSerial.EPort.EPortInUse : CSerial.EPort.EPortUnknownError;
+			return error == 5u ? CSerial.EPort.EPortInUse : CSerial.EPort.EPortUnknownError;
 		}
 		return CSerial.EPort.EPortNotAvailable;
 	}
@@ -256,11 +256,11 @@ internal partial class Module1
 		{
 			return 0;
 		}
-		uint num = (uint)(*(int*)((byte*)serial + 24));
+		uint handle = (uint)(*(int*)((byte*)serial + 24));
 		// The handle at offset 24 is closed before the port handle at offset 12.
-		if (num != 0u)
+		if (handle != 0u)
 		{
-			Module1.CloseHandle((void*)num);
+			Module1.CloseHandle((void*)handle);
 			*(int*)((byte*)serial + 24) = 0;
 		}
 		Module1.CloseHandle((void*)*(int*)((byte*)serial + 12));
@@ -291,14 +291,14 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static unsafe bool HasDatabaseFile(CIridiumSmsServiceDataProvider* provider)
 	{
-		bool flag2 = false;
+		bool exists = false;
 		// The table check runs only when the file exists. By default System.Data.SQLite would
 		// create an empty database when opening a missing path.
 		if (System.IO.File.Exists(Module1.Target((gcroot*)((byte*)provider + 4))))
 		{
-			flag2 = Module1.TableExists((CSQLiteDataProvider*)provider, "CmsCommandErrorMessages");
+			exists = Module1.TableExists((CSQLiteDataProvider*)provider, "CmsCommandErrorMessages");
 		}
-		return flag2;
+		return exists;
 	}
 
 	internal static unsafe void SetDataSourcePath(CSQLiteDataProvider* provider, string sDataBasePath)
@@ -312,55 +312,55 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static unsafe bool TestConnection(CSQLiteDataProvider* provider)
 	{
-		SQLiteConnection sQLiteConnection = null;
-		bool flag = true;
+		SQLiteConnection connection = null;
+		bool connected = true;
 		try
 		{
-			sQLiteConnection = new SQLiteConnection(Module1.Target((gcroot*)((byte*)provider + 8)));
-			sQLiteConnection.Open();
-			sQLiteConnection.Close();
-			sQLiteConnection.Dispose();
+			connection = new SQLiteConnection(Module1.Target((gcroot*)((byte*)provider + 8)));
+			connection.Open();
+			connection.Close();
+			connection.Dispose();
 		}
 		catch (Exception ex)
 		{
 			// Any failure to open returns false and leaves the message at offset 0. Every call
 			// opens and closes its own connection.
-			flag = false;
+			connected = false;
 			Module1.Assign((gcroot*)provider, ex.Message);
 			(ex as IDisposable)?.Dispose();
-			if (sQLiteConnection != null && sQLiteConnection.State == ConnectionState.Open)
+			if (connection != null && connection.State == ConnectionState.Open)
 			{
-				sQLiteConnection.Close();
-				sQLiteConnection.Dispose();
+				connection.Close();
+				connection.Dispose();
 			}
 		}
-		return flag;
+		return connected;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static unsafe bool TableExists(CSQLiteDataProvider* provider, string sTableName)
 	{
-		SQLiteConnection sQLiteConnection = null;
-		bool flag = false;
+		SQLiteConnection connection = null;
+		bool exists = false;
 		// An empty name returns false and records an error message without opening a connection.
 		if (sTableName.Length != 0)
 		{
 			try
 			{
-				sQLiteConnection = new SQLiteConnection(Module1.Target((gcroot*)((byte*)provider + 8)));
-				sQLiteConnection.Open();
+				connection = new SQLiteConnection(Module1.Target((gcroot*)((byte*)provider + 8)));
+				connection.Open();
 				// Single quotes are doubled for the DataTable.Select filter, so a name a'b becomes
 				// 'a''b'.
-				if (sQLiteConnection.GetSchema("Tables").Select("Table_Name = '" + sTableName.Replace("'", "''") + "'").Length > 0)
+				if (connection.GetSchema("Tables").Select("Table_Name = '" + sTableName.Replace("'", "''") + "'").Length > 0)
 				{
-					flag = true;
+					exists = true;
 				}
 				else
 				{
 					Module1.Assign((gcroot*)provider, "Table '" + sTableName + "' in " + Module1.Target((gcroot*)((byte*)provider + 4)) + " doesn't exist.");
 				}
-				sQLiteConnection.Close();
-				sQLiteConnection.Dispose();
+				connection.Close();
+				connection.Dispose();
 			}
 			catch (Exception ex)
 			{
@@ -368,10 +368,10 @@ internal partial class Module1
 				// read the last error.
 				Module1.Assign((gcroot*)provider, ex.Message);
 				(ex as IDisposable)?.Dispose();
-				if (sQLiteConnection != null && sQLiteConnection.State == ConnectionState.Open)
+				if (connection != null && connection.State == ConnectionState.Open)
 				{
-					sQLiteConnection.Close();
-					sQLiteConnection.Dispose();
+					connection.Close();
+					connection.Dispose();
 				}
 			}
 		}
@@ -379,46 +379,46 @@ internal partial class Module1
 		{
 			Module1.Assign((gcroot*)provider, "CSQLiteDataProvider::IsTableExists - Table name empty.");
 		}
-		return flag;
+		return exists;
 	}
 
 	internal static unsafe DataTable ExecuteQuery(CSQLiteDataProvider* provider, string sql)
 	{
-		SQLiteConnection sQLiteConnection = null;
-		SQLiteCommand sQLiteCommand = null;
-		SQLiteDataReader sQLiteDataReader = null;
+		SQLiteConnection connection = null;
+		SQLiteCommand command = null;
+		SQLiteDataReader reader = null;
 		DataTable dataTable = new DataTable();
 		try
 		{
-			sQLiteConnection = new SQLiteConnection(Module1.Target((gcroot*)((byte*)provider + 8)));
-			sQLiteConnection.Open();
-			sQLiteCommand = new SQLiteCommand(sQLiteConnection);
-			sQLiteCommand.CommandText = sql;
-			sQLiteDataReader = sQLiteCommand.ExecuteReader();
+			connection = new SQLiteConnection(Module1.Target((gcroot*)((byte*)provider + 8)));
+			connection.Open();
+			command = new SQLiteCommand(connection);
+			command.CommandText = sql;
+			reader = command.ExecuteReader();
 			// The table is fully loaded before the connection closes, so the returned DataTable
 			// stays usable without a connection.
-			dataTable.Load(sQLiteDataReader);
-			sQLiteDataReader.Close();
-			sQLiteConnection.Close();
-			sQLiteConnection.Dispose();
-			sQLiteCommand.Dispose();
+			dataTable.Load(reader);
+			reader.Close();
+			connection.Close();
+			connection.Dispose();
+			command.Dispose();
 		}
 		catch (Exception ex)
 		{
 			string message = ex.Message;
 			(ex as IDisposable)?.Dispose();
-			if (sQLiteDataReader != null && !sQLiteDataReader.IsClosed)
+			if (reader != null && !reader.IsClosed)
 			{
-				sQLiteDataReader.Close();
+				reader.Close();
 			}
-			if (sQLiteConnection != null && sQLiteConnection.State == ConnectionState.Open)
+			if (connection != null && connection.State == ConnectionState.Open)
 			{
-				sQLiteConnection.Close();
-				sQLiteConnection.Dispose();
+				connection.Close();
+				connection.Dispose();
 			}
-			if (sQLiteCommand != null)
+			if (command != null)
 			{
-				sQLiteCommand.Dispose();
+				command.Dispose();
 			}
 			// Callers receive a plain Exception that carries only the original message.
 			throw new Exception(message);
