@@ -439,7 +439,7 @@ partial class Module1
         return GetDescendantWindow(*(int*)((nint)e + 32), nID, bOnlyPerm);
     }
 
-    internal static unsafe CRuntimeClass* chl()
+    internal static unsafe CRuntimeClass* GetMainFrameBaseClass()
     {
         return FrameWndClass();
     }
@@ -538,9 +538,9 @@ partial class Module1
         *(int*)((nint)e + 72) = bModified;
     }
 
-    internal static unsafe void cir()
+    internal static unsafe void InitializeGlobalText()
     {
-        _atexit_m(&cis);
+        _atexit_m(&DestroyGlobalText);
     }
 
     /// <summary>
@@ -623,7 +623,7 @@ partial class Module1
         return (CObject*)result;
     }
 
-    internal static unsafe CRuntimeClass* cjc()
+    internal static unsafe CRuntimeClass* GetDocumentBaseClass()
     {
         return DocumentClass();
     }

@@ -1,6 +1,6 @@
 // The constructors and small members of CSharedMemory, CGpsData, CSpeed, CCourse,
 // CSerialPortHandle (each starts zeroed: an empty CString is 0), the holders hp and hq,
-// CDllIsolationWrapperBase, the 8-byte handle holders, and the global that cir registers for exit.
+// CDllIsolationWrapperBase, the 8-byte handle holders and the global text.
 internal partial class Module1
 {
     /// <summary>CSharedMemory: +12 mapping handle (-1 when closed), +16 view, +20 size, +24
@@ -78,24 +78,24 @@ internal partial class Module1
         h[0] = h[1] = 0;
     }
 
-    internal static unsafe void cea(LockedHandle* e) => Release(e, 1);
+    internal static unsafe void Unlock(LockedHandle* e) => Release(e, 1);
 
-    internal static unsafe void cnq(SharedTicket* e) => Release(e, 0);
+    internal static unsafe void Reset(SharedTicket* e) => Release(e, 0);
 
-    internal static unsafe void cnt(ChannelHandle* e) => Release(e, 0);
+    internal static unsafe void Clear(ChannelHandle* e) => Release(e, 0);
 
-    internal static unsafe void cnz(EventSlot* e) => Release(e, 0);
+    internal static unsafe void Close(EventSlot* e) => Release(e, 0);
 
-    internal static unsafe void coc(QueueNode* e) => Release(e, 2);
+    internal static unsafe void Free(QueueNode* e) => Release(e, 2);
 
-    internal static unsafe void cof(TimerHandle* e) => Release(e, 0);
+    internal static unsafe void Finish(TimerHandle* e) => Release(e, 0);
 
-    internal static unsafe void coi(SignalHandle* e) => Release(e, 0);
+    internal static unsafe void Shutdown(SignalHandle* e) => Release(e, 0);
 
-    // The CString that cir initialises: empty (zero) at start, so cir only registers cis.
+    // The global CString: empty (zero) at start, so InitializeGlobalText only registers DestroyGlobalText.
     internal static int globalText;
 
-    internal static unsafe void cis()
+    internal static unsafe void DestroyGlobalText()
     {
         fixed (int* p = &globalText)
         {

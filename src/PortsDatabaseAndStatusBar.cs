@@ -63,7 +63,7 @@ internal partial class Module1
 		return (CObject*)result;
 	}
 
-	internal static unsafe CRuntimeClass* GetStatusBarRuntimeClass()
+	internal static unsafe CRuntimeClass* GetStatusBarBaseClass()
 	{
 		return Module1.StatusBarClass();
 	}
@@ -553,7 +553,7 @@ internal struct LockedHandle
 	[System.Runtime.CompilerServices.SpecialName]
 	public static unsafe void Unlock(LockedHandle* handle)
 	{
-		Module1.cea(handle);
+		Module1.Unlock(handle);
 	}
 }
 [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, Size = 8)]
@@ -565,7 +565,7 @@ internal struct SharedTicket
 	[System.Runtime.CompilerServices.SpecialName]
 	public static unsafe void Reset(SharedTicket* ticket)
 	{
-		Module1.cnq(ticket);
+		Module1.Reset(ticket);
 	}
 }
 [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, Size = 8)]
@@ -577,7 +577,7 @@ internal struct ChannelHandle
 	[System.Runtime.CompilerServices.SpecialName]
 	public static unsafe void Clear(ChannelHandle* channel)
 	{
-		Module1.cnt(channel);
+		Module1.Clear(channel);
 	}
 }
 [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, Size = 8)]
@@ -589,7 +589,7 @@ internal struct EventSlot
 	[System.Runtime.CompilerServices.SpecialName]
 	public static unsafe void Close(EventSlot* slot)
 	{
-		Module1.cnz(slot);
+		Module1.Close(slot);
 	}
 }
 [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, Size = 8)]
@@ -601,7 +601,7 @@ internal struct QueueNode
 	[System.Runtime.CompilerServices.SpecialName]
 	public static unsafe void Free(QueueNode* node)
 	{
-		Module1.coc(node);
+		Module1.Free(node);
 	}
 }
 [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, Size = 8)]
@@ -613,7 +613,7 @@ internal struct TimerHandle
 	[System.Runtime.CompilerServices.SpecialName]
 	public static unsafe void Finish(TimerHandle* timer)
 	{
-		Module1.cof(timer);
+		Module1.Finish(timer);
 	}
 }
 [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, Size = 8)]
@@ -625,6 +625,6 @@ internal struct SignalHandle
 	[System.Runtime.CompilerServices.SpecialName]
 	public static unsafe void Shutdown(SignalHandle* signal)
 	{
-		Module1.coi(signal);
+		Module1.Shutdown(signal);
 	}
 }

@@ -209,7 +209,7 @@ internal partial class Module1
 		return (CObject*)result;
 	}
 
-	internal unsafe static CRuntimeClass* csc()
+	internal unsafe static CRuntimeClass* GetViewBaseClass()
 	{
 		return ViewClass();
 	}
@@ -258,7 +258,7 @@ internal partial class Module1
 		DDX_Text(pDX, 1498, (ATL.CStringT*)((nint)e + 376));
 	}
 
-	internal unsafe static CRuntimeClass* ctv()
+	internal unsafe static CRuntimeClass* GetApplicationExceptionBaseClass()
 	{
 		return ExceptionClass();
 	}
@@ -330,7 +330,7 @@ internal partial class Module1
 		return Push(e, (void*)n);
 	}
 
-	internal unsafe static ATL.he.MatchGroup* cvk(ATL.hj* e)
+	internal unsafe static ATL.he.MatchGroup* GetMatchGroups(ATL.hj* e)
 	{
 		return (ATL.he.MatchGroup*)(*(int*)e);
 	}
@@ -696,7 +696,7 @@ internal partial class Module1
 		Destroy((CWSocket*)e);
 	}
 
-	internal unsafe static CRuntimeClass* dbv()
+	internal unsafe static CRuntimeClass* GetWSocketExceptionBaseClass()
 	{
 		return ExceptionClass();
 	}

@@ -204,13 +204,13 @@ public unsafe class PartsTests
         nint[] h = streams.Select(NewHandle).Concat(new[] { (int)@new(8), (int)mutex }).Select(x => (nint)Hold(@new(8), x)).ToArray();
         for (int twice = 0; twice < 2; twice++)
         {
-            cnq((SharedTicket*)h[0]);
-            cnt((ChannelHandle*)h[1]);
-            cnz((EventSlot*)h[2]);
-            cof((TimerHandle*)h[3]);
-            coi((SignalHandle*)h[4]);
-            coc((QueueNode*)h[5]);
-            cea((LockedHandle*)h[6]);
+            Reset((SharedTicket*)h[0]);
+            Clear((ChannelHandle*)h[1]);
+            Close((EventSlot*)h[2]);
+            Finish((TimerHandle*)h[3]);
+            Shutdown((SignalHandle*)h[4]);
+            Free((QueueNode*)h[5]);
+            Unlock((LockedHandle*)h[6]);
         }
         Assert.True(streams.All(m => !m.CanRead) && h.All(p => *(long*)p == 0));
         // The unlocked mutex is then taken by another holder of its name.
@@ -224,11 +224,11 @@ public unsafe class PartsTests
         var document = New<CDocument>();
         SetModifiedFlag(document, 1);
         globalText = (int)Sz("kept until exit");
-        cir();
-        cis();
-        cis();
+        InitializeGlobalText();
+        DestroyGlobalText();
+        DestroyGlobalText();
         int block = (int)@new(8), group = (int)@new(8);
-        Assert.True(IsModified(document) == 1 && globalText == 0 && (int)cvk((ATL.hj*)&group) == group);
+        Assert.True(IsModified(document) == 1 && globalText == 0 && (int)GetMatchGroups((ATL.hj*)&group) == group);
         Free((ATL.hi*)&block);
         Free((ATL.hi*)&block);
         Free((ATL.hj*)&group);
